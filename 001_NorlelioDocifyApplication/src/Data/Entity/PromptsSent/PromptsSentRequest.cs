@@ -1,0 +1,12 @@
+namespace Norlelio.Docify.Application.Data.Entity.PromptsSent
+{
+    /// <summary>
+    /// Empty body; the profile and token in the headers are enough.
+    /// </summary>
+    public class PromptsSentRequest
+    {
+        public PromptsSentRequest()
+        {
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using System.Security.Policy;
+using System.Threading.Tasks;
+using Norlelio.Docify.Application.Configuration;
+using Norlelio.Docify.Application.Data.Entity.Errors;
+using Norlelio.Docify.Application.Data.ErrorStandard;
+using Norlelio.Docify.Application.Data.Hydra;
+using Norlelio.Docify.Application.Data.Message;
+using Norlelio.Docify.Application.Data.QueryCriterially;
+using Norlelio.Docify.Application.Interfaces;
+using Norlelio.Docify.Application.Interfaces.Repository;
+using Norlelio.Docify.Application.Serializer.Json;
+using Norlelio.Docify.Application.VersionParser;
+using Norlelio.Docify.Domain.Exceptions;
+using Norlelio.Docify.Domain.Hydra.Model;
+using Norlelio.Docify.Domain.Hydra.UseCase;
+using Norlelio.Docify.Domain.Logger.Model;
+using Norlelio.Docify.Domain.Logger.UseCase;
+using Norlelio.Docify.Domain.Message.Model;
+using Norlelio.Docify.Domain.Message.UseCase;
+using Norlelio.Docify.Domain.Permission.UseCase;
+using Norlelio.Docify.Domain.Users.Model;
+using Norlelio.Docify.Domain.Users.UserCase;
+using ex = Norlelio.Docify.Application.Identifiers.Exceptions;
+using dataErr = Norlelio.Docify.Application.Data.Entity.Exceptions;
+using mergeErr = Norlelio.Docify.Domain.Exceptions;
+using Norlelio.Docify.Application.Extension;
+using Norlelio.Docify.Domain.Languages.Model;
+using System.IO;
+using Norlelio.Docify.Domain.FeedBack.UseCase;
+using DomainFeedback = Norlelio.Docify.Domain.FeedBack.Model;
+using AppFeedback = Norlelio.Docify.Application.Data.Entity.FeedBack;
+using TypeAdapter = Mapster.TypeAdapter;
+
+namespace Norlelio.Docify.Application.Services
+{
+    /// <summary>
+    /// Sends user feedback and feedback attachments to the server. A rejected session is refreshed
+    /// and the call is repeated, and quota and size failures become domain errors.
+    /// </summary>
+    public class FeedBackService : CommonService, IFeedBackUseCase
+    {
+        private readonly IVariableConfig _VariableConfig;
+        private readonly ILocalStorage _LocalStorage;
+        private readonly IAlratraRepository _VistaCodeRepository;
+        private readonly ILogin _Login;
+        public FeedBackService(IVariableConfig variableConfig,ILocalStorage localStorage,IAlratraRepository VistaCodeRepository,ILogin Login) 
+        {
+            _VariableConfig = variableConfig;
+            _VistaCodeRepository = VistaCodeRepository;
+            _LocalStorage = localStorage;
+            _Login = Login;
+        }
+
+
+        /// <summary>
+        /// Sends one feedback message. The image, if any, goes as an upload keyed "imageFile" by
+        /// its full path. With no image, the upload map is empty.
+        /// </summary>
+        public async Task<DomainFeedback.FeedBackModel> FeedBack(DomainFeedback.FeedBackRequestModel request)
+        {
+            // Credentials are read once, before the loop. Calls repeated after a session refresh
+            // still use the header built here.
+            DocifyCredentials DocifyCredential = await _Login.CurrentUserCredential(trackLog: false);
+            var feedBackHeader = new AppFeedback.FeedBackHeader(DocifyCredential);
+            var feedBackRequest = new AppFeedback.FeedBackRequest();
+            feedBackRequest.Error = request.Error;
+            feedBackRequest.AiMsg = request.AiMsg;
+            feedBackRequest.MessageFeedback = request.MessageFeedback;
+            feedBackRequest.UserMsg = request.UserMsg;
+            feedBackRequest.FeedbackType = request.FeedbackType;
+            var FileUploads = new Dictionary<string, string>();
+            if (request.ImageFile != null)
+            { FileUploads.Add("imageFile", request.ImageFile.FullName); }
+            // One budget covers both the value handed to TryExcute and the number of session
+            // refreshes. It shrinks by one per refresh, so later attempts pass a smaller number.
+            int retryTimes = _VariableConfig.MaxtimeRetry;
+            AppFeedback.FeedBackResponse r;
+            while (true)
+            {
+                r = await TryExcute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); },retryTimes);
+                // A 401 triggers a refresh and another attempt until the budget reaches zero. With
+                // MaxtimeRetry = 3 there are at most 4 attempts and 3 refreshes. After that, a 401
+                // result falls through to the checks below.
+                if (r.Status != 401 || retryTimes <= 0)
+                { break; }
+                retryTimes--;
+                await _Login.RefreshSection();
+            }
+            // Only 403 and 500 are turned into exceptions here. Any other status, including a
+            // final 401, is mapped from r.Data as is.
+            if (r.Status == 403)
+            { throw new DomainException("ER_21001", "Run out feedback quota, could not send message"); }
+            if (r.Status == 500)
+            { throw new DomainException("ER_21002", "File too large"); }
+            return TypeAdapter.Adapt<DomainFeedback.FeedBackModel>(r.Data);
+        }
+
+        /// <summary>
+        /// Uploads one file under its own name as the upload key. Status handling and the refresh
+        /// loop match FeedBack.
+        /// </summary>
+        public async Task<DomainFeedback.FeedBackUploadModel> FeedBackUploadFile(DomainFeedback.FeedBackUploadRequestModel request)
+        {
+            DocifyCredentials DocifyCredential = await _Login.CurrentUserCredential(trackLog: false);
+            // The file name goes in both the header and the upload key, so both must carry the
+            // same value.
+            var feedBackHeader = new AppFeedback.FeedBackUploadHeader(DocifyCredential, request.FileName);
+            var feedBackRequest = new AppFeedback.FeedBackUploadRequest();
+            int retryTimes = _VariableConfig.MaxtimeRetry;
+            var FileUploads = new Dictionary<string, string>();
+            FileUploads.Clear();
+            FileUploads.Add(request.FileName, request.FullFilePath);
+            AppFeedback.FeedBackUploadResponse r;
+            while (true)
+            {
+                r = await TryExcute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, retryTimes);
+                if (r.Status != 401 || retryTimes <= 0)
+                { break; }
+                retryTimes--;
+                await _Login.RefreshSection();
+            }
+            if (r.Status == 403)
+            { throw new DomainException("ER_21001", "Run out feedback quota, could not send message"); }
+            if (r.Status == 500)
+            { throw new DomainException("ER_21002", "File too large"); }
+            return TypeAdapter.Adapt<DomainFeedback.FeedBackUploadModel>(r.Data);
+        }
+    }
+}

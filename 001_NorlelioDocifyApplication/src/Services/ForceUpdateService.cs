@@ -1,0 +1,97 @@
+using System;
+using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using System.Security.Policy;
+using System.Threading.Tasks;
+using Norlelio.Docify.Application.Configuration;
+using Norlelio.Docify.Application.Data.Entity.Errors;
+using Norlelio.Docify.Application.Data.ErrorStandard;
+using Norlelio.Docify.Application.Data.Book;
+using Norlelio.Docify.Application.Data.Message;
+using Norlelio.Docify.Application.Data.QueryCriterially;
+using Norlelio.Docify.Application.Interfaces;
+using Norlelio.Docify.Application.Interfaces.Repository;
+using Norlelio.Docify.Application.Serializer.Json;
+using Norlelio.Docify.Application.VersionParser;
+using Norlelio.Docify.Domain.Exceptions;
+using Norlelio.Docify.Domain.ForceUpdate.Model;
+using Norlelio.Docify.Domain.ForceUpdate.UseCase;
+using Norlelio.Docify.Domain.Hydra.Model;
+using Norlelio.Docify.Domain.Hydra.UseCase;
+using Norlelio.Docify.Domain.Logger.Model;
+using Norlelio.Docify.Domain.Logger.UseCase;
+using Norlelio.Docify.Domain.Message.Model;
+using Norlelio.Docify.Domain.Message.UseCase;
+using Norlelio.Docify.Domain.Permission.UseCase;
+using Norlelio.Docify.Domain.Users.Model;
+using Norlelio.Docify.Domain.Users.UserCase;
+using ex = Norlelio.Docify.Application.Identifiers.Exceptions; 
+using dataErr = Norlelio.Docify.Application.Data.Entity.Exceptions;
+using mergeErr = Norlelio.Docify.Domain.Exceptions;
+using Norlelio.Docify.Application.Extension;
+using Norlelio.Docify.Domain.Languages.Model;
+using DomainUpdate = Norlelio.Docify.Domain.ForceUpdate.Model;
+using TypeAdapter = Mapster.TypeAdapter;
+using AppUpdate = Norlelio.Docify.Application.Data.Entity.ForceUpdate;
+using Norlelio.Docify.Domain.FeedBack.UseCase;
+
+namespace Norlelio.Docify.Application.Services
+{
+    /// <summary>
+    /// Asks the server whether the installed plug-in version for the given IDE must be updated.
+    /// </summary>
+    public class ForceUpdateService : CommonService, IForceUpdateUseCase
+    {
+        private readonly IVariableConfig _VariableConfig;
+        private readonly ILocalStorage _LocalStorage;
+        private readonly IAlratraRepository _VistaCodeRepository;
+        private readonly ILogin _Login;
+        public ForceUpdateService(IVariableConfig variableConfig, ILocalStorage localStorage, IAlratraRepository VistaCodeRepository, ILogin Login) 
+        {
+            _VariableConfig = variableConfig;
+            _VistaCodeRepository = VistaCodeRepository;
+            _LocalStorage = localStorage;
+            _Login = Login;
+        }
+
+        /// <summary>
+        /// The request header is built without user credentials, so this check does not read the
+        /// login state first.
+        /// </summary>
+        public async Task<ForceUpdateResponseModel> CheckForceUpdateVersion(ForceUpdateRequestModel request)
+        {
+            var header = new AppUpdate.ForceUpdateHeader();
+            var forceUpdateRequest = new AppUpdate.ForceUpdateRequest
+            {
+                CurrentVersion = request.CurrentVersion,
+                Ide = request.Ide
+            };
+     
+            // The budget is handed to TryExcute. It is not decreased inside this loop.
+            int retryTimes = _VariableConfig.MaxtimeRetry;
+
+            AppUpdate.ForceUpdateResponse r;
+            while (true)
+            {
+                r = await TryExcute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, retryTimes);
+                // A null result is reported as its own error code, distinct from a non-success
+                // status.
+                if(r == null)
+                { throw new DomainException("ER_15001", "An error occurred."); }
+                // Any status other than 200 ends the call with ER_00000. Only a 200 response
+                // reaches the break below.
+                if (r.Status != 200)
+                { throw new DomainException("ER_00000", "An error occurred, please reload the app"); }
+                if (r.Status != 401 || retryTimes <= 0)
+                { break; }
+                await _Login.RefreshSection();
+            }
+
+            // The whole response is mapped, not just a data field as in the feedback calls. The
+            // target model must match the response's member names for Mapster to fill it.
+            return TypeAdapter.Adapt<DomainUpdate.ForceUpdateResponseModel>(r);
+
+        }
+
+    }
+}

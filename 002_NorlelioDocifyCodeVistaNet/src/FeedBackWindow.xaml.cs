@@ -1,0 +1,46 @@
+using Community.VisualStudio.Toolkit;
+using Norlelio.Docify.CodeVistaNet.EventBroker.Chat;
+using Norlelio.Docify.CodeVistaNet.EventBroker.FeedBack;
+using Norlelio.Docify.CodeVistaNet.Model;
+using Norlelio.Docify.Domain.Chat.Interface;
+using Norlelio.Docify.Domain.FeedBack.Model;
+using Norlelio.Docify.Infastructure.LocalStorage.Patterns.Storage;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Norlelio.Docify.Application.Services;
+
+namespace Norlelio.Docify.CodeVistaNet
+{
+    /// <summary>
+    /// Interaction logic for FeedBackWindow.xaml
+    /// </summary>
+    public partial class FeedBackWindow : System.Windows.Controls.UserControl
+    {
+        private readonly FeedBackEventHandler _feedBackEventHandler;
+
+		public FeedBackWindow()
+		{
+			this.InitializeComponent();
+			// Only this constructor resolves the feedback broker; the constructor taking a view
+			// model leaves it null, so a list click there would throw on publish.
+			_feedBackEventHandler = ServiceLocator.Resolve<FeedBackEventHandler>();
+		}
+		public FeedBackWindow(MyToolWindowViewModel myToolWindowViewModel)
+		{
+			this.InitializeComponent();
+		}
+
+		private void FeedBackListBox_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+			var selectedItem = FeedbackListBox.SelectedItem;
+			// Items are expected as key/value pairs keyed by feedback id; any other item type is
+			// ignored and nothing is published.
+			if (selectedItem is KeyValuePair<string, FeedBackMockModel> feedBackMockModel)
+			{
+				string feedBackId = feedBackMockModel.Key;
+				_feedBackEventHandler.PublishEvent(this, new FeedBackEventArgs(feedBackId, FeedBackTypeEvent.UpdateSelection));
+			}
+		}
+    }
+}

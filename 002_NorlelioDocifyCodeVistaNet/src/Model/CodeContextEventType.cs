@@ -1,0 +1,12 @@
+namespace Norlelio.Docify.CodeVistaNet.Model;
+
+public enum CodeContextEventType
+{
+    IndexFileSuccess,
+
+    IndexFileFailed,
+
+    LoadSolution,
+
+    AutoSync
+}

@@ -1,0 +1,21 @@
+using Norlelio.Docify.CodeVistaNet.ToolWindows;
+using System.Collections.Concurrent;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Norlelio.Docify.CodeVistaNet.ToolWindows
+{
+    /// <summary>
+    /// Interaction logic for MessageUserControl.xaml
+    /// </summary>
+    public partial class MessageUserControl : UserControl
+    {
+        public MessageUserControl()
+        {
+            // MyContentControl is created here from the XAML, so content cannot be set before this
+            // call.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Editor;
+
+namespace Norlelio.Docify.CodeVistaNet
+{
+    [ProvideToolboxControl("Norlelio.Docify.CodeVistaNet.UserProfileControl", true)]
+    public partial class UserProfileControl : UserControl
+    {
+        public UserProfileControl()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Bound by name from the XAML Click attribute, so renaming it must be matched there.
+        /// </summary>
+        private void Button1_Click(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}
