@@ -1,7 +1,6 @@
 using Norlelio.Docify.Domain.Completions.UseCase;
 using Norlelio.Docify.Domain.Completions.Model;
 using Norlelio.Docify.Application.Configuration;
-using Norlelio.Docify.Domain.HistoryChats.Model;
 using Norlelio.Docify.Application.Interfaces;
 using Norlelio.Docify.Application.Interfaces.Repository;
 using Norlelio.Docify.Domain.Users.UserCase;

@@ -7,11 +7,9 @@ using Norlelio.Docify.Application.Interfaces;
 using Norlelio.Docify.Application.Interfaces.Repository;
 using Norlelio.Docify.Domain.Exceptions.Constaint;
 using Norlelio.Docify.Domain.Exceptions;
-using Norlelio.Docify.Domain.Enum;
 using Norlelio.Docify.Domain.Users.Model;
 using Norlelio.Docify.Domain.Users.UserCase;
 using Mapster;
-using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,7 +134,7 @@ namespace Norlelio.Docify.Application.Services
         /// Switches the active profile on the service. It then replaces the cached LOGIN_INFO with
         /// the returned user and saves the new ProfileId into the stored credentials.
         /// </summary>
-        public async Task<UserInfoModel> UpdateProfile(ProfileConfig profile)
+        public async Task<UserInfoModel> UpdateProfile(Norlelio.Docify.Domain.Users.Model.ProfileConfig profile)
         {
             DocifyCredentials credential = await CurrentUserCredential();
             var requestModel = new UpdateUserProfileRequest(profile.Id);

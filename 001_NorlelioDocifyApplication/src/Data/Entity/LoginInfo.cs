@@ -56,6 +56,15 @@ namespace Norlelio.Docify.Application.Data.Entity
 
         [JsonProperty("enableTrustLayerWithRule")]
         public bool EnableTrustLayerWithRule { get; set; }
+
+        [JsonProperty("enablePreviousMessage")]
+        public bool EnablePreviousMessage { get; set; }
+
+        [JsonProperty("enableSuggestNextPrompt")]
+        public bool EnableSuggestNextPrompt { get; set; }
+
+        [JsonProperty("enableAutoComplete")]
+        public bool EnableAutoComplete { get; set; }
     }
 
     /// <summary>

@@ -32,8 +32,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 switch (request_type)
                 {
                     case Application.Enum.RequestType.GET:
@@ -48,12 +48,12 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                         }
                     case Application.Enum.RequestType.POST:
                         {
-                            request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                            request.AddParameter("application/json", JsonConvert.SerializeObject(body), RestSharp.ParameterType.RequestBody);
                             break;
                         }
                     case Application.Enum.RequestType.PUT:
                         {
-                            request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                            request.AddParameter("application/json", JsonConvert.SerializeObject(body), RestSharp.ParameterType.RequestBody);
                             break;
                         }
                     case Application.Enum.RequestType.DELETE:
@@ -130,8 +130,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 // Each public property becomes one header, named by its JsonProperty name when
                 // present. A property whose value is null is passed as a null header value.
                 var headerProperties = header.GetType().GetProperties();
@@ -282,8 +282,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 
                 var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(part => part.Split(':'))
@@ -368,8 +368,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 // ServicePointManager settings apply to the whole process. Once any call reaches
                 // this branch, every later request in the process uses these protocol settings.
                 if (end_point.Contains("somewhere.com"))
@@ -460,8 +460,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 // This is a process-wide setting. It replaces any protocol list set earlier,
                 // including the wider list set in ExecuteAuthenticateSELVILIN.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -559,8 +559,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
@@ -666,8 +666,8 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             {
                 var client = new RestSharp.RestClient();
                 var request = new RestSharp.RestRequest(end_point);
-                request.RequestFormat = request_format;
-                request.Method = request_type;
+                request.RequestFormat = (RestSharp.DataFormat)request_format;
+                request.Method = (RestSharp.Method)request_type;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)

@@ -1,0 +1,31 @@
+namespace Norlelio.Docify.Application.Enum
+{
+    /// <summary>
+    /// HTTP verbs, in RestSharp's Method order so a cast gives the same verb.
+    /// </summary>
+    public enum RequestType
+    {
+        GET, POST, PUT, DELETE, HEAD, OPTIONS, PATCH,
+        Get = GET, Post = POST, Put = PUT, Delete = DELETE
+    }
+
+    /// <summary>
+    /// In RestSharp's DataFormat order; form data carries no serialized body format.
+    /// </summary>
+    public enum RequestFormat
+    {
+        Json, Xml, None,
+        FormData = None
+    }
+
+    /// <summary>
+    /// How files are attached: as multipart form parts, or as a raw binary body.
+    /// </summary>
+    public enum BodyType
+    {
+        FormData,
+        Binary,
+        MultipartFormData = FormData,
+        Json = FormData
+    }
+}
