@@ -19,13 +19,14 @@ namespace Norlelio.Docify.Application.Enum
     }
 
     /// <summary>
-    /// How files are attached: as multipart form parts, or as a raw binary body.
+    /// How files are attached: as multipart form parts next to the body's fields, or as a raw
+    /// binary body. With Json the body goes as JSON and no file is attached.
     /// </summary>
     public enum BodyType
     {
         FormData,
         Binary,
-        MultipartFormData = FormData,
-        Json = FormData
+        Json,
+        MultipartFormData = FormData
     }
 }
