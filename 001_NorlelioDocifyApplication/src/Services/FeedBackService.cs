@@ -54,6 +54,7 @@ namespace Norlelio.Docify.Application.Services
             feedBackRequest.MessageFeedback = request.MessageFeedback;
             feedBackRequest.UserMsg = request.UserMsg;
             feedBackRequest.FeedbackType = request.FeedbackType;
+            feedBackRequest.FeedBackId = request.FeedBackId;
             var FileUploads = new Dictionary<string, string>();
             if (request.ImageFile != null)
             { FileUploads.Add("imageFile", request.ImageFile.FullName); }
