@@ -12,5 +12,11 @@ namespace Norlelio.Docify.Application.Const
         public const string CONFIG_EXTENSION = "CONFIG_EXTENSION";
         public const string CREDENTIALS = "CREDENTIALS";
         public const string LOGIN_VERIFIER = "LOGIN_VERIFIER";
+        // codeGenerated.json (LoggingService): accepted AI code per file, until sent.
+        public const string GIT_LOGGING = "GIT_LOGGING";
+        // codeContext.json (CodeContextService).
+        public const string CODE_CONTEXT_FILES = "CODE_CONTEXT_FILES";
+        public const string CODE_CONTEXT_AUTO_SYNC = "CODE_CONTEXT_AUTO_SYNC";
+        public const string CODE_CONTEXT_WORKING_FOLDER = "CODE_CONTEXT_WORKING_FOLDER";
     }
 }

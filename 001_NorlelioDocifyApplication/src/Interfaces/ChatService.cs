@@ -45,8 +45,8 @@ namespace Norlelio.Docify.Application.Interfaces
         }
 
         /// <summary>
-        /// createdAt 0 reads the cached first page when CHAT_HISTORY exists. Any other value, or a
-        /// missing cache, goes to the service with a page size of 6.
+        /// createdAt 0 reads the cached first page when CHAT_HISTORY holds convId's page. Any other
+        /// value, another conversation or a missing cache goes to the service with a page size of 6.
         /// </summary>
         public async Task<ChatHistoryModel> GetChatHistory(double createdAt, string convId)
         {
@@ -55,7 +55,7 @@ namespace Norlelio.Docify.Application.Interfaces
             ChatHistoryResponse response;
             while (true)
             {
-                if (createdAt != 0 || !_LocalStorage.Exists(StorageKeyConstaint.CHAT_HISTORY))
+                if (createdAt != 0 || !_LocalStorage.Exists(StorageKeyConstaint.CHAT_HISTORY) || _LocalStorage.Get<ChatHistoryModel>(StorageKeyConstaint.CHAT_HISTORY).Data.FirstOrDefault()?.ConvId != convId)
                 {
                     var credential = await _Login.CurrentUserCredential(false);
                     var header = new ChatHistoryHeader(credential);
