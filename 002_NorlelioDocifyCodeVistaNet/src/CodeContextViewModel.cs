@@ -5,28 +5,21 @@ using System.Threading.Tasks;
 using EnvDTE;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.PlatformUI;
 using Norlelio.Docify.CodeVistaNet.Model.Commons;
-using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Norlelio.Docify.Domain.CodeContext.UseCase;
 using EnvDTE80;
 using Norlelio.Docify.Domain.CodeContext.Model;
 using System.IO;
-using System.Net.Http;
-using System.ComponentModel.Design;
 using System.Windows.Media;
 using Norlelio.Docify.Domain.Users.UserCase;
 using Norlelio.Docify.CodeVistaNet.EventBroker.UpdateFileStatus;
-using Norlelio.Docify.CodeVistaNet.Middlewares.CodeContext;
 using Norlelio.Docify.CodeVistaNet.EventBroker.ChatEventListen;
-using Newtonsoft.Json;
 using Norlelio.Docify.Application.Data.Entity.CodeContext;
 using Norlelio.Docify.CodeVistaNet.Model;
 using Mapster;
-using System.Diagnostics;
 using System.Text.RegularExpressions;
 
 namespace Norlelio.Docify.CodeVistaNet
@@ -100,7 +93,7 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             SolutionModel = LoadSolutionStructure();
             OnPropertyChanged(nameof(SolutionModel));
-            IsUseAutoSyncChanges = _codeContextService.GetAutoSyncSate();
+            IsUseAutoSyncChanges = (HorizontalAlignment)_codeContextService.GetAutoSyncSate();
             LoadAutoSyncState();
         }
 

@@ -1,6 +1,4 @@
-using Norlelio.Docify.Core;
 using Norlelio.Docify.Domain.CodeContext.Model;
-using Microsoft.VisualStudio.Shell;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -8,7 +8,6 @@ using Microsoft.VisualStudio.Shell;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using Task = System.Threading.Tasks.Task;
 
 namespace Norlelio.Docify.CodeVistaNet

@@ -1,12 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Input;
 using Microsoft.VisualStudio.PlatformUI;
-using Norlelio.Docify.CodeVistaNet.Model.Commons;
 using Norlelio.Docify.Domain.FeedBack.Model;
 using System.ComponentModel;
-using System.Windows.Media.Animation;
 using System.Collections.ObjectModel;
 using Norlelio.Docify.CodeVistaNet.EventBroker.FeedBack;
 

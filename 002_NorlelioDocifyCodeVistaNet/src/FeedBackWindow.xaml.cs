@@ -1,14 +1,6 @@
-using Community.VisualStudio.Toolkit;
-using Norlelio.Docify.CodeVistaNet.EventBroker.Chat;
 using Norlelio.Docify.CodeVistaNet.EventBroker.FeedBack;
-using Norlelio.Docify.CodeVistaNet.Model;
-using Norlelio.Docify.Domain.Chat.Interface;
 using Norlelio.Docify.Domain.FeedBack.Model;
-using Norlelio.Docify.Infastructure.LocalStorage.Patterns.Storage;
 using System.Collections.Generic;
-using System.Windows.Controls;
-using System.Windows.Input;
-using Norlelio.Docify.Application.Services;
 
 namespace Norlelio.Docify.CodeVistaNet
 {

@@ -1,15 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using Norlelio.Docify.CodeVistaNet.EventBroker;
 using Norlelio.Docify.CodeVistaNet.Model;
 using Norlelio.Docify.Domain.Chat.Model;
 using Norlelio.Docify.Domain.Chat.Repository;
 using Norlelio.Docify.Domain.NewConversation.Model;
-using Norlelio.Docify.Infastructure.LocalStorage.Patterns.Storage;
 
 namespace Norlelio.Docify.CodeVistaNet
 {

@@ -20,13 +20,6 @@ using System.Threading;
 using System.Linq;
 using Mapster;
 using Norlelio.Docify.Application.Data.Entity.ClientAuthenticate;
-using System.Windows.Media.Effects;
-using Microsoft.VisualStudio.Imaging;
-using System.Windows.Threading;
-using System.Collections.Generic;
-using Norlelio.Docify.Domain.GetSnippet.UserCase;
-using static Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat.InlineChatEventHandler;
-using Norlelio.Docify.CodeVistaNet.CodeVistaPackage;
 using System.Threading.Tasks;
 using NLog;
 

@@ -1,30 +1,7 @@
 using Norlelio.Docify.CodeVistaNet.Model;
-using Norlelio.Docify.Domain.CodeContext;
-using Norlelio.Docify.Application.CodeContext.Interface;
-using Norlelio.Docify.Core;
-using Norlelio.Docify.Domain.CodeContext.Interface;
-using Norlelio.Docify.Domain.CodeContext.Model;
-using Microsoft.VisualStudio.PlatformUI;
-using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.TextManager.Interop;
-using Microsoft.VisualStudio.Utilities;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Interop;
-using static Microsoft.VisualStudio.Shell.VsTaskLibraryHelper;
-using Microsoft.VisualStudio.ImageCatalog;
-using Microsoft.VisualStudio.Imaging;
-using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Text.Editor;
-using Norlelio.Docify.Application;
-using static System.Net.Mime.MediaTypeNames;
-using Microsoft.VisualStudio.Text;
-using Microsoft.VisualStudio.Text.Classification;
-using Norlelio.Docify.Domain.CodeContext.Model.InlineChat;
 
 namespace Norlelio.Docify.CodeVistaNet
 {

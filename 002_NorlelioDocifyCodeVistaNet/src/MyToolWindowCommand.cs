@@ -12,7 +12,7 @@ namespace Norlelio.Docify.CodeVistaNet
     {
         protected override Task ExecuteAsync(OleMenuCmdEventArgs e)
         {
-            return MyToolWindow.ShowAsync(id: 0, newFrame: true);
+            return MyToolWindow.ShowAsync(id: 0, create: true);
         }
     }
 }

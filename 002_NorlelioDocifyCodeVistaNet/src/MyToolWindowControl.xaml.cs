@@ -1,11 +1,7 @@
 using Norlelio.Docify.Application;
-using Norlelio.Docify.CodeVistaNet.ChildTool;
-using Norlelio.Docify.CodeVistaNet.LocalStorage;
 using Norlelio.Docify.CodeVistaNet.Model;
-using Norlelio.Docify.CodeVistaNet.RequestMaker;
 using Norlelio.Docify.Domain.Chat.Model;
 using Norlelio.Docify.Domain.CodeContext.Model;
-using Norlelio.Docify.Domain.UserInfo.Model;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;

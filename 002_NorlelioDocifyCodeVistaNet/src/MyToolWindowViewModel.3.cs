@@ -1,19 +1,10 @@
 #pragma warning disable CS4014
 
-using ConfigWebView.Models;
-using Norlelio.Docify.Application.Contract.IService;
-using Norlelio.Docify.Application.Contract.Request.Correction.Correction;
-using Norlelio.Docify.Application.Core.Preferences.PrefManager.CorrectionsCheck;
-using Norlelio.Docify.Application.Data.DTO.Comments;
 using Norlelio.Docify.Application.Data.Entity.CancelResponse;
 using Norlelio.Docify.Application.Data.Entity.ChatMessage;
-using Norlelio.Docify.Application.Extensions;
 using Norlelio.Docify.Domain.Chat.Model;
 using Norlelio.Docify.Domain.Chat.Repository;
 using Norlelio.Docify.Domain.Users.Model;
-using Norlelio.Docify.Infrastructure.Common.Constants;
-using Norlelio.Docify.Infrastructure.Directory;
-using Norlelio.Docify.Infrastructure.LocalStorage;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Text.Document;

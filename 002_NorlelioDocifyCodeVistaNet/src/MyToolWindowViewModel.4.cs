@@ -1,8 +1,4 @@
-using CodeVistaNet.LocalCaching;
-using Norlelio.Docify.Application.Core.Boundary.Services;
-using Norlelio.Docify.Application.Core.Entities;
-using Norlelio.Docify.Domain.Enums;
-using Norlelio.Docify.Infastructure.Common.Utils;
+using Norlelio.Docify.CodeVistaNet.EventBroker.ChatEventListen;
 using Norlelio.Docify.Infastructure.LocalStorage;
 using Norlelio.Docify.Infastructure.RequestMaker;
 using Microsoft.VisualStudio.Editor;

@@ -28,13 +28,9 @@ using Norlelio.Docify.Domain.Logging.UseCase;
 using Norlelio.Docify.Domain.Logging.Model;
 using Norlelio.Docify.Domain.CodeContext.Model;
 using Norlelio.Docify.Domain.Exceptions;
-using Norlelio.Docify.Domain.SuggestNextPromts.UseCase;
 using Norlelio.Docify.Domain.Users.Model;
 using Community.VisualStudio.Toolkit;
-using Norlelio.Docify.Application.Resources;
 using Task = System.Threading.Tasks.Task;
-using Norlelio.Docify.Domain.Common.Constant;
-using Norlelio.Docify.Domain.Chat.UseCase;
 using Norlelio.Docify.Domain.Chat.Model;
 using Norlelio.Docify.Domain.CrossCheck.UseCase;
 using Newtonsoft.Json;
@@ -690,6 +686,11 @@ namespace Norlelio.Docify.CodeVistaNet
         private string _errorCodeContext = "";
         public MyToolWindowViewModel()
         {
+        }
+
+        public MyToolWindowViewModel(Guid theme) : this()
+        {
+            _selectedTheme = new Theme { Guid = theme };
         }
 
         /// <summary>

@@ -3,37 +3,13 @@ using Norlelio.Docify.Application.Data.Entity.ChatMessage;
 using Norlelio.Docify.Application.Data.Entity.ClientAuthenticate;
 using Norlelio.Docify.Application.Data.Entity.PauseStreaming;
 using Norlelio.Docify.Application.Data.Entity.SendMessage;
-using Norlelio.Docify.CodeVistaNet.EventBroker.Base;
 using Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat;
-using Norlelio.Docify.CodeVistaNet.Helpers;
 using Norlelio.Docify.CodeVistaNet.Model;
-using Norlelio.Docify.CodeVistaNet.Utils.Converter;
-using Norlelio.Docify.CodeVistaNet.ViewChatRDP;
-using Norlelio.Docify.CodeVistaNet.ViewChatRDP.CustomRichTextBox.Paragraghs;
-using Norlelio.Docify.Domain.Authenticate.IService;
-using Norlelio.Docify.Domain.Authenticate.Model;
-using Norlelio.Docify.Domain.Chat.IService;
-using Norlelio.Docify.Domain.Chat.Markdown;
 using Norlelio.Docify.Domain.Chat.Model;
-using Norlelio.Docify.Domain.CodeContext.IService;
 using Norlelio.Docify.Domain.CodeContext.Model;
-using Norlelio.Docify.Domain.Constants;
-using Norlelio.Docify.Domain.Constants.Constant;
-using Norlelio.Docify.Domain.Constants.LocalFile;
-using Norlelio.Docify.Domain.Conversation.Model;
-using Norlelio.Docify.Domain.FeedBack.IService;
 using Norlelio.Docify.Domain.FeedBack.Model;
-using Norlelio.Docify.Domain.GenerateUnitTest.IService;
-using Norlelio.Docify.Domain.GetPrompt.IService;
-using Norlelio.Docify.Domain.LoggingTracking.IService;
-using Norlelio.Docify.Domain.NewConversation.IService;
 using Norlelio.Docify.Domain.NewConversation.Model;
-using Norlelio.Docify.Domain.RateRequest.IService;
-using Norlelio.Docify.Domain.TrendingPrompt.IService;
-using Norlelio.Docify.Domain.TrendingPrompt.Model;
-using Norlelio.Docify.Domain.Users.IService;
 using Norlelio.Docify.Domain.Users.Model;
-using Norlelio.Docify.Infastructure.LocalFile.Base;
 using Mapster;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell;
@@ -64,7 +40,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// after connecting have a handler. The try/catch covers only setup and connect; the
         /// handlers run later, outside it.
         /// </summary>
-        private async void ChatSocket()
+        private async Task ChatSocket()
         {
             try
             {

@@ -1,7 +1,6 @@
 using Community.VisualStudio.Toolkit;
 using EnvDTE80;
 using Norlelio.Docify.Application.Configuration;
-using Norlelio.Docify.CodeVistaNet.Common;
 using Norlelio.Docify.CodeVistaNet.EventBroker.FeedBack;
 using Norlelio.Docify.CodeVistaNet.EventBroker.PromptLibrary;
 using Norlelio.Docify.Domain.CodeContext.Model;
@@ -10,7 +9,6 @@ using Norlelio.Docify.Domain.FeedBack.Model;
 using Norlelio.Docify.Domain.FeedBack.UseCase;
 using Norlelio.Docify.Domain.ForceUpdate.Model;
 using Norlelio.Docify.Domain.ForceUpdate.UseCase;
-using Norlelio.Docify.Domain.Users.Models;
 using Norlelio.Docify.Domain.Users.UserCase;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell;
@@ -32,7 +30,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Norlelio.Docify.CodeVistaNet.Model.InlineChat;
 using System.Threading;
-using Norlelio.Docify.Domain.CodeGeneration.Events;
 
 namespace Norlelio.Docify.CodeVistaNet
 {
@@ -197,7 +194,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 case FeedBackTypeEvent.UpdateSelection:
                     ShowFeedBack(sender, e);
                     break;
-                case FeedBackTypeEvent.ClosePrompt:
+                case FeedBackTypeEvent.CloseFeedBack:
                     // A visible PromptSuggestionTheFist marks a new conversation, so closing
                     // returns to the new chat screen instead of the chat screen.
                     if (PromptSuggestionTheFist == Visibility.Visible) // Is New Chat
@@ -497,7 +494,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 .ToList();
         }
         static DateTime? LastProcessValidateStateDate = default;
-        private async void EditCode_Click(object sender, System.Windows.RoutedEventArgs e)
+        private async void BtnInsertCode_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // While an insert is in progress, another click waits 300 ms on the calling thread and
             // is then dropped.

@@ -2,26 +2,18 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Threading.Tasks;
-using CodeStory.VisualStudio.Helper.Ultils;
 using Community.VisualStudio.Toolkit;
 using EnvDTE;
 using EnvDTE80;
-using Norlelio.DeCore.Common.Shared.Objects;
 using Norlelio.Docify.Domain.Enums;
-using Norlelio.Docify.Domain.Users.Model;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Shell.Events;
 using Microsoft.VisualStudio.Shell.Interop;
-using Newtonsoft.Json;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
 using Task = System.Threading.Tasks.Task;
 using Norlelio.Docify.Domain.Users.UserCase;
-using Norlelio.Docify.Infastructure.RequestMaker.DTOs.SolutionConfigDations;
-using System.Linq.Expressions;
 using Norlelio.Docify.Domain.Logging.UseCase;
 
 namespace Norlelio.Docify.CodeVistaNet

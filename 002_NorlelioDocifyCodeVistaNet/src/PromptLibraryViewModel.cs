@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Documents;
-using Norlelio.Docify.CodeVistaNet;
 
 namespace Norlelio.Docify.CodeVistaNet
 {

@@ -1,20 +1,10 @@
-using EnvDTE80;
-using EnvDTE;
 using Norlelio.Docify.CodeVistaNet.EventBroker.PromptLibrary;
 using Norlelio.Docify.CodeVistaNet.Model;
-using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.PlatformUI;
-using Microsoft.VisualStudio.Shell.ServiceBroker;
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing.Drawing2D;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using System.Windows.Documents.Serialization;
 using System.Windows.Media;
 
 namespace Norlelio.Docify.CodeVistaNet

@@ -1,16 +1,12 @@
 using EnvDTE;
 using EnvDTE80;
-using Norlelio.Docify.CodeVistaNet.Common;
 using Norlelio.Docify.CodeVistaNet.Model;
 using Norlelio.Docify.Domain.Users.UserCase;
 using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
 using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
-using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Threading;
 using Microsoft.VisualStudio.Utilities;
-using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Threading;

@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Text;
-using Microsoft.VisualStudio.Text.Editor;
 
 namespace Norlelio.Docify.CodeVistaNet
 {

@@ -1,4 +1,3 @@
-using Community.VisualStudio.Toolkit;
 namespace Norlelio.Docify.CodeVistaNet
 {
 	/// <summary>

@@ -1,6 +1,7 @@
 using Mapster;
 using Norlelio.Docify.Application.Data.Entity.ChatMessage;
 using Norlelio.Docify.Domain.Chat.Model;
+using Norlelio.Docify.Domain.CodeContext.Model;
 
 namespace Norlelio.Docify.Application.Configuration
 {
@@ -15,6 +16,14 @@ namespace Norlelio.Docify.Application.Configuration
             TypeAdapterConfig.GlobalSettings.Default.NameMatchingStrategy(NameMatchingStrategy.IgnoreCase);
             TypeAdapterConfig<ChatCompletedResponse, ChatCompletedMessageModel>.NewConfig()
                 .Map(dest => dest.Content, src => src.Payload.Content);
+            // The code context panel's tree nodes and the indexed files name the path and the
+            // name differently.
+            TypeAdapterConfig<FileModel, SolutionItemModel>.NewConfig()
+                .Map(dest => dest.FilePath, src => src.FullFilePath)
+                .Map(dest => dest.Name, src => src.FileName);
+            TypeAdapterConfig<SolutionItemModel, FileModel>.NewConfig()
+                .Map(dest => dest.FullFilePath, src => src.FilePath)
+                .Map(dest => dest.FileName, src => src.Name);
         }
     }
 }

@@ -58,7 +58,8 @@ namespace Norlelio.Docify.Application.Services
             _LocalStorage.Load();
             _LocalStorage.Store(StorageKeyConstaint.LOGIN_VERIFIER, new LoginVerifier { Verifier = verifier, State = loginTimeTicks.ToString() });
             _LocalStorage.Persist();
-            Process.Start($"{_VariableConfig.NonAI_Uri}{_VariableConfig.NonAI_AuthPath}?provider={provider}&code_challenge={challenge}&state={loginTimeTicks}");
+            // The shell opens the address in the default browser.
+            Process.Start("explorer.exe", $"{_VariableConfig.NonAI_Uri}{_VariableConfig.NonAI_AuthPath}?provider={provider}&code_challenge={challenge}&state={loginTimeTicks}");
         }
 
         /// <summary>

@@ -11,19 +11,8 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Utilities;
 using Microsoft.VisualStudio.Text.Differencing;
-using Microsoft.VisualStudio.Text;
 using System.Collections.Generic;
 using EnvDTE;
-using Community.VisualStudio.Toolkit;
-using NLog;
-using Window = System.Windows.Window;
-using Norlelio.Docify.Domain.Logging.UseCase;
-using System.Security.Cryptography;
-using Norlelio.Docify.CodeVistaNet.Service.AuthenService;
-using DocifyApplication.InlineChatService.UseCase;
-using Document = EnvDTE.Document;
-using SelectCommandResult = Norlelio.Docify.Domain.InlineChat.Model.SelectCommandResult;
-using Norlelio.Docify.Infastructure.RequestMaker;
 
 namespace Norlelio.Docify.CodeVistaNet.Commands
 {

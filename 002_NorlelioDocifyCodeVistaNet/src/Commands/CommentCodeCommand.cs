@@ -6,35 +6,23 @@ using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Differencing;
-using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.TextManager.Interop;
 
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-
-using NLog;
 
 using ILogging = Norlelio.Docify.Domain.Logging.UseCase.ILogging;
 using ICommentCodeUseCase = Norlelio.Docify.Domain.CommentCode.UseCase.ICommentCodeUseCase;
 using ILogin = Norlelio.Docify.Domain.Users.UserCase.ILogin;
-using ErrorModel = Norlelio.Docify.Domain.Logging.Model.ErrorModel;
-using ERROR_TYPE = Norlelio.Docify.Domain.Logging.Model.ErrorType;
-using Document = EnvDTE.Document;
 using MessageBox = System.Windows.Forms.MessageBox;
-using LogManager = NLog.LogManager;
 using Task = System.Threading.Tasks.Task;
 using TextDocument = EnvDTE.TextDocument;
 using EditPoint = EnvDTE.EditPoint;
 using DomainException = Norlelio.Docify.Domain.Exceptions.DomainException;
 using CommentCodeModel = Norlelio.Docify.Domain.CommentCode.Model.CommentCodeModel;
-using ErrorType = Norlelio.Docify.Domain.Logging.Model.ErrorType;
 
 namespace Norlelio.Docify.CodeVistaNet.Commands
 {
@@ -453,7 +441,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             if (dte is not null && dte.MainWindow is not null)
             {
                 MessageBox.Show(
-                    new WindowWrapper(new IntPtr(dte.MainWindow.HWnd)),
+                    new WindowWrapper(dte.MainWindow.HWnd),
                     message,
                     $"CodeVista - AI Coding Assistant",
                     System.Windows.Forms.MessageBoxButtons.OK,

@@ -1,21 +1,13 @@
 #pragma warning disable VSTHRD010
-using System;
 using System.ComponentModel.Composition;
-using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Utilities;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Editor;
-using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Text;
-using System.Windows.Controls;
-using System.Windows;
 using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Text.Tagging;
-using Norlelio.Docify.CodeVistaNet.Commands;
 using Norlelio.Docify.Domain.Logging.UseCase;
-using Microsoft.VisualStudio.Text.Editor.OptionsExtensionMethods;
 using EnvDTE;
 
 namespace Norlelio.Docify.CodeVistaNet.Model

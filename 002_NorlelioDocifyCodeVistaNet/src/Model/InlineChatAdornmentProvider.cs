@@ -1,30 +1,8 @@
 #pragma warning disable CS0067
-using Community.VisualStudio.Toolkit;
-using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
-using Microsoft.VisualStudio.OLE.Interop;
-using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
-using Microsoft.VisualStudio.Text.Editor.OptionsExtensionMethods;
-using Microsoft.VisualStudio.Text.Tagging;
-using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Utilities;
 using System.ComponentModel.Composition;
-using Norlelio.Docify.CodeVistaNet.Commands;
-using Norlelio.Docify.Domain.Autocomplete.Entities;
-using SocketIOClient;
-using System.Windows;
-using System.Windows.Controls;
-using Microsoft.VisualStudio.Language.Intellisense;
-using Microsoft.VisualStudio.Text.Data;
-using Microsoft.VisualStudio.Text.Classification;
-using System.Net.Http;
-using Newtonsoft.Json;
-using Norlelio.Docify.Domain.UserPreference.Entities;
-using Microsoft.VisualStudio.Imaging.Interop;
-using System.Net.Http.Headers;
 
 namespace Norlelio.Docify.CodeVistaNet.Model
 {

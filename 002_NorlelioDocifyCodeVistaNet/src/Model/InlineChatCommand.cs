@@ -7,7 +7,6 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
-using NLog;
 using SocketIOClient;
 using System;
 using System.Collections.Generic;
@@ -17,8 +16,6 @@ using System.Windows.Forms;
 using Norlelio.Docify.Domain.Logging.UseCase;
 using Norlelio.Docify.Domain.Users.UserCase;
 using Norlelio.Docify.CodeVistaNet.Commands;
-using EnvDTE80;
-using Microsoft.VisualStudio;
 
 namespace Norlelio.Docify.CodeVistaNet.Model
 {

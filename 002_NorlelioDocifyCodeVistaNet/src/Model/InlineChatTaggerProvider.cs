@@ -1,5 +1,4 @@
 using Norlelio.Docify.CodeVistaNet.Model.InlineChat;
-using Norlelio.Docify.CodeVistaNet.Model.UI;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;

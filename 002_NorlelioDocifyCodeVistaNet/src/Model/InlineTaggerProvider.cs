@@ -1,8 +1,6 @@
-using Norlelio.Docify.CodeVistaNet.Model;
 using Norlelio.Docify.Domain.Logging.UseCase;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.OLE.Interop;
-using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;

@@ -1,4 +1,3 @@
-using Norlelio.Docify.CodeVistaNet.Model.Enums;
 using Norlelio.Docify.Domain.Completions.Model;
 using Norlelio.Docify.Domain.Completions.UseCase;
 using Norlelio.Docify.Domain.Logging.UseCase;
@@ -12,7 +11,6 @@ using Microsoft.VisualStudio.Threading;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 

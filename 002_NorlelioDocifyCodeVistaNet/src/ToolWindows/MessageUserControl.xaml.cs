@@ -1,8 +1,4 @@
-using Norlelio.Docify.CodeVistaNet.ToolWindows;
-using System.Collections.Concurrent;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 
 namespace Norlelio.Docify.CodeVistaNet.ToolWindows
 {

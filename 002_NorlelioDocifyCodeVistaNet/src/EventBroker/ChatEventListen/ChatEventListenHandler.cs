@@ -14,6 +14,7 @@ public enum ChatEventType
     CodeContextAppyIndex,
     CodeContextDeleteFile,
     CodeContextRemoveFile,
+    CLICK_CROSS_CHECK,
 }
 
 /// <summary>

@@ -1,4 +1,3 @@
-using System;
 
 namespace Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat;
 

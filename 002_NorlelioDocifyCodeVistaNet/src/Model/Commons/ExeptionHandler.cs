@@ -4,7 +4,6 @@ using Norlelio.Docify.Domain.Logging.Model;
 using Norlelio.Docify.Domain.Logging.UseCase;
 using NLog;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;

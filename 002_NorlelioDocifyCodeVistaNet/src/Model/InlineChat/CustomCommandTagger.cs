@@ -1,12 +1,8 @@
-using Final.Grammarly.Presentation.ViewModel;
 using Norlelio.Docify.Domain.Logging.UseCase;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
-using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
-using Microsoft.VisualStudio.Utilities;
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Input;
 
 namespace Norlelio.Docify.CodeVistaNet.Model.InlineChat;

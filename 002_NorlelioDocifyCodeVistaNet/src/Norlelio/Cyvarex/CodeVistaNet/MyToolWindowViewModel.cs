@@ -1,10 +1,4 @@
-using Norlelio.Cyvarex.Application.Data.Entity.SendMessage;
-using Norlelio.Cyvarex.CodeVistaNet.Ui;
-using Norlelio.Cyvarex.CodeVistaNet.Commands.Model;
-using Norlelio.Cyvarex.CodeVistaNet.Common;
-using Norlelio.Cyvarex.CodeVistaNet.CommandStates.Commands;
-using Norlelio.Cyvarex.CodeVistaNet.Common.Command;
-using Norlelio.Cyvarex.Domain.Users.UserCase;
+using Norlelio.Docify.Application.Data.Entity.SendMessage;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell;
 using SocketIOClient;
@@ -22,41 +16,92 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using EnvDTE;
-using Norlelio.Cyvarex.Domain.Users.Model;
+using Norlelio.Docify.Domain.Users.Model;
+using Norlelio.Docify.Domain.ForceUpdate.Model;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using AppDomain = System.AppDomain;
-using Microsoft.VisualStudio.PlatformUI.Shell;
 using System.Windows.Media.Effects;
 using System.Xml.Linq;
-using Norlelio.Cyvarex.Domain.Models;
-using Norlelio.Cyvarex.CodeVistaNet.Utils;
-using Norlelio.Cyvarex.Domain.CodeContext.Model;
-using Norlelio.Cyvarex.CodeVistaNet.EventBroker.UpdateFileStatus;
-using Norlelio.Cyvarex.CodeVistaNet.EventBroker.ClickSuggestion;
-using Norlelio.Cyvarex.CodeVistaNet.Model;
-using Norlelio.Cyvarex.CodeVistaNet.EventBroker.InlineChat;
-using Norlelio.Cyvarex.CodeVistaNet.Infastructure;
-using Norlelio.Cyvarex.Application.Data.Entity.ClientAuthenticate;
-using Norlelio.Cyvarex.Domain.Chat.RequestModel;
-using Norlelio.Cyvarex.Domain.Chat.ResponseModel;
-using Norlelio.Cyvarex.Domain.Chat.Repository;
+using Norlelio.Docify.Domain.CodeContext.Model;
+using Norlelio.Docify.CodeVistaNet.Model;
+using Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat;
+using Norlelio.Docify.Application.Data.Entity.ClientAuthenticate;
 using Mapster;
 using Task = System.Threading.Tasks.Task;
-using SendMessageSerialize = Norlelio.Cyvarex.Application.Data.Entity.SendMessage.Serialize;
-using ClientAuthSerialize = Norlelio.Cyvarex.Application.Data.Entity.ClientAuthenticate.Serialize;
+using SendMessageSerialize = Norlelio.Docify.Application.Data.Entity.SendMessage.Serialize;
+using ClientAuthSerialize = Norlelio.Docify.Application.Data.Entity.ClientAuthenticate.Serialize;
 
 
 
 
 
 
-namespace Norlelio.Cyvarex.CodeVistaNet
+namespace Norlelio.Docify.CodeVistaNet
 {
     public partial class MyToolWindowViewModel : ObservableObject, INotifyPropertyChanged
     {
         #region Properties
+
+        private UserInfoModel _userProfile;
+
+        public UserInfoModel UserProfile
+        {
+            get => _userProfile;
+            set
+            {
+                _userProfile = value;
+                OnPropertyChanged(nameof(UserProfile));
+            }
+        }
+
+        public PromptsSentModel PromptsSent7days { get; set; }
+
+        public PromptsSentModel PromptsSent30days { get; set; }
+
+        /// <summary>
+        /// The answer of the last forced-update check; its LatestVersion is the one ForceUpdateClick
+        /// installs.
+        /// </summary>
+        public ForceUpdateResponseModel ForceUpdateResponse { get; set; }
+
+        /// <summary>
+        /// Fills the panel: the login screen when signed out; otherwise the user (read again from
+        /// the server when isReload), the current conversation and its history, then the
+        /// forced-update check, whose screen replaces the chat when an upgrade is required.
+        /// </summary>
+        public async Task InitDataAsync(bool isReload)
+        {
+            try
+            {
+                IsLogined = await _loginService.IsLogined(false);
+                if (!IsLogined)
+                {
+                    SetActiveLoginScreen(true);
+                    return;
+                }
+
+                UserProfile = await _userService.GetUserInfo(isCached: !isReload);
+                ConversationId = await _chatService.GetConversationIdAsync();
+                SetActiveChatScreen(true);
+                await LoadHistoryAsync(ConversationId);
+
+                ForceUpdateResponse = await _forceUpdateService.CheckForceUpdateVersion(new ForceUpdateRequestModel
+                {
+                    Ide = "Visual-Studio",
+                    CurrentVersion = Vsix.Version
+                });
+                if (ForceUpdateResponse.IsNeedUpgrade)
+                {
+                    SetActiveForceUpdate(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler(ex);
+            }
+        }
 
         public async Task GetPromptsSentAsync()
         {
@@ -70,7 +115,7 @@ namespace Norlelio.Cyvarex.CodeVistaNet
                     PromptsSent30days = await _userService.GetPromptsSent30days();
                     // UserProfile is assigned through its setter, while the two prompt counts are
                     // raised by hand below.
-                    UserProfile = await _userService.GetUserInfo(isReset: true);
+                    UserProfile = await _userService.GetUserInfo(isCached: false);
                     OnPropertyChanged("PromptsSent7days");
                     OnPropertyChanged("PromptsSent30days");
                 }
@@ -488,7 +533,7 @@ namespace Norlelio.Cyvarex.CodeVistaNet
                         InlineUIContainer mainBot = new InlineUIContainer(
                             new Image
                             {
-                                Source = new BitmapImage(new Uri("pack://application:,,,/Norlelio.Cyvarex.CodeVistaNet;component/Resources/icons/ic_avatar.png")),
+                                Source = new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")),
                                 Width = 40,
                                 Height = 40,
                                 Margin = new Thickness(10, 0, 10, 10)
@@ -582,240 +627,7 @@ namespace Norlelio.Cyvarex.CodeVistaNet
 
                 UserProfile = await _userService.GetUserInfo();
                 sendMessageRequest = new SendMessageRequest();
-                // The connection uses Engine.IO protocol 3, and the user id is passed in the query
-                // string. UserProfile must already be loaded, or reading Id throws.
-                _socketClient = new SocketIO(Infastructure.CommonConst.SioHost + "/apiSocket?xPlatform=visual-studio&clientUserId=" + UserProfile.Id, new SocketIOOptions
-                {
-                    EIO = 3
-                });
-                // ConnectAsync runs before any handlers are registered. Events that arrive between
-                // the connect and the On calls below have no handler.
-                await _socketClient.ConnectAsync();
-
-                _socketClient.On("INITDATA", async response =>
-                {
-                    string humanReponse = response.ToString();
-                    // The payload text is a JSON array. Stripping the first and last character
-                    // turns "[{...}]" into the single object. A length of 2 or less, meaning "[]",
-                    // is treated as no data, and the user is logged out.
-                    if (humanReponse.Length > 2)
-                    {
-                        string jsonString = humanReponse.Substring(1, humanReponse.Length - 2);
-
-                        ClientAuthRequest clientAuthRequest = new ClientAuthRequest();
-                        clientAuthRequest = JsonHelper.DeserializeObject<ClientAuthRequest>(jsonString);
-                        // A code of 401 signs the user out and shows the outside-logout flow. Any
-                        // other code answers with CLIENT_AUTH built from the stored credential.
-                        if (clientAuthRequest.code != 401)
-                        {
-                            var clientAuthRequest1 = Mapster.TypeAdapter.Adapt<ClientAuthRequest>(await _loginService.CurrentUserCredential());
-
-                            clientAuthRequest1.userId = UserProfile.Id;
-
-                            await _socketClient.EmitAsync("CLIENT_AUTH", ClientAuthSerialize.ToJson(clientAuthRequest1));
-                        }
-                        else
-                        {
-                            await _loginService.LogOut(true);
-                            LogoutOutsideApp();
-                        }
-                    }
-                    else
-                    {
-                        await _loginService.LogOut(true);
-
-                    }
-
-
-
-                });
-                _socketClient.On("RESPONSE_MESSAGE", async response =>
-                {
-                    MyResponse result = await ParseContentSocketClientAsync(response);
-                    if (!string.IsNullOrEmpty(result.Content))
-                    {
-                        // Only a non-empty content marks the response as in progress and updates
-                        // the conversation id. Empty results are ignored completely.
-                        IsResponseCompleted = false;
-                        await ProcessWriteMessageAsync(result);
-                        UpdateConversationIdEnabled(result.ConversationId);
-                    }
-
-                });
-
-                _socketClient.On("CHUNK_MESSAGE", async response =>
-                {
-                    await ProcessChunkMessageAsync(response);
-                });
-
-                _socketClient.On("INFORMATION", async response =>
-                {
-                    MyResponse result = await ParseContentSocketClientAsync(response);
-
-                    // Unlike RESPONSE_MESSAGE, INFORMATION is written even when its content is
-                    // empty.
-                    await ProcessWriteMessageAsync(result);
-                });
-
-                _socketClient.On("FILTERED_SEARCH", async response =>
-                {
-                    try
-                    {
-                        if (response.ToString().Length > 2)
-                        {
-
-                        }
-                        else
-                        {
-                            await _loginService.LogOut(true);
-
-                        }
-
-
-                    }
-                    catch (Exception ex)
-                    {
-
-                        await _loginService.LogOut(true);
-                    }
-                });
-                _socketClient.On("CLIENT_AUTH", async response =>
-                {
-                    // Receiving CLIENT_AUTH resets the shared failure counter, so the disconnect
-                    // handlers get three more reconnect attempts.
-                    CodeVistaNetMediator.NumOfConnectFailed = 0;
-                    await ProcessAuthenticateSocketClientAsync(response);
-                });
-
-
-                _socketClient.OnDisconnected += async (sender, args) =>
-                {
-                    IsAllowSendMessage = true;
-                    await AppendRunAsync(StopMessage);
-                    await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-                    RichTextBoxBehavior.DisableScrollToEnd(false);
-                    ResetVarible();
-                    // After three failed attempts (NumOfConnectFailed reaching 3), the handler
-                    // stops reconnecting. The chat stays stopped until the counter is reset by a
-                    // later CLIENT_AUTH.
-                    if (CodeVistaNetMediator.NumOfConnectFailed < 3)
-                    {
-                        try
-                        {
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                // The "Disconnected" paragraph name works as a marker, so repeated
-                                // disconnects add at most one "Trying to reconnect" line.
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota == null)
-                                {
-                                    Paragraph _paragraph = new Paragraph()
-                                    {
-                                        Name = "Disconnected",
-                                        TextAlignment = TextAlignment.Left,
-                                    };
-                                    Run textRun = new Run("Trying to reconnect")
-                                    {
-                                        Foreground = Brushes.Red,
-                                        FontSize = 12
-                                    };
-                                    _paragraph.Inlines.Add(textRun);
-                                    Document.Blocks.Add(_paragraph);
-                                }
-                                // Sending is blocked while the reconnect is in progress, and
-                                // allowed again only once that marker is removed after
-                                // ConnectAsync succeeds.
-                                IsAllowSendMessage = false;
-                            });
-                            await _socketClient.ConnectAsync();
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota != null)
-                                {
-                                    IsAllowSendMessage = true;
-                                    Document.Blocks.Remove(removeBodyQuota);
-                                }
-                            });
-                        }
-                        catch (Exception)
-                        {
-                            // Code to handle the failure
-                            CodeVistaNetMediator.NumOfConnectFailed++;
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota != null)
-                                {
-                                    Document.Blocks.Remove(removeBodyQuota);
-                                }
-                            });
-                        }
-                    }
-
-                };
-
-
-                // OnReconnectFailed runs the same recovery as OnDisconnected and shares the same
-                // counter and marker.
-                _socketClient.OnReconnectFailed += async (sender, args) =>
-                {
-                    IsAllowSendMessage = true;
-                    await AppendRunAsync(StopMessage);
-                    await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-                    RichTextBoxBehavior.DisableScrollToEnd(false);
-                    ResetVarible();
-                    if (CodeVistaNetMediator.NumOfConnectFailed < 3)
-                    {
-                        try
-                        {
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota == null)
-                                {
-                                    Paragraph _paragraph = new Paragraph()
-                                    {
-                                        Name = "Disconnected",
-                                        TextAlignment = TextAlignment.Left,
-                                    };
-                                    Run textRun = new Run("Trying to reconnect")
-                                    {
-                                        Foreground = Brushes.Red,
-                                        FontSize = 12
-                                    };
-                                    _paragraph.Inlines.Add(textRun);
-                                    Document.Blocks.Add(_paragraph);
-                                }
-                                IsAllowSendMessage = false;
-                            });
-                            await _socketClient.ConnectAsync();
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota != null)
-                                {
-                                    IsAllowSendMessage = true;
-                                    Document.Blocks.Remove(removeBodyQuota);
-                                }
-                            });
-                        }
-                        catch (Exception)
-                        {
-                            // Code to handle the failure
-                            CodeVistaNetMediator.NumOfConnectFailed++;
-                            await ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
-                            {
-                                var removeBodyQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "Disconnected");
-                                if (removeBodyQuota != null)
-                                {
-                                    Document.Blocks.Remove(removeBodyQuota);
-                                }
-                            });
-                        }
-                    }
-
-                };
+                await ChatSocket();
             }
             catch (Exception ex)
             {
