@@ -120,6 +120,7 @@ namespace Norlelio.Docify.Tests
         {
             try { _backend.Kill(); } catch (InvalidOperationException) { }
             Http.Dispose();
+            Directory.Delete(TempFolder, true);
         }
     }
 

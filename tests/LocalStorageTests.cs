@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Norlelio.Docify.Tests
 {
+    [Collection("backend")]
     public class LocalStorageTests
     {
         private static LocalStorageConfiguration Configuration(string file, string salt) =>

@@ -207,7 +207,7 @@ namespace Norlelio.Docify.CodeVistaNet
             if (await _loginService.IsLogined(true, false))
             {
                 _logingService.StopPolling();
-                _logingService.StopPolling();
+                _loginService.StopPolling();
                 //chat auto save
                 await _chatService.SaveConversationIdAsync();
                 // logging
