@@ -562,10 +562,12 @@ namespace Norlelio.Docify.CodeVistaNet
                     ContextIndexedSocketResponse context = Newtonsoft.Json.JsonConvert.DeserializeObject<ContextIndexedSocketResponse>(Regex.Replace(e.Data, patternContent, string.Empty));
                     // The queue receives the raw e.Data, not the bracket-stripped text.
                     await _codeContextService.UpdateIndexedStatusQueue(e.Data, true);
+                    SolutionModel.SetItemUploaded(context.Metadata.FilePath);
                     break;
                 case CodeContextEventType.IndexFileFailed:
                     ContextIndexedSocketResponse error = Newtonsoft.Json.JsonConvert.DeserializeObject<ContextIndexedSocketResponse>(Regex.Replace(e.Data, patternContent, string.Empty));
                     await _codeContextService.UpdateIndexedStatusQueue(e.Data, false);
+                    SolutionModel.SetItemUnUploaded(error.Metadata.FilePath, false);
                     break;
             }
         }

@@ -157,8 +157,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 FullFilePath = document.FullName
             };
 
-            // Both branches index the saved file; only the event sent to the chat panel differs
-            // with the auto sync mode.
+            // Only with auto sync on is the saved file indexed; the chat panel is told either way.
             if (_codeContextService.GetAutoSyncSate() == AutoSyncType.button)
             {
                 _codeContextService.IndexFile(new List<FileModel>() { file }, ActionType.index);
@@ -166,7 +165,6 @@ namespace Norlelio.Docify.CodeVistaNet
             }
             else
             {
-                _codeContextService.IndexFile(new List<FileModel>() { file }, ActionType.index);
                 _chatEventListenHandler.PublishEvent(this, new ChatEventListenArgs(ChatEventType.SolutionOpened));
             }
         }

@@ -14,13 +14,12 @@ namespace Norlelio.Docify.CodeVistaNet
 		public FeedBackWindow()
 		{
 			this.InitializeComponent();
-			// Only this constructor resolves the feedback broker; the constructor taking a view
-			// model leaves it null, so a list click there would throw on publish.
 			_feedBackEventHandler = ServiceLocator.Resolve<FeedBackEventHandler>();
 		}
 		public FeedBackWindow(MyToolWindowViewModel myToolWindowViewModel)
 		{
 			this.InitializeComponent();
+			_feedBackEventHandler = ServiceLocator.Resolve<FeedBackEventHandler>();
 		}
 
 		private void FeedBackListBox_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -34,8 +34,7 @@ namespace Norlelio.Docify.CodeVistaNet
             _eventBroker = ServiceLocator.Resolve<ConversationHistoryEventHandler>();
             _chatService = ServiceLocator.Resolve<IChatUserCase>();
 
-            // The cast yields null unless DataContext is already set to this view model when the
-            // constructor runs; only then is the placeholder callback wired.
+            // The XAML sets DataContext to this view model, so the placeholder callback is wired.
             var historyConversationViewModel = this.DataContext as HistoryConversationViewModel;
             if (historyConversationViewModel != null)
             {
@@ -92,6 +91,8 @@ namespace Norlelio.Docify.CodeVistaNet
         private async void txtHistoryConversation_TextChangedAsync(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             RemovePlaceholderVisibility();
+            var historyConversationViewModel = this.DataContext as HistoryConversationViewModel;
+            historyConversationViewModel.LoadHistoryConversationAsync(txtHistoryConversation.Text);
         }
 
         private async void TextBox_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -140,6 +141,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
             _placeholderAdorner = placeholderAdorner;
             adornerLayer.Add(_placeholderAdorner);
+            RemovePlaceholderVisibility();
         }
 
         private void RemovePlaceholderVisibility()

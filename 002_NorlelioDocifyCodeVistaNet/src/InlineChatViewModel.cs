@@ -161,7 +161,7 @@ namespace Norlelio.Docify.CodeVistaNet
             _socketClient = MyToolWindowViewModel.Instance.GetSocketClient();
             _inlineChatEventHandler = ServiceLocator.Resolve<InlineChatEventHandler>();
             _inlineChatEventHandler.InlineChatEvent += HandleEventInlineChat;
-            _myToolWindowViewModel = new MyToolWindowViewModel();
+            _myToolWindowViewModel = MyToolWindowViewModel.Instance;
             _cancellationTokenSource = new CancellationTokenSource();
             _logger = NLog.LogManager.GetCurrentClassLogger();
             // Blocks the constructor until user info is loaded, so UserProfile is set before any
@@ -194,6 +194,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     if (_socketClient == null || _socketClient.Connected == false)
                     {
                         await _myToolWindowViewModel.StartInlineChatAsync();                       
+                        _socketClient = _myToolWindowViewModel.GetSocketClient();
                     }
                     RichTextBoxBehavior.DisableScrollToEnd(false);
                     ConversationId = await _chatService.GetConversationIdAsync();
@@ -265,14 +266,13 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 // A fresh source for each send, so that an earlier cancellation cannot cancel this
                 // wait.
-                ctsTriggerChat = new CancellationTokenSource(); 
+                ctsTriggerChat = _myToolWindowViewModel.SetCtsTriggerInlineChat();
                 _cancellationTokenSource = new CancellationTokenSource();
 
                 // This is not awaited, so the finally block below clears isProcessing before the
                 // 6-second wait has ended.
                 StartTriggerChatFailed(); // If cannot get response in 6s trigger send message again.
-
-                _myToolWindowViewModel.SetCtsTriggerInlineChat();
+                await _socketClient.EmitAsync("SEND_MESSAGE", Norlelio.Docify.Application.Data.Entity.InlineChat.Serialize.ToJson(inlineChatRequest));
                 return;
             }
             catch (Exception)
@@ -350,6 +350,8 @@ namespace Norlelio.Docify.CodeVistaNet
                 switch (e.EventType)
                 {
                     case InlineChatTypeEvent.SendSocket:
+                        // The reply came, so the 6-second resend is not needed.
+                        ctsTriggerChat.Cancel();
                         HandleData(e.Content);
                         BtnSendMessageState = Visibility.Visible;
                         BtnCancelResponseState = Visibility.Collapsed;
@@ -398,6 +400,8 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             try
             {
+                // A cancelled reply is not sent again by the 6-second fallback.
+                ctsTriggerChat.Cancel();
                 var _cancelReq = new CancelResponseRequest(UserProfile.Id, chatMessageId);
                 await _socketClient.EmitAsync("STOP_STREAMING", Norlelio.Docify.Application.Data.Entity.CancelResponse.Serialize.ToJson(_cancelReq));
                 await Task.Delay(300); // Wait 300ms to let socket emit send to server.

@@ -93,7 +93,7 @@ namespace Norlelio.Docify.CodeVistaNet
             if (LoadingScreen.Visibility == Visibility.Visible)
             {
                 Storyboard updateDotsLoadingStoryboard = (Storyboard)FindResource("UpdateDotsLoadingStoryboard");
-                updateDotsLoadingStoryboard.Begin();
+                updateDotsLoadingStoryboard.Begin(this);
             }
         }
 
@@ -931,6 +931,11 @@ namespace Norlelio.Docify.CodeVistaNet
                         {
                             parts = currentText.Substring(0, slashIndex);
                         }
+                        else
+                        {
+                            // The pick is recorded as the span ending at its last character.
+                            viewModel.AddMarkedIndex(parts.Length - 1, result, selectedSuggestion.SymbolId);
+                        }
                         txtHumanMessage.Text = parts;
 
                         txtHumanMessage.CaretIndex = txtHumanMessage.Text.Length;
@@ -991,6 +996,10 @@ namespace Norlelio.Docify.CodeVistaNet
                             if (parts.Split(new[] { result }, StringSplitOptions.None).Length - 1 > 1)
                             {
                                 parts = currentText.Substring(0, slashIndex);
+                            }
+                            else
+                            {
+                                viewModel.AddMarkedIndex(parts.Length - 1, result, selectedSuggestion.SymbolId);
                             }
 
                             txtHumanMessage.Text = parts;
@@ -1185,7 +1194,7 @@ namespace Norlelio.Docify.CodeVistaNet
         private void StartUpdate_Click(object sender, RoutedEventArgs e)
         {
             Storyboard updateDotsStoryboard = (Storyboard)FindResource("UpdateDotsStoryboard");
-            updateDotsStoryboard.Begin();
+            updateDotsStoryboard.Begin(this);
         }
 
         private void RemovePlaceholderErrorListVisibility()

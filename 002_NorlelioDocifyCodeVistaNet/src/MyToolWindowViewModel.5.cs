@@ -37,6 +37,18 @@ using Newtonsoft.Json;
 using Norlelio.Docify.Domain.CrossCheck.Model;
 using Norlelio.Docify.Application.Data.Entity.ChatMessage;
 using Norlelio.Docify.CodeVistaNet;
+using Norlelio.Docify.Application.Configuration;
+using Norlelio.Docify.CodeVistaNet.EventBroker;
+using Norlelio.Docify.CodeVistaNet.EventBroker.ChatEventListen;
+using Norlelio.Docify.CodeVistaNet.EventBroker.FeedBack;
+using Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat;
+using Norlelio.Docify.CodeVistaNet.EventBroker.PromptLibrary;
+using Norlelio.Docify.CodeVistaNet.EventBroker.UpdateFileStatus;
+using Norlelio.Docify.Domain.Chat.Repository;
+using Norlelio.Docify.Domain.FeedBack.UseCase;
+using Norlelio.Docify.Domain.ForceUpdate.UseCase;
+using Norlelio.Docify.Domain.NewConversation.UseCase;
+using Norlelio.Docify.Domain.PromptLibrary.UseCase;
 
 namespace Norlelio.Docify.CodeVistaNet
 {
@@ -523,7 +535,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
         }
 
-        List<FileModel> listFileIndexErrors { get; set; }
+        List<FileModel> listFileIndexErrors { get; set; } = new List<FileModel>();
         public List<FileModel> ListFileIndexErrors
         {
             get
@@ -686,11 +698,39 @@ namespace Norlelio.Docify.CodeVistaNet
         private string _errorCodeContext = "";
         public MyToolWindowViewModel()
         {
+            _loggingService = ServiceLocator.Resolve<ILogging>();
+            _userService = ServiceLocator.Resolve<IUserUseCase>();
+            _loginService = ServiceLocator.Resolve<ILogin>();
+            _chatService = ServiceLocator.Resolve<IChatUserCase>();
+            _newConversationService = ServiceLocator.Resolve<INewConversationUseCase>();
+            _codeContextService = ServiceLocator.Resolve<ICodeContextUseCase>();
+            _feedBackService = ServiceLocator.Resolve<IFeedBackUseCase>();
+            _forceUpdateService = ServiceLocator.Resolve<IForceUpdateUseCase>();
+            _crossCheckUseCase = ServiceLocator.Resolve<ICrossCheckUseCase>();
+            _promptLibraryUseCase = ServiceLocator.Resolve<IPromptLibraryUseCase>();
+            _eventBroker = ServiceLocator.Resolve<ConversationHistoryEventHandler>();
+            _chatEventListenHandler = ServiceLocator.Resolve<ChatEventListenHandler>();
+            _updateFileStatusEventHandler = ServiceLocator.Resolve<CodeContextEventHandler>();
+            _variableConfig = ServiceLocator.Resolve<IVariableConfig>();
+            _feedBackEventHandler = ServiceLocator.Resolve<FeedBackEventHandler>();
+            _promptLibraryEventHandler = ServiceLocator.Resolve<PromptLibraryEventHandler>();
+            _inlineChatEventHandler = ServiceLocator.Resolve<InlineChatEventHandler>();
         }
 
+        /// <summary>
+        /// The tool window's view model: the one Instance returns, the one the panels' events
+        /// reach, and the one that watches the login state of other instances.
+        /// </summary>
         public MyToolWindowViewModel(Guid theme) : this()
         {
             _selectedTheme = new Theme { Guid = theme };
+            _instance = this;
+            _eventBroker.CustomEvent += HandleEventConversationHistory;
+            _feedBackEventHandler.FeedBackEvent += HandleFeedBackEvent;
+            _promptLibraryEventHandler.EventListen += HandlePromptLibraryEvent;
+            _chatEventListenHandler.EventListen += HandleChatEventListen;
+            TriggerFile();
+            InitDataAsync(false);
         }
 
         /// <summary>

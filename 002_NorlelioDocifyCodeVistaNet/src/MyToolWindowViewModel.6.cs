@@ -85,10 +85,9 @@ namespace Norlelio.Docify.CodeVistaNet
                             DocifyCredentials cre = await _loginService.CurrentUserCredential();
 
                             // This reassigns the captured clientAuthRequest, so later reconnects
-                            // in OnConnected send this refreshed request. Its userId comes from
-                            // sendMessageRequest, not UserProfile.
+                            // in OnConnected send this refreshed request.
                             clientAuthRequest = cre.Adapt<ClientAuthRequest>();
-                            clientAuthRequest.userId = sendMessageRequest.UserId;
+                            clientAuthRequest.userId = UserProfile.Id;
                             // CLIENT_AUTH goes before USER_REFRESH_TOKEN so the socket is bound to
                             // the user before the token refresh.
                             await _socketClient.EmitAsync("CLIENT_AUTH", clientAuthRequest.ToJson());
@@ -291,7 +290,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     StartTriggerUpdateSyncState(3000);
                     _updateFileStatusEventHandler.PublishEvent(this, new CodeContextEventArgs(response.ToString(), CodeContextEventType.IndexFileSuccess));
 
-                    var file = JsonConvert.DeserializeObject<FileModel>(response.ToString());
+                    var file = JsonConvert.DeserializeObject<FileModel>(Regex.Replace(response.ToString(), @"^\[|\]$", string.Empty));
                     if (file != null)
                     {
                         SuccessfullyUploadedFiles.Add(file);
@@ -727,6 +726,7 @@ namespace Norlelio.Docify.CodeVistaNet
             NewConversationModel model = await _newConversationService.InitNewConversation();
             ConversationId = model.Id;
             _chatService.ChangeConversationIdAsync(ConversationId);
+            isProcessHistory = false;
 
             RichTextBoxBehavior.DisableScrollToEnd(false);
         }

@@ -41,7 +41,7 @@ namespace Norlelio.Docify.CodeVistaNet
             OpenFileDialog openFileDlg = new OpenFileDialog
             {
                 // Set filter for file extension and default file extension
-                Filter = "Image files (*.png;*.jpg)|*.png;*.jpg;*.jepg"
+                Filter = "Image files (*.png;*.jpg)|*.png;*.jpg;*.jpeg"
             };
 
             // Display OpenFileDialog by calling ShowDialog method
@@ -66,7 +66,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 // Check if the file is a PNG or JPG image
-                if (fileExtension == ".png" || fileExtension == ".jpg" || fileExtension == ".jepg")
+                if (fileExtension == ".png" || fileExtension == ".jpg" || fileExtension == ".jpeg")
                 {
                     UploadedImageName = System.IO.Path.GetFileName(filePath);
                     // The full name is saved before the display name is cut to 20 characters plus
@@ -109,7 +109,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // feedBackId empty, and the feedback is still sent.
                 FeedBackUploadRequestModel feedBackUploadRequestModel = new FeedBackUploadRequestModel()
                 {
-                    FileName = UploadedImageName,
+                    FileName = FullUploadedImageName,
                     FullFilePath = UploadedImagePath
                 };
                 var feedBackUploadResponse = await _feedBackService.FeedBackUploadFile(feedBackUploadRequestModel);
@@ -572,17 +572,17 @@ namespace Norlelio.Docify.CodeVistaNet
         }
 
 
-        public void SetCtsTriggerInlineChat()
+        public CancellationTokenSource SetCtsTriggerInlineChat()
         {
             // The previous source is replaced but not cancelled or disposed here.
             ctsTriggerChat = new CancellationTokenSource();
-
+            return ctsTriggerChat;
         }
         public async Task StartInlineChatAsync()
         {
             try
             {
-                ChatSocket();
+                await ChatSocket();
             }
             catch (Exception ex)
             {

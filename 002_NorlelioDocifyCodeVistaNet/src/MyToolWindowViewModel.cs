@@ -102,6 +102,8 @@ namespace Norlelio.Docify.CodeVistaNet
             if (token == StopMessage) return;
             if (token == "RatingAIResponse")
             {
+                // The last token of an answer: whatever is still buffered is flushed first.
+                if (TodoChractor.Length > 0) ProcessMessageV3("\n");
                 ChatRatingResponse();
                 return;
             }

@@ -76,8 +76,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // file.
                 logger.Error("Code Vista is running...");
                 // The locator must be initialized before the Resolve calls below.
-                ServiceLocator.Initialize(UnityConfig.RegisterServices());
-                ServiceLocatorSingleton._isInitialized = true;
+                ServiceLocatorSingleton.Initialize();
 
                 await this.RegisterCommandsAsync();
                 _loginService = ServiceLocator.Resolve<ILogin>();

@@ -23,6 +23,7 @@ namespace Norlelio.Docify.CodeVistaNet
         public PromptLibraryWindow()
         {
             InitializeComponent();
+            _promptLibraryEventHandler = ServiceLocator.Resolve<PromptLibraryEventHandler>();
             PromptLibraryViewModel vm =this.DataContext as PromptLibraryViewModel;
             if (vm != null)
             {

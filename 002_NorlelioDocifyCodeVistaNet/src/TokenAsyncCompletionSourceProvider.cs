@@ -45,6 +45,7 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 _debounceTokenSource = new CancellationTokenSource();
             }
+            ServiceLocatorSingleton.Initialize();
             _userService = ServiceLocator.Resolve<IUserUseCase>();
         }
         public IAsyncCompletionSource GetOrCreate(ITextView textView)

@@ -142,9 +142,9 @@ public static class UnityConfig
         container.RegisterType<ILocalStorage, LocalStorage>("LocalStorageLogging",
             new InjectionConstructor(container.Resolve<ILocalStorageConfiguration>("ConfigLogging")));
 
-        // The arguments are resolved once here, so every LoggingService shares these instances
-        // even though the type is transient.
-        container.RegisterType<ILogging, LoggingService>(new InjectionConstructor(
+        // The arguments are resolved once here. A singleton, so the working folder, the queue and
+        // the timer belong to the one LoggingService every part resolves.
+        container.RegisterSingleton<ILogging, LoggingService>(new InjectionConstructor(
             container.Resolve<IVariableConfig>(),
             container.Resolve<ILocalStorage>("LocalStorageLogging"),
             container.Resolve<IAlratraRepository>(),
@@ -165,8 +165,9 @@ public static class UnityConfig
          new InjectionConstructor(configStorageCodeContext));
         container.RegisterType<ILocalStorage, LocalStorage>("LocalStorageCodeContext",
             new InjectionConstructor(container.Resolve<ILocalStorageConfiguration>("configStorageCodeContext")));
-        // Needs ICommonUseCase, so CommonService must be registered above this line.
-        container.RegisterType<ICodeContextUseCase, CodeContextService>(new InjectionConstructor(
+        // Needs ICommonUseCase, so CommonService must be registered above this line. A singleton,
+        // so the working folder and polling belong to one CodeContextService.
+        container.RegisterSingleton<ICodeContextUseCase, CodeContextService>(new InjectionConstructor(
             container.Resolve<IVariableConfig>(),
             container.Resolve<ILocalStorage>("LocalStorageCodeContext"),
             container.Resolve<IAlratraRepository>(),

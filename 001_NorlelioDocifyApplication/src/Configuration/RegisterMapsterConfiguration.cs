@@ -17,10 +17,12 @@ namespace Norlelio.Docify.Application.Configuration
             TypeAdapterConfig<ChatCompletedResponse, ChatCompletedMessageModel>.NewConfig()
                 .Map(dest => dest.Content, src => src.Payload.Content);
             // The code context panel's tree nodes and the indexed files name the path and the
-            // name differently.
+            // name differently. A stored file comes back ticked, marked indexed or failed.
             TypeAdapterConfig<FileModel, SolutionItemModel>.NewConfig()
                 .Map(dest => dest.FilePath, src => src.FullFilePath)
-                .Map(dest => dest.Name, src => src.FileName);
+                .Map(dest => dest.Name, src => src.FileName)
+                .Map(dest => dest.IsSelected, src => (bool?)true)
+                .Map(dest => dest.IsUploaded, src => src.Indexed ? true : src.IsFailed ? false : (bool?)null);
             TypeAdapterConfig<SolutionItemModel, FileModel>.NewConfig()
                 .Map(dest => dest.FullFilePath, src => src.FilePath)
                 .Map(dest => dest.FileName, src => src.Name);

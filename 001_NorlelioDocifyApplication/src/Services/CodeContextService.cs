@@ -246,7 +246,7 @@ namespace Norlelio.Docify.Application.Services
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonException)
                 {
                 }
-                return AutoSyncType.button;
+                return AutoSyncType.none;
             }
         }
 

@@ -127,14 +127,16 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                     };
                     _loggingService.LogEvent("Microsoft Visual studio 2022", "DOCIFY_AUTODOC", "RESPONSE_GENERATE_DOCIFY_AUTODOC", logDataResponse);
 
+                    // The editor's view, taken before the diff window opens and becomes the active
+                    // view.
+                    var wpfTextView = GetWpfTextView();
                     IVsWindowFrame frame = ShowDiffWindow(selectedCode, resultCode.GeneratedCode);
                     frame.Show();
                     // Clearing the flag ends the background progress loop on its next check.
                     isProcessing = false;
                     _dte.StatusBar.Clear();
-                    // A fresh adornment is built on the active view, separate from the one the
-                    // view-creation listener made.
-                    ButtonAdornment adormentIcon = new ButtonAdornment(GetWpfTextView());
+                    // The editor view's own adornment, the one the view-creation listener made.
+                    ButtonAdornment adormentIcon = wpfTextView.Properties.GetOrCreateSingletonProperty(() => new ButtonAdornment(wpfTextView));
                     adormentIcon.SetFrame(frame, _dte, textSelection);
                     adormentIcon.ShowButtons();
                     ClearStatusBarFromAnotherThread(_dte);

@@ -27,6 +27,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         private readonly ILogging _loggingService;
         public TabCustomCommandFilter(IWpfTextView textView)
         {
+            ServiceLocatorSingleton.Initialize();
             _loggingService = ServiceLocator.Resolve<ILogging>();
             _textView = textView;
             _inlineAdornmentManager = new InlineAdornmentManager(textView);

@@ -94,9 +94,9 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     _tagger.InsertHint();
                     var pattern = Regex.Split(_tagger._currentHint, "\n");
                     var numLinesCode = pattern.Count();
-                    // Dictionary.Add throws if this key is already present, for example on a
-                    // second accept that uses the same otherData.
-                    _tagger._otherData.Add("autocomplete_num_loc_accepted", numLinesCode);
+                    // The indexer, because otherData may be the cached dictionary of a
+                    // suggestion accepted before, which already holds this key.
+                    _tagger._otherData["autocomplete_num_loc_accepted"] = numLinesCode;
                     _loggingService.LogEvent(_ideVersion, "AUTOCOMPLETE", "ACCEPT_AUTOCOMPLETE_CODE", _tagger._otherData);
                     _loggingService.GitLogging(_tagger._filePath, _tagger._currentHint.Trim());
                     return VSConstants.S_OK; // Indicate that the command has been handled

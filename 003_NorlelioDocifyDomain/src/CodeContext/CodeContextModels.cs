@@ -31,13 +31,13 @@ namespace Norlelio.Docify.Domain.CodeContext.Model
     }
 
     /// <summary>
-    /// The auto-sync switch as the code context panel stores it: its knob's alignment, Left (0)
-    /// for sync by button and Right (2) for automatic sync.
+    /// The auto-sync switch button as the code context panel stores it: its knob's alignment,
+    /// Left (0) when off and Right (2) when saved files are synced automatically.
     /// </summary>
     public enum AutoSyncType
     {
-        button = 0,
-        auto = 2
+        none = 0,
+        button = 2
     }
 
     public enum SyncUploadState

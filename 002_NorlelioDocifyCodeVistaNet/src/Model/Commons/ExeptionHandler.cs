@@ -28,6 +28,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model.Commons
         public ExeptionHandler()
         {
             this._logger = NLog.LogManager.GetCurrentClassLogger();
+            ServiceLocatorSingleton.Initialize();
             _loggingService = ServiceLocator.Resolve<ILogging>();
         }
 

@@ -22,6 +22,7 @@ public class CustomCommandTagger : IOleCommandTarget
     public CustomCommandTagger(InlineChatTagger tagger)
     {
         _tagger = tagger;
+        ServiceLocatorSingleton.Initialize();
         _loggingService = ServiceLocator.Resolve<ILogging>();
     }
 

@@ -164,6 +164,7 @@ namespace Norlelio.Docify.Domain.NewConversation.Model
             // Raised before the display resets, carrying the Name typed so far. The reset runs
             // even with no subscriber.
             RenameRequested?.Invoke(request);
+            conversation.SetOriginalState();
 
             conversation.IsEdit = true;
             conversation.ButtonOption = Visibility.Visible;
@@ -195,8 +196,7 @@ namespace Norlelio.Docify.Domain.NewConversation.Model
             BackGroundConversation =
                 (SolidColorBrush)
                 Application.Current.Resources["childBackground"]; //màu ban đầu quay trở lại ban đầu
-            // OriginalName is null unless SetOriginalState ran, and RenameAction does not update
-            // it.
+            // OriginalName is set when the history list is loaded and again by RenameAction.
             conversation.Name = OriginalName; // Khôi phục tên gốc
             // Name has no notifying setter, so the change is signalled here.
             OnPropertyChanged(nameof(Name));

@@ -27,6 +27,7 @@ using System.Xml.Linq;
 using Norlelio.Docify.Domain.CodeContext.Model;
 using Norlelio.Docify.CodeVistaNet.Model;
 using Norlelio.Docify.CodeVistaNet.EventBroker.InlineChat;
+using Norlelio.Docify.CodeVistaNet.EventBroker.ChatEventListen;
 using Norlelio.Docify.Application.Data.Entity.ClientAuthenticate;
 using Mapster;
 using Task = System.Threading.Tasks.Task;
@@ -200,6 +201,41 @@ namespace Norlelio.Docify.CodeVistaNet
             // cancelled by StopTriggerUpdateSyncStateCancellation.
             ctsTriggerUpdateSyncState = new CancellationTokenSource();
             StartTriggerUpdateSyncState();
+        }
+
+        /// <summary>
+        /// Events of the code context panel and of the solution: closing the panel returns to the
+        /// chat, an index or sync in progress shows Syncing, and anything that changed the indexed
+        /// files polls the sync states and the error list again.
+        /// </summary>
+        private void HandleChatEventListen(object sender, ChatEventListenArgs e)
+        {
+            switch (e.EventType)
+            {
+                case ChatEventType.UpdateFileStatus:
+                    if (PromptSuggestionTheFist == Visibility.Visible) // Is New Chat
+                    {
+                        SetActiveNewChatScreen(true);
+                    }
+                    else
+                    {
+                        SetActiveChatScreen(true);
+                    }
+                    break;
+                case ChatEventType.CodeContextBeginAppyIndex:
+                case ChatEventType.CodeContextBeginAutoSync:
+                    SyncUploadState = SyncUploadState.Syncing;
+                    SyncIndexState = SyncIndexState.Syncing;
+                    break;
+                case ChatEventType.CodeContextAppyIndex:
+                case ChatEventType.CodeContextRemoveFile:
+                case ChatEventType.CodeContextDeleteFile:
+                case ChatEventType.SolutionOpened:
+                    StopTriggerUpdateSyncStateCancellation();
+                    ctsTriggerUpdateSyncState = new CancellationTokenSource();
+                    StartTriggerUpdateSyncState();
+                    break;
+            }
         }
 
 
@@ -634,9 +670,6 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 Debug.WriteLine(ex.Message);
             }
-            // This runs even when setup threw and the error was only logged, so SendAnotherChat
-            // may call StartChatAsync again on a socket that is still not connected.
-            await SendAnotherChat();
         }
 
         public ICommand ActionCancelResponse
@@ -761,18 +794,17 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             if (_socketClient == null || !_socketClient.Connected)
             {
-                // When there is no live connection, StartChatAsync opens one and then calls
-                // SendAnotherChat itself. The message is sent on that nested call, not on this
-                // one.
+                // When there is no live connection, StartChatAsync opens one first. The message is
+                // then sent below, once, whether or not the connection came up.
                 await StartChatAsync();
             }
-            else
             {
                 sendMessageRequest = new SendMessageRequest();
                 // Adapt builds a new request from UserProfile, which replaces the object created
                 // on the line above. Content must come back non-null from the mapping, or the next
-                // assignment throws.
+                // assignment throws. UserInfoModel has Id, not UserId, so the id is set by hand.
                 sendMessageRequest = Mapster.TypeAdapter.Adapt<SendMessageRequest>(UserProfile);
+                sendMessageRequest.UserId = UserProfile.Id;
                 sendMessageRequest.Content.HumanMessage = HumanMessage;
                 sendMessageRequest.ConvId = ConversationId;
                 sendMessageRequest.MessageId = chatMessageId;
