@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Norlelio.Docify.Domain.Chat.Repository;
 using Norlelio.Docify.Domain.CommentCode.UseCase;
 using Norlelio.Docify.Domain.Completions.Model;
 using Norlelio.Docify.Domain.Completions.UseCase;
@@ -138,9 +139,9 @@ namespace Norlelio.Docify.Tests
             credentials.AccessToken = "expired-token";
             await login.SyncCredentials(credentials);
 
-            var library = await container.Resolve<IPromptLibraryUseCase>().GetPromptLibrary(1, 10, "");
+            var related = await container.Resolve<IChatUserCase>().GetChatSuggestQuestion("How do I parse XML?");
 
-            Assert.NotEmpty(library.DataWrapper.Data);
+            Assert.NotEmpty(related.ListQuestion);
             Assert.NotEqual("expired-token", (await login.CurrentUserCredential(false)).AccessToken);
         }
     }

@@ -126,8 +126,7 @@ namespace Norlelio.Docify.Application.Interfaces
         }
 
         /// <summary>
-        /// Refreshes the session on a 401, but the header is built once before the loop, so retries
-        /// reuse the original credential.
+        /// Refreshes the session on a 401 and asks again with the renewed header.
         /// </summary>
         public async Task<ChatSuggestQuestionModel> GetChatSuggestQuestion(string question)
         {
@@ -147,6 +146,7 @@ namespace Norlelio.Docify.Application.Interfaces
                 if (response.Status != 401 || retryTimes <= 0) break;
 
                 await _Login.RefreshSection();
+                header = new SuggestQuestionHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
 
@@ -159,8 +159,7 @@ namespace Norlelio.Docify.Application.Interfaces
         }
 
         /// <summary>
-        /// Asks the service for a new message id in convId. It refreshes on a 401 with the same
-        /// fixed header as above.
+        /// Asks the service for a new message id in convId, refreshing on a 401 as above.
         /// </summary>
         public async Task<string> GetMessageIdAsync(string convId)
         {
@@ -180,6 +179,7 @@ namespace Norlelio.Docify.Application.Interfaces
                 if (response.Status != 401 || retryTimes <= 0) break;
 
                 await _Login.RefreshSection();
+                header = new ChatInitMessageIdHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
 

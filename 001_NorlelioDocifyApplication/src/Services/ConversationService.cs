@@ -45,8 +45,8 @@ namespace Norlelio.Docify.Application.Services
             {
             };
             DocifyCredentials credentials = await _Login.CurrentUserCredential(false);
-            // The header is built once, before the loop. A pass made after RefreshSection reuses
-            // these credentials.
+            // The header is built again after each RefreshSection, so the next pass sends the
+            // renewed session.
             NewMunticonversationHeader header = new NewMunticonversationHeader(credentials);
             int retryTimes = _VariableConfig.MaxtimeRetry;
             MunticonversationResponse response;
@@ -69,6 +69,7 @@ namespace Norlelio.Docify.Application.Services
                     break;
                 }
                 await _Login.RefreshSection();
+                header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             if (response.Status != 200)
@@ -105,6 +106,7 @@ namespace Norlelio.Docify.Application.Services
                     break;
                 }
                 await _Login.RefreshSection();
+                header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             if (response.Status != 200)
@@ -141,6 +143,7 @@ namespace Norlelio.Docify.Application.Services
                     break;
                 }
                 await _Login.RefreshSection();
+                header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             if (response.Status != 200)
@@ -175,6 +178,7 @@ namespace Norlelio.Docify.Application.Services
                     break;
                 }
                 await _Login.RefreshSection();
+                header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             if (response.Status != 200)
@@ -225,6 +229,7 @@ namespace Norlelio.Docify.Application.Services
                     break;
                 }
                 await _Login.RefreshSection();
+                header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             // Unlike the other calls, a final status that is neither 400 nor 200, such as 403, 409

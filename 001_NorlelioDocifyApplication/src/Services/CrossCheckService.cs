@@ -60,13 +60,13 @@ namespace Norlelio.Docify.Application.Services
                 {
                     throw new DomainException("ER_17001", "Failed to complete cross check. Please try again later.");
                 }
-                // On a 401 this loop calls CurrentUserCredential, not RefreshSection, and the
-                // header built above is kept for the next pass.
+                // On a 401 the session is refreshed and the next pass sends the renewed header.
                 if (response.Status != 401 || retryTimes <= 0)
                 {
                     break;
                 }
-                await _Login.CurrentUserCredential(false);
+                await _Login.RefreshSection();
+                header = new CrossCheckHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
             if (response.Status != 200)

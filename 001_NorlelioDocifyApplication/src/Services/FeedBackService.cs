@@ -44,8 +44,8 @@ namespace Norlelio.Docify.Application.Services
         /// </summary>
         public async Task<DomainFeedback.FeedBackModel> FeedBack(DomainFeedback.FeedBackRequestModel request)
         {
-            // Credentials are read once, before the loop. Calls repeated after a session refresh
-            // still use the header built here.
+            // The header is built again after each session refresh, so a repeated call carries the
+            // renewed session.
             DocifyCredentials DocifyCredential = await _Login.CurrentUserCredential(trackLog: false);
             var feedBackHeader = new AppFeedback.FeedBackHeader(DocifyCredential);
             var feedBackRequest = new AppFeedback.FeedBackRequest();
@@ -72,6 +72,7 @@ namespace Norlelio.Docify.Application.Services
                 { break; }
                 retryTimes--;
                 await _Login.RefreshSection();
+                feedBackHeader = new AppFeedback.FeedBackHeader(await _Login.CurrentUserCredential(trackLog: false));
             }
             // Only 403 and 500 are turned into exceptions here. Any other status, including a
             // final 401, is mapped from r.Data as is.
@@ -105,6 +106,7 @@ namespace Norlelio.Docify.Application.Services
                 { break; }
                 retryTimes--;
                 await _Login.RefreshSection();
+                feedBackHeader = new AppFeedback.FeedBackUploadHeader(await _Login.CurrentUserCredential(trackLog: false), request.FileName);
             }
             if (r.Status == 403)
             { throw new DomainException("ER_21001", "Run out feedback quota, could not send message"); }

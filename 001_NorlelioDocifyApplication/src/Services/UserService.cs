@@ -231,8 +231,8 @@ namespace Norlelio.Docify.Application.Services
         }
 
         /// <summary>
-        /// Returns the prompt count for the last 7 days. On a 401 it re-reads the credential, but
-        /// the header was built before the loop, so retries send the same header.
+        /// Returns the prompt count for the last 7 days. On a 401 it refreshes the session and sends
+        /// the renewed header.
         /// </summary>
         public async Task<PromptsSentModel> GetPromptsSent7days()
         {
@@ -254,7 +254,8 @@ namespace Norlelio.Docify.Application.Services
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                userCredential = await _Login.CurrentUserCredential(false);
+                await _Login.RefreshSection();
+                promptsHeader = new PromptsSentHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
 
@@ -290,7 +291,8 @@ namespace Norlelio.Docify.Application.Services
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                userCredential = await _Login.CurrentUserCredential(false);
+                await _Login.RefreshSection();
+                promptsHeader = new PromptsSentHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
 
