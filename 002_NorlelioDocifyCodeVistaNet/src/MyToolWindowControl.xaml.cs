@@ -99,7 +99,10 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private async void cbbActiveProfile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            
+            if (DataContext is MyToolWindowViewModel viewModel && e.AddedItems.Count > 0)
+            {
+                await viewModel.ChangeProfileAsync(e.AddedItems[0] as Norlelio.Docify.Domain.Users.Model.ProfileConfig);
+            }
         }
 
 

@@ -57,6 +57,44 @@ namespace Norlelio.Docify.CodeVistaNet
             }
         }
 
+        public List<ProfileConfig> ProfileConfigs
+        {
+            get => profileConfigs;
+            set
+            {
+                profileConfigs = value;
+                OnPropertyChanged(nameof(ProfileConfigs));
+            }
+        }
+
+        public ProfileConfig SelectedProfileConfig
+        {
+            get => selectedProfileConfig;
+            set
+            {
+                selectedProfileConfig = value;
+                OnPropertyChanged(nameof(SelectedProfileConfig));
+            }
+        }
+
+        /// <summary>
+        /// Switches the active profile on the service and reloads the panel for it; picking the
+        /// profile already active does nothing.
+        /// </summary>
+        public async Task ChangeProfileAsync(ProfileConfig profile)
+        {
+            try
+            {
+                if (profile == null || profile.Id == UserProfile?.ProfileConfig?.Id) return;
+                UserProfile = await _userService.UpdateProfile(profile);
+                await InitDataAsync(true);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler(ex);
+            }
+        }
+
         public PromptsSentModel PromptsSent7days { get; set; }
 
         public PromptsSentModel PromptsSent30days { get; set; }
@@ -84,6 +122,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 UserProfile = await _userService.GetUserInfo(isCached: !isReload);
+                await _userService.UpdateExtentconfig(UserProfile);
                 ConversationId = await _chatService.GetConversationIdAsync();
                 SetActiveChatScreen(true);
                 await LoadHistoryAsync(ConversationId);
@@ -119,6 +158,8 @@ namespace Norlelio.Docify.CodeVistaNet
                     UserProfile = await _userService.GetUserInfo(isCached: false);
                     OnPropertyChanged("PromptsSent7days");
                     OnPropertyChanged("PromptsSent30days");
+                    ProfileConfigs = (await _userService.GetUserProfile()).Data;
+                    SelectedProfileConfig = ProfileConfigs?.FirstOrDefault(p => p.Id == UserProfile.ProfileConfig?.Id);
                 }
             }
             catch (System.Exception ex)
