@@ -104,7 +104,7 @@ namespace Norlelio.Docify.Application.Services
             var removals = actionType != ActionType.FromSettingPaged ? new List<IndexedFile>()
                 : stored.Where(p => InWorkspace(p.Value) && !requested.ContainsKey(p.Key)).Select(p => p.Value).ToList();
             if (targets.Count == 0 && removals.Count == 0) return result;
-            if (await Credential() == null) throw new DomainException("ER_00000", "Please sign in to index your code.");
+            if (await _Login.CurrentUserCredential(false) == null) throw new DomainException("ER_00000", "Please sign in to index your code.");
 
             foreach (var target in targets)
             {
@@ -464,10 +464,10 @@ namespace Norlelio.Docify.Application.Services
                 Os = "Win32",
                 FileHash = file.FileHash
             };
-            var sas = await Send(credential => _AlratraRepository.GenerateSAS(sasRequest, new GenerateSASHeader(credential)));
+            var sas = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GenerateSAS(sasRequest, new GenerateSASHeader(credential)));
             if (sas?.Status != 200) return ErrorText(sas, "Can't prepare the upload");
 
-            var upload = await Send(credential => _AlratraRepository.CodeContextUploadFile(new CodeContextFileUploadRequest(),
+            var upload = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextUploadFile(new CodeContextFileUploadRequest(),
                 new CodeContextFileUploadHeader(credential, file.FileName, file.WorkspacePath, file.FileHash, file.FullFilePath),
                 new Dictionary<string, string> { { file.FileName, file.FullFilePath } }));
             return upload?.Status == 200 ? null : ErrorText(upload, "Upload failed");
@@ -480,40 +480,10 @@ namespace Norlelio.Docify.Application.Services
         private async Task<bool> DeleteRemote(List<IndexedFile> files)
         {
             var request = new CodeContextDeleteFileRequest(files.Select(p => p.FullFilePath).ToArray(), files[0].WorkspacePath);
-            var response = await Send(credential => _AlratraRepository.CodeContextDeleteFile(request, new CodeContextDeleteFileHeader(credential)));
+            var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextDeleteFile(request, new CodeContextDeleteFileHeader(credential)));
             if (response?.Status != 200) return false;
             Update(all => files.ForEach(p => all.Remove(Key(p.FullFilePath))));
             return true;
-        }
-
-        /// <summary>
-        /// Calls the service with the current credential, refreshing the session after a 401 as
-        /// the other services do. Returns null when no user is signed in.
-        /// </summary>
-        private async Task<T> Send<T>(Func<DocifyCredentials, Task<T>> call) where T : ResponseBase, new()
-        {
-            var retryTimes = _VariableConfig.MaxtimeRetry;
-            while (true)
-            {
-                var credential = await Credential();
-                if (credential == null) return null;
-                var response = await _CommonUseCase.TryExcute(() => call(credential), Math.Max(1, _VariableConfig.MaxtimeRetry));
-                if (response.Status != 401 || retryTimes <= 0) return response;
-                await _Login.RefreshSection();
-                retryTimes--;
-            }
-        }
-
-        private async Task<DocifyCredentials> Credential()
-        {
-            try
-            {
-                return await _Login.CurrentUserCredential(false);
-            }
-            catch
-            {
-                return null;
-            }
         }
 
         private static IEnumerable<JObject> ParseIndexed(string json)

@@ -1,5 +1,7 @@
 using Norlelio.Docify.Domain.Common;
 using Norlelio.Docify.Domain.Common.UseCase;
+using Norlelio.Docify.Domain.Users.Model;
+using Norlelio.Docify.Domain.Users.UserCase;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -71,6 +73,24 @@ namespace Norlelio.Docify.Application.Services
 
             }
             return new T();
+        }
+
+        /// <summary>
+        /// Calls func with the signed-in credential; after a 401 it refreshes the session and calls
+        /// again, up to times refreshes. Returns null when no user is signed in.
+        /// </summary>
+        protected async Task<T> TryExcuteSignedIn<T>(ILogin login, int times, Func<DocifyCredentials, Task<T>> func) where T : ResponseBase, new()
+        {
+            var retryTimes = times;
+            while (true)
+            {
+                var credential = await login.CurrentUserCredential(false);
+                if (credential == null) return null;
+                var response = await TryExcute(() => func(credential), Math.Max(1, times));
+                if (response.Status != 401 || retryTimes <= 0) return response;
+                await login.RefreshSection();
+                retryTimes--;
+            }
         }
 
         /// <summary>

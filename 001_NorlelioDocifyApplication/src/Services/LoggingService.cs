@@ -110,7 +110,7 @@ namespace Norlelio.Docify.Application.Services
             try
             {
                 var logEvent = new ErrorEvent(error.Type.ToString(), error.Message, error.Detail, AppVersion, ReleasedVersion);
-                await Send(credential => _AlratraRepository.ErrorLogging(new ErrorLoggingRequest(logEvent), new ErrorLoggingHeader(credential)));
+                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.ErrorLogging(new ErrorLoggingRequest(logEvent), new ErrorLoggingHeader(credential)));
             }
             catch
             {
@@ -123,7 +123,7 @@ namespace Norlelio.Docify.Application.Services
             try
             {
                 var logEvent = new ErrorEvent(error.Type.ToString(), error.Message, error.Detail, AppVersion, ReleasedVersion);
-                await Send(credential => _AlratraRepository.SplunkErrorLogging(new SplunkErrorLoggingRequest(logEvent), new SplunkErrorLoggingHeader(credential)));
+                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.SplunkErrorLogging(new SplunkErrorLoggingRequest(logEvent), new SplunkErrorLoggingHeader(credential)));
             }
             catch
             {
@@ -167,7 +167,7 @@ namespace Norlelio.Docify.Application.Services
             await _SendLock.WaitAsync();
             try
             {
-                if (await Credential() == null) return;
+                if (await _Login.CurrentUserCredential(false) == null) return;
                 lock (_Queue)
                 {
                     if (_Queue.Count == 0) return;
@@ -180,7 +180,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     SetUser(item, user);
                 }
-                var response = await Send(credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
+                var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
                 if (response != null && !IsTransient(response.Status)) batch = null;
             }
             catch
@@ -214,7 +214,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     records = ReadGitRecords();
                 }
-                if (records.Count == 0 || await Credential() == null) return;
+                if (records.Count == 0 || await _Login.CurrentUserCredential(false) == null) return;
 
                 var user = await CurrentUser();
                 var requests = records.Select(p => new GitLoggingRequest
@@ -239,7 +239,7 @@ namespace Norlelio.Docify.Application.Services
                     }
                 }).ToList();
 
-                var response = await Send(credential => _AlratraRepository.GitLogging(requests, new GitLoggingHeader(credential)));
+                var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GitLogging(requests, new GitLoggingHeader(credential)));
                 if (response?.Status != 200) return;
 
                 lock (_StorageLock)
@@ -288,36 +288,6 @@ namespace Norlelio.Docify.Application.Services
             {
                 _Timer?.Dispose();
                 _Timer = null;
-            }
-        }
-
-        /// <summary>
-        /// Calls the service with the current credential, refreshing the session after a 401 as
-        /// the other services do. Returns null when no user is signed in.
-        /// </summary>
-        private async Task<T> Send<T>(Func<DocifyCredentials, Task<T>> call) where T : ResponseBase, new()
-        {
-            var retryTimes = _VariableConfig.MaxtimeRetry;
-            while (true)
-            {
-                var credential = await Credential();
-                if (credential == null) return null;
-                var response = await TryExcute(() => call(credential), Math.Max(1, _VariableConfig.MaxtimeRetry));
-                if (response.Status != 401 || retryTimes <= 0) return response;
-                await _Login.RefreshSection();
-                retryTimes--;
-            }
-        }
-
-        private async Task<DocifyCredentials> Credential()
-        {
-            try
-            {
-                return await _Login.CurrentUserCredential(false);
-            }
-            catch
-            {
-                return null;
             }
         }
 

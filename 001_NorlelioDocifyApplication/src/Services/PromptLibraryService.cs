@@ -29,23 +29,9 @@ namespace Norlelio.Docify.Application.Services
         /// </summary>
         public async Task<PromptLibraryModel> GetPromptLibrary(int page, int size, string name)
         {
-            var requestModel = new PromptLibraryRequest();
-            var retryTimes = _VariableConfig.MaxtimeRetry;
-            PromptLibraryResponse response;
-            while (true)
-            {
-                var credential = await _Login.CurrentUserCredential(false);
-                var header = new PromptLibraryHeader(credential);
-                response = await TryExcute(async () => await _VistaCodeRepository.GetPromptLibrary(page, size, name, requestModel, header),
-                    _VariableConfig.MaxtimeRetry);
-
-                if (response.Status != 401 || retryTimes <= 0) break;
-
-                await _Login.RefreshSection();
-                retryTimes--;
-            }
-
-            if (response.Status != 200)
+            var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry,
+                credential => _VistaCodeRepository.GetPromptLibrary(page, size, name, new PromptLibraryRequest(), new PromptLibraryHeader(credential)));
+            if (response?.Status != 200)
                 throw new DomainException("ER_18001", "Can't get prompt library.");
 
             return response.Adapt<PromptLibraryModel>();
