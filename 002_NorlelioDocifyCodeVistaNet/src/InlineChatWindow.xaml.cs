@@ -152,14 +152,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     break;
 
                 case Key.Return:
-                    // Enter sends, as in the chat window (the text box is bound to the view
-                    // model's input). Shift+Enter inserts a bare "\n" at the caret and leaves any
-                    // selection in place.
-                    if (!Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
-                    {
-                        viewModel.ActionSendMessageInline.Execute(null);
-                        return;
-                    }
+                    // Inserts a bare "\n" at the caret and leaves any selection in place.
                     currentText = currentText.Insert(caretIndex, "\n");
                     caretIndex++;
                     txtInlineChat.Text = currentText;

@@ -83,9 +83,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 // Data[0] and Data[1] are read before sorting, so they hold whatever order the
-                // service returns. A page with exactly one item would throw here.
+                // service returns. A page with exactly one item has no second message.
                 this.AiMessage = historyResult.Data[0].Message;
-                this.UserMessage = historyResult.Data[1].Message;
+                this.UserMessage = historyResult.Data.Count > 1 ? historyResult.Data[1].Message : null;
 
                 // Only a load without an explicit id adopts the conversation found in the first
                 // item. The service is told about the switch without being awaited.

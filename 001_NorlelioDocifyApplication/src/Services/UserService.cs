@@ -165,8 +165,8 @@ namespace Norlelio.Docify.Application.Services
         public async Task<UserExtensionConfigModel> GetExtensionConfigAsync()
         {
             var userExtensionConfig = new UserExtensionConfigModel();
-            // Storage is not loaded here, so this reads whatever state the last Load left in
-            // memory.
+            // Storage is loaded here, so this reads the switches as last stored, by any instance.
+            _LocalStorage.Load();
             if (_LocalStorage.Exists(StorageKeyConstaint.CONFIG_EXTENSION))
             {
                 var credential = await CurrentUserCredential();

@@ -123,6 +123,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 UserProfile = await _userService.GetUserInfo(isCached: !isReload);
                 await _userService.UpdateExtentconfig(UserProfile);
+                IsUseSuggestNextPromt = UserProfile.ExtensionConfig.EnableSuggestNextPrompt ? HorizontalAlignment.Right : HorizontalAlignment.Left;
                 ConversationId = await _chatService.GetConversationIdAsync();
                 SetActiveChatScreen(true);
                 await LoadHistoryAsync(ConversationId);
