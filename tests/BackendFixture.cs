@@ -18,9 +18,9 @@ using Xunit;
 namespace Norlelio.Docify.Tests
 {
     /// <summary>
-    /// Starts the stand-in backend (stubs/backend) on the port the resource settings name, keeps
-    /// the local storage in a temporary folder, and builds the services the way the package does:
-    /// UnityConfig.RegisterServices. A fake "explorer.exe" on PATH plays the browser: it writes
+    /// Starts the stand-in backend (stubs/backend) on the port the resource settings name and
+    /// builds the services the way the package does: UnityConfig.RegisterServices. The local
+    /// storage goes to the temp folder, which the test command points at a fresh folder (TMPDIR). A fake "explorer.exe" on PATH plays the browser: it writes
     /// the address it is asked to open to a file.
     /// </summary>
     public class BackendFixture : IDisposable
@@ -41,7 +41,6 @@ namespace Norlelio.Docify.Tests
             File.WriteAllText(fakeBrowser, "#!/bin/sh\necho \"$1\" >> '" + _browserLog + "'\n");
             Process.Start(new ProcessStartInfo("chmod", "+x " + fakeBrowser) { UseShellExecute = false }).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", binFolder + ":" + Environment.GetEnvironmentVariable("PATH"));
-            Environment.SetEnvironmentVariable("TMPDIR", TempFolder);
 
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Norlelio.Docify.slnx"))) root = Path.GetDirectoryName(root);

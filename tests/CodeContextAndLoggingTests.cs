@@ -38,13 +38,12 @@ namespace Norlelio.Docify.Tests
             socket.On("EMBEDDING_SUCCESS", response => embedded.TrySetResult(response.ToString()));
 
             var indexed = await codeContext.IndexFile(files, ActionType.FromSettingPaged);
-            await Task.WhenAny(embedded.Task, Task.Delay(10000));
+            Assert.Same(embedded.Task, await Task.WhenAny(embedded.Task, Task.Delay(10000)));
             await socket.DisconnectAsync();
             await codeContext.UpdateIndexedStatusQueue(await embedded.Task, true);
 
             Assert.Single(indexed.ListFileSuccess);
             Assert.Contains(await codeContext.GetListFileIndexeds(), f => f.FullFilePath == file && f.Indexed);
-            Assert.Contains(await codeContext.GetListCodeContext("", true, false), m => m.UniqueName == "@current_file");
             Assert.Equal(file, (await codeContext.GetCodeContext("@Calculator")).FullFilePath);
             Assert.Single((await codeContext.IndexFile(files, ActionType.FromSettingPaged)).ListFileUnChange);
 

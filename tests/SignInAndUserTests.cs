@@ -45,7 +45,7 @@ namespace Norlelio.Docify.Tests
             await login.LoginViaClientAsync("github", 1);
 
             var error = await Assert.ThrowsAsync<DomainException>(() => login.HandleCallBack("code=abc&state=2&isExternal=true"));
-            Assert.Equal("ER_10004", error.ErrorCode);
+            Assert.Equal("The sign-in does not match the one started.", error.Message);
         }
 
         [Fact]
@@ -54,6 +54,8 @@ namespace Norlelio.Docify.Tests
             var container = _fixture.NewContainer();
             await _fixture.SignInAsync(container, "profiles");
             var users = container.Resolve<IUserUseCase>();
+            // Resolved once and kept, as the autocomplete provider holds it.
+            var autocompleteUsers = container.Resolve<IUserUseCase>();
 
             var fresh = await users.GetUserInfo(false);
             Assert.Equal("profiles", fresh.Username);
@@ -70,7 +72,7 @@ namespace Norlelio.Docify.Tests
 
             switched.ExtensionConfig = new ExtensionConfigModel { EnableAutoComplete = true, EnablePreviousMessage = true };
             await users.UpdateExtentconfig(switched);
-            var config = await container.Resolve<IUserUseCase>().GetExtensionConfigAsync();
+            var config = await autocompleteUsers.GetExtensionConfigAsync();
             Assert.Equal(other.Id, config.ProfileId);
             Assert.True(config.AutoCompleteStatus);
             Assert.False(config.SuggestNextPromptStatus);

@@ -236,7 +236,7 @@ namespace Norlelio.Docify.Application.Services
             {
                 try
                 {
-                    LoadStorage();
+                    _LocalStorage.Load();
                     if (_LocalStorage.Exists(StorageKeyConstaint.CODE_CONTEXT_AUTO_SYNC))
                     {
                         var value = _LocalStorage.Get<int>(StorageKeyConstaint.CODE_CONTEXT_AUTO_SYNC);
@@ -254,7 +254,7 @@ namespace Norlelio.Docify.Application.Services
         {
             lock (_Sync)
             {
-                LoadStorage();
+                _LocalStorage.Load();
                 _LocalStorage.Store(StorageKeyConstaint.CODE_CONTEXT_AUTO_SYNC, autoSyncType);
                 _LocalStorage.Persist();
             }
@@ -279,7 +279,7 @@ namespace Norlelio.Docify.Application.Services
                 _WorkingFolderKnown = true;
                 try
                 {
-                    LoadStorage();
+                    _LocalStorage.Load();
                     if (folder == null) _LocalStorage.Remove(StorageKeyConstaint.CODE_CONTEXT_WORKING_FOLDER);
                     else _LocalStorage.Store(StorageKeyConstaint.CODE_CONTEXT_WORKING_FOLDER, folder);
                     _LocalStorage.Persist();
@@ -597,7 +597,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     try
                     {
-                        LoadStorage();
+                        _LocalStorage.Load();
                         if (_LocalStorage.Exists(StorageKeyConstaint.CODE_CONTEXT_WORKING_FOLDER))
                             _WorkingFolder = _LocalStorage.Get<string>(StorageKeyConstaint.CODE_CONTEXT_WORKING_FOLDER);
                     }
@@ -642,7 +642,7 @@ namespace Norlelio.Docify.Application.Services
 
         private Dictionary<string, IndexedFile> ReadFiles()
         {
-            LoadStorage();
+            _LocalStorage.Load();
             Dictionary<string, IndexedFile> files = null;
             try
             {
@@ -662,27 +662,6 @@ namespace Norlelio.Docify.Application.Services
             _LocalStorage.Store(StorageKeyConstaint.CODE_CONTEXT_FILES, files);
             _LocalStorage.Persist();
             _KnownKeys = new HashSet<string>(files.Keys);
-        }
-
-        /// <summary>
-        /// Re-reads codeContext.json, which another Visual Studio may be writing. A failed read
-        /// empties the storage object, and persisting that would wipe the file, so it is retried
-        /// and then thrown.
-        /// </summary>
-        private void LoadStorage()
-        {
-            for (var attempt = 1; ; attempt++)
-            {
-                try
-                {
-                    _LocalStorage.Load();
-                    return;
-                }
-                catch (IOException) when (attempt < 3)
-                {
-                    Thread.Sleep(50);
-                }
-            }
         }
 
         private static (long Size, string Hash) HashFile(string path)

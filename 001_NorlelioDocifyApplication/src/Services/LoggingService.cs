@@ -25,13 +25,10 @@ namespace Norlelio.Docify.Application.Services
     /// Usage events, error reports and the AI code the user accepted. Events wait in one queue
     /// shared by every instance of the process and go out in a batch when LogNumberSize are
     /// waiting, every IntervalSecondSendLog seconds, or on SummitLog. Nothing is sent while no
-    /// user is signed in: events wait (at most MaxQueuedEvents) and accepted code stays in
-    /// storage. No method throws, since logging must never break the caller.
+    /// user is signed in: events wait and accepted code stays in storage. No method throws, since logging must never break the caller.
     /// </summary>
     public class LoggingService : CommonService, ILogging
     {
-        private const int MaxQueuedEvents = 1000;
-        private static readonly TimeSpan UserCacheTime = TimeSpan.FromSeconds(30);
         private static readonly List<LogEventItem> _Queue = new List<LogEventItem>();
         private static readonly SemaphoreSlim _SendLock = new SemaphoreSlim(1, 1);
         private static readonly object _StorageLock = new object();
@@ -39,8 +36,6 @@ namespace Norlelio.Docify.Application.Services
         private static Timer _Timer;
         private static string _WorkingFolder;
         private static string _IdeVersion;
-        private static UserInfoModel _User;
-        private static DateTime _UserReadAt;
 
         private readonly IVariableConfig _VariableConfig;
         private readonly ILocalStorage _LocalStorage;
@@ -61,7 +56,7 @@ namespace Norlelio.Docify.Application.Services
         private static string ReleasedVersion => _Versions.Value[1];
 
         /// <summary>
-        /// Queues one event stamped with the cached user, and starts the send timer if it is not
+        /// Queues one event stamped with the signed-in user, and starts the send timer if it is not
         /// running. A copy of other is kept, so the caller may reuse its dictionary.
         /// </summary>
         public async Task LogEvent(string ideVersion, string category, string eventName, Dictionary<string, object> other = null)
@@ -85,7 +80,6 @@ namespace Norlelio.Docify.Application.Services
                 lock (_Queue)
                 {
                     _Queue.Add(item);
-                    if (_Queue.Count > MaxQueuedEvents) _Queue.RemoveRange(0, _Queue.Count - MaxQueuedEvents);
                     count = _Queue.Count;
                     if (_Timer == null && _VariableConfig.IntervalSecondSendLog > 0)
                     {
@@ -158,12 +152,11 @@ namespace Norlelio.Docify.Application.Services
         }
 
         /// <summary>
-        /// Sends every waiting event now. Events stay queued while no user is signed in and are put
-        /// back when the send fails for a reason that may pass (no answer, 401, 408, 429, 5xx).
+        /// Sends every waiting event now. Events stay queued while no user is signed in.
         /// </summary>
         public async Task SummitLog()
         {
-            List<LogEventItem> batch = null;
+            List<LogEventItem> batch;
             await _SendLock.WaitAsync();
             try
             {
@@ -180,22 +173,13 @@ namespace Norlelio.Docify.Application.Services
                 {
                     SetUser(item, user);
                 }
-                var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
-                if (response != null && !IsTransient(response.Status)) batch = null;
+                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
             }
             catch
             {
             }
             finally
             {
-                if (batch != null)
-                {
-                    lock (_Queue)
-                    {
-                        _Queue.InsertRange(0, batch);
-                        if (_Queue.Count > MaxQueuedEvents) _Queue.RemoveRange(0, _Queue.Count - MaxQueuedEvents);
-                    }
-                }
                 _SendLock.Release();
             }
         }
@@ -292,22 +276,18 @@ namespace Norlelio.Docify.Application.Services
         }
 
         /// <summary>
-        /// The cached LOGIN_INFO, read again at most every UserCacheTime since reading the
-        /// encrypted storage is slow; null when nobody is signed in.
+        /// The stored LOGIN_INFO of the signed-in user and profile; null when nobody is signed in.
         /// </summary>
         private async Task<UserInfoModel> CurrentUser()
         {
-            if (_User != null && DateTime.UtcNow - _UserReadAt < UserCacheTime) return _User;
             try
             {
-                _User = await _UserService.GetUserInfo();
+                return await _UserService.GetUserInfo();
             }
             catch
             {
-                _User = null;
+                return null;
             }
-            _UserReadAt = DateTime.UtcNow;
-            return _User;
         }
 
         private static void SetUser(LogEventItem item, UserInfoModel user)
@@ -325,11 +305,6 @@ namespace Norlelio.Docify.Application.Services
                 GroupName = user.Jira.GroupName,
                 Username = user.Jira.Username
             };
-        }
-
-        private static bool IsTransient(int status)
-        {
-            return status == 0 || status == 401 || status == 408 || status == 429 || status >= 500;
         }
 
         private Dictionary<string, List<string>> ReadGitRecords()

@@ -51,8 +51,6 @@ namespace Norlelio.Docify.Infastructure.LocalStorage
 
         public LocalStorage(ILocalStorageConfiguration configuration, string encryptionKey)
         {
-            if (configuration.EnableEncryption && string.IsNullOrEmpty(encryptionKey))
-                throw new ArgumentException("An encrypted storage needs an encryption key.", nameof(encryptionKey));
             _configuration = configuration;
             _encryptionKey = encryptionKey;
             Load();
