@@ -25,7 +25,8 @@ namespace Norlelio.Docify.Application.Services
     /// Usage events, error reports and the AI code the user accepted. Events wait in one queue
     /// shared by every instance of the process and go out in a batch when LogNumberSize are
     /// waiting, every IntervalSecondSendLog seconds, or on SummitLog. Nothing is sent while no
-    /// user is signed in: events wait and accepted code stays in storage. No method throws, since logging must never break the caller.
+    /// user is signed in: events wait and accepted code stays in storage. No method throws, since
+    /// logging must never break the caller.
     /// </summary>
     public class LoggingService : CommonService, ILogging
     {
