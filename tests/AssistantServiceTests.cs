@@ -60,10 +60,13 @@ namespace Norlelio.Docify.Tests
             await _fixture.SignInAsync(container, "comment");
             var code = "public int Add(int first, int second)\n{\n    return first + second;\n}";
 
-            var result = await container.Resolve<ICommentCodeUseCase>().GetCommentCode(code, "Calc.cs");
+            var commentCode = container.Resolve<ICommentCodeUseCase>();
+            var result = await commentCode.GetCommentCode(code, "Calc.cs");
+            var inserted = await commentCode.GetCommentCode("public class Calc\r\n{\r\n    public void Clear() { }\r\n}", "Calc.cs");
 
             Assert.Contains(code, result.GeneratedCode);
             Assert.Contains("Calc.cs", result.GeneratedCode);
+            Assert.Contains("public class Calc\r\n{\r\n    // Clear: declared in Calc.cs", inserted.GeneratedCode);
         }
 
         [Fact]
@@ -118,10 +121,12 @@ namespace Norlelio.Docify.Tests
             var firstPage = await library.GetPromptLibrary(1, 2, "");
             var name = all.DataWrapper.Data.First().Name;
             var found = await library.GetPromptLibrary(1, 100, name);
+            var withAmpersand = await library.GetPromptLibrary(1, 100, "& cons");
 
             Assert.Equal(all.DataWrapper.Metadata.Total, all.DataWrapper.Data.Count);
             Assert.Equal(2, firstPage.DataWrapper.Data.Count);
             Assert.All(found.DataWrapper.Data, p => Assert.Contains(name, p.Name));
+            Assert.Equal("Pros & cons of this design", Assert.Single(withAmpersand.DataWrapper.Data).Name);
         }
 
         [Fact]

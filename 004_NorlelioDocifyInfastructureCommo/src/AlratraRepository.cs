@@ -204,10 +204,9 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
 
         public async Task<MunticonversationResponse> SearchNewConversation(string conversation, NewMunticonversationRequest requestBody, NewMunticonversationHeader newMunticonversationHeader)
         {
-            // The free text goes straight into the path segment with nothing added. Conversation
-            // fetch, search, rename and delete all share one configured base path,
-            // NonAI_NewConversation.
-            return await _RequestAPI.Execute<NewMunticonversationRequest, NewMunticonversationHeader, MunticonversationResponse>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_NewConversation + "/" + conversation, requestBody, newMunticonversationHeader, RequestType.Get);
+            // The free text goes into the path segment escaped. Conversation fetch, search, rename
+            // and delete all share one configured base path, NonAI_NewConversation.
+            return await _RequestAPI.Execute<NewMunticonversationRequest, NewMunticonversationHeader, MunticonversationResponse>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_NewConversation + "/" + Uri.EscapeDataString(conversation), requestBody, newMunticonversationHeader, RequestType.Get);
         }
 
         public async Task<PromptsSentRespone> GetPromptsSent7days(PromptsSentRequest requestBody, PromptsSentHeader newPromptsSentHeader)
@@ -253,10 +252,10 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
 
         public async Task<PromptLibraryResponse> GetPromptLibrary(int page, int size, string name, PromptLibraryRequest requestBody, PromptLibraryHeader promptLibraryHeader)
         {
-            // Query values are put into the URL as given, so a name with characters like "&" or
-            // "=" changes the query string. For example, page 2, size 10 and name "sql" give
-            // "...?page=2&size=10&name=sql". A null name leaves "name=" with no value.
-            var resqustpath = $"{_VariableConfig.NonAI_UriChat}{_VariableConfig.NonAI_PromptLibrary}?page={page}&size={size}&name={name}";
+            // The name is escaped, so characters like "&" or "=" stay in its value. For example,
+            // page 2, size 10 and name "sql" give "...?page=2&size=10&name=sql". A null name
+            // leaves "name=" with no value.
+            var resqustpath = $"{_VariableConfig.NonAI_UriChat}{_VariableConfig.NonAI_PromptLibrary}?page={page}&size={size}&name={Uri.EscapeDataString(name ?? string.Empty)}";
             return await _RequestAPI.Execute<PromptLibraryRequest, PromptLibraryHeader, PromptLibraryResponse>(resqustpath, requestBody, promptLibraryHeader, RequestType.Get);
         }
     }

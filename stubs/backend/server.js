@@ -499,8 +499,15 @@ route('POST', P.NonAI_GenCommentPath, ({ json }) => {
   const ext = path.extname(file).toLowerCase();
   const mark = ['.py', '.sh', '.ps1', '.rb', '.yml', '.yaml'].includes(ext) ? '#' : ext === '.sql' ? '--' : ext === '.vb' ? "'" : '//';
   const n = countLines(code);
-  const names = declared(code);
-  const comment = `${mark} ${path.posix.basename(file.replace(/\\/g, '/'))}: ${n} line${n === 1 ? '' : 's'}${names.length ? `, declares ${names.slice(0, 5).join(', ')}` : ''}`;
+  const base = path.posix.basename(file.replace(/\\/g, '/'));
+  // Code that declares types or methods gets a comment inserted above each declaring line, at its indentation.
+  const inserts = code.split('\n').map((line, i) => [i, declared(line)[0], line.search(/\S/)]).filter(([, name]) => name);
+  if (inserts.length) {
+    return { data: { output_type: 'insert', output: inserts.map(([i, name, col]) => ({
+      content: `${mark} ${name}: declared in ${base}`, generated_token_num: 4, start_pos: [i, col], end_pos: [i, col],
+    })) } };
+  }
+  const comment = `${mark} ${base}: ${n} line${n === 1 ? '' : 's'}`;
   // Content without a ``` fence: CommentCodeService.CleanResponse would cut a fenced first line at its first space.
   return { data: { output_type: 'rewrite', output: [{
     content: `${comment}\n${code}`, generated_token_num: words(comment).length, start_pos: [0, 0], end_pos: [n, 0],

@@ -138,7 +138,7 @@ namespace Norlelio.Docify.Application.Interfaces
             while (true)
             {
                 response = await TryExcute(async () => await _VistaCodeRepository.GetSuggestQuestionAsync(requestModel, header),
-                    retryTimes);
+                    Math.Max(1, retryTimes));
 
                 if (response == null)
                     throw new DomainException(ErrorCode.ER_11001, "Failed to retrieve suggest question response.");
@@ -171,7 +171,7 @@ namespace Norlelio.Docify.Application.Interfaces
             while (true)
             {
                 response = await TryExcute(async () => await _VistaCodeRepository.GetChatMessageId(requestModel, header),
-                    retryTimes);
+                    Math.Max(1, retryTimes));
 
                 if (response == null)
                     throw new DomainException(ErrorCode.ER_16001, "Can't get message id.");

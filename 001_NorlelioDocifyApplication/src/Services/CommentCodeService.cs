@@ -6,6 +6,7 @@ using Norlelio.Docify.Domain.CommentCode.UseCase;
 using Norlelio.Docify.Domain.Exceptions;
 using Norlelio.Docify.Domain.Users.Model;
 using Norlelio.Docify.Domain.Users.UserCase;
+using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -48,7 +49,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _AlratraRepository.GetComment(requestBody, requestHeader);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 // Only a 401 leads to a session refresh and another pass. Any other status, or an
                 // exhausted budget, leaves the loop and goes to the status check below.
                 if (response.Status != 401 || retryTimes <= 0)
@@ -113,10 +114,10 @@ namespace Norlelio.Docify.Application.Services
                             }
                         }
                     }
-                    // A line that still holds its "\r" is appended without AppendLine.
+                    // A line that still holds its "\r" gets only the "\n" back, keeping its CRLF ending.
                     if (regex.Matches(line).Count > 0)
                     {
-                        codeBuilder.Append(line);
+                        codeBuilder.Append(line + "\n");
                     }
                     else
                     {

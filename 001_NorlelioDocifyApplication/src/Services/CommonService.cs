@@ -63,9 +63,9 @@ namespace Norlelio.Docify.Application.Services
                 }
                 catch
                 {
-                    // A thrown exception uses up an extra attempt on top of the one counted before
-                    // the call. The last exception is rethrown once the budget reaches zero.
-                    if (--times <= 0)
+                    // A thrown exception uses up the attempt counted before the call. The last
+                    // exception is rethrown once the budget reaches zero.
+                    if (times <= 0)
                     {
                         throw;
                     }

@@ -55,7 +55,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.GetMultiConversation(request, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 // A null response means this class's TryExcute used up its attempts without
                 // getting a success or a returning status.
                 if (response == null)
@@ -96,7 +96,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.SearchNewConversation(conversation, request, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 if (response == null)
                 {
                     throw new DomainException("ER-00001", "Failed to retrieve new conversation");
@@ -133,7 +133,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.CreateNewConversation(request, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 if (response == null)
                 {
                     throw new DomainException("ER-00001", "Failed to retrieve new conversation");
@@ -168,7 +168,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.RenameNewConversation(conversationId, request, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 if (response == null)
                 {
                     throw new DomainException("ER-00001", "Failed to retrieve new conversation");
@@ -208,7 +208,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.DeleteNewConversation(conversationId, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 if (response == null)
                 {
                     throw new DomainException("ER-00001", "Failed to retrieve new conversation");
@@ -232,11 +232,11 @@ namespace Norlelio.Docify.Application.Services
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
-            // Unlike the other calls, a final status that is neither 400 nor 200, such as 403, 409
-            // or a 401 after the budget runs out, still comes back here marked IsSuccess = true.
+            // Only a final 200 is a success; a 403, 409 or a 401 after the budget runs out comes
+            // back here with IsSuccess = false.
             return new ConversationResult()
             {
-                IsSuccess = true,
+                IsSuccess = response.Status == 200,
                 ErrorMessage = response.Message,
                 Conversation = response.Data.Adapt<NewConversationModel>()
             };
@@ -276,9 +276,9 @@ namespace Norlelio.Docify.Application.Services
                 }
                 catch
                 {
-                    // A thrown exception uses up two attempts. The exception is rethrown once none
+                    // A thrown exception uses up its one attempt. The exception is rethrown once none
                     // remain.
-                    if (--times <= 0)
+                    if (times <= 0)
                     {
                         throw;
                     }

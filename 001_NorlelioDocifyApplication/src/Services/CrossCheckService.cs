@@ -55,7 +55,7 @@ namespace Norlelio.Docify.Application.Services
                 response = await TryExcute(async () =>
                 {
                     return await _VistaCodeRepository.GetCrossCheck(requestBody, header);
-                }, retryTimes);
+                }, Math.Max(1, retryTimes));
                 if (response == null)
                 {
                     throw new DomainException("ER_17001", "Failed to complete cross check. Please try again later.");
@@ -132,7 +132,7 @@ namespace Norlelio.Docify.Application.Services
                 }
                 catch
                 {
-                    if (--times <= 0)
+                    if (times <= 0)
                     {
                         throw;
                     }

@@ -64,7 +64,7 @@ namespace Norlelio.Docify.Application.Services
             AppFeedback.FeedBackResponse r;
             while (true)
             {
-                r = await TryExcute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); },retryTimes);
+                r = await TryExcute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
                 // A 401 triggers a refresh and another attempt until the budget reaches zero. With
                 // MaxtimeRetry = 3 there are at most 4 attempts and 3 refreshes. After that, a 401
                 // result falls through to the checks below.
@@ -101,7 +101,7 @@ namespace Norlelio.Docify.Application.Services
             AppFeedback.FeedBackUploadResponse r;
             while (true)
             {
-                r = await TryExcute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, retryTimes);
+                r = await TryExcute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
                 if (r.Status != 401 || retryTimes <= 0)
                 { break; }
                 retryTimes--;

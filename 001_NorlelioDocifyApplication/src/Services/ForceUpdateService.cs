@@ -55,7 +55,7 @@ namespace Norlelio.Docify.Application.Services
             AppUpdate.ForceUpdateResponse r;
             while (true)
             {
-                r = await TryExcute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, retryTimes);
+                r = await TryExcute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, Math.Max(1, retryTimes));
                 // A null result is reported as its own error code, distinct from a non-success
                 // status.
                 if(r == null)

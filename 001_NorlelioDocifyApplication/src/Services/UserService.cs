@@ -244,9 +244,9 @@ namespace Norlelio.Docify.Application.Services
             while (true)
             {
                 // retryTimes is passed to TryExcute and it shrinks with each pass, so later
-                // attempts get a smaller inner retry count.
+                // attempts get a smaller inner retry count, never less than one attempt.
                 response = await TryExcute(async () => await _VistaCodeRepository.GetPromptsSent7days(promptsRequest, promptsHeader),
-                    retryTimes);
+                    Math.Max(1, retryTimes));
 
                 // A null response throws at once and is not retried.
                 if (response == null)
@@ -284,7 +284,7 @@ namespace Norlelio.Docify.Application.Services
             while (true)
             {
                 response = await TryExcute(async () => await _VistaCodeRepository.GetPromptsSent30days(promptsRequest, promptsHeader),
-                    retryTimes);
+                    Math.Max(1, retryTimes));
 
                 if (response == null)
                     throw new DomainException(ErrorCode.ER_14002, "An error occurred while fetching prompt data for 30 days.");
