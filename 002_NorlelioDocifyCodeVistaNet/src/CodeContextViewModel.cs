@@ -446,18 +446,18 @@ namespace Norlelio.Docify.CodeVistaNet
         public ICommand ActionApplyIndex => new DelegateCommand((buttonName) => ApplyIndex());
 
         /// <summary>
-        /// Returns true at once when another run holds the guard. The finally block always releases
-        /// the guard, including after an exception.
+        /// Returns true at once when another run holds the guard. The finally block of the run that
+        /// took the guard releases it, including after an exception.
         /// </summary>
         private async Task<bool> ApplyIndex()
         {
+            if (isIndexing)
+            {
+                return true;
+            }
+            isIndexing = true;
             try
             {
-                if (isIndexing)
-                {
-                    return true;
-                }
-                isIndexing = true;
                 await Task.Delay(300);
                 List<SolutionItemModel> selectedFiles = SolutionModel.GetAllSelectedItems();
 

@@ -102,14 +102,21 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private void SubscribeToProjectItemEvents(Project project)
         {
-            // Projects without a file on disk, such as solution folders, have an empty FullName
-            // and get no watcher.
+            // Projects without a file on disk have an empty FullName and get no watcher; a
+            // solution folder passes this on to the projects it holds.
             if (!string.IsNullOrEmpty(project.FullName))
             {
                 string projectPath = Path.GetDirectoryName(project.FullName);
                 if (!string.IsNullOrEmpty(projectPath))
                 {
                     InitializeFileWatcher(projectPath);
+                }
+            }
+            else if (project.Kind == EnvDTE80.ProjectKinds.vsProjectKindSolutionFolder)
+            {
+                foreach (ProjectItem item in project.ProjectItems)
+                {
+                    if (item.SubProject != null) SubscribeToProjectItemEvents(item.SubProject);
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace Norlelio.Docify.CodeVistaNet
             var textBox = sender as System.Windows.Controls.TextBox;
             var data = textBox?.DataContext as NewConversationModel;
 
-            // Clicks on an entry that is not in edit mode are ignored. When the data context is
+            // Clicks on an entry being renamed (IsEdit false) are ignored. When the data context is
             // not this model, execution continues and the dereference of data below throws.
             if (data != null && !data.IsEdit)
                 return;

@@ -98,7 +98,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // The login callback runs only when the switch carries a non-empty value.
                 if (!string.IsNullOrEmpty(arg))
                 {
-                    // Failures in the callback or event logging are swallowed so the shell lookup
+                    // Failures in the callback or event logging are logged, and the shell lookup
                     // and solution events handler still run.
                     try
                     {
@@ -150,8 +150,9 @@ namespace Norlelio.Docify.CodeVistaNet
 
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        logger.Error(ex, "Sign-in with the vistalogin argument failed");
                     }
 
                 }
@@ -161,7 +162,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
             catch (Exception e)
             {
-
+                logger.Error(e, "Code Vista failed to initialize");
             }
         }
 
@@ -198,12 +199,12 @@ namespace Norlelio.Docify.CodeVistaNet
         }
 
         /// <summary>
-        /// Requires the services resolved in InitializeAsync. Does nothing unless the user is
-        /// logged in; polling stops before the conversation is saved and logs are submitted.
+        /// Uses the services resolved in InitializeAsync. Does nothing when they were never resolved
+        /// or the user is not logged in; polling stops before the conversation is saved and logs are submitted.
         /// </summary>
         public async Task CleanupAsync()
         {
-            if (await _loginService.IsLogined(true, false))
+            if (_loginService != null && await _loginService.IsLogined(true, false))
             {
                 _logingService.StopPolling();
                 _loginService.StopPolling();

@@ -171,8 +171,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 // The sort key is the integer after the first two characters of Code, so codes
                 // like "PL2" and "PL12" sort as 2 before 12 rather than by text. A shorter Code or
-                // a non-numeric suffix throws, and the empty catch then leaves the previous lists
-                // and visibility as they were.
+                // a non-numeric suffix throws, and the catch then shows the error like an empty
+                // result.
                 var sortedList = promptLibraryModel.DataWrapper.Data.OrderBy(p => int.Parse(p.Code.Substring(2))).ToList();
                 PromptLibraryModels = new List<PromptLibraryData>(sortedList);
                 // Search always filters this unfiltered copy, never the current
@@ -183,7 +183,11 @@ namespace Norlelio.Docify.CodeVistaNet
                 PromptLibrarySearchVisibility = Visibility.Visible;
 
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                ErrorMessageVisibility = Visibility.Visible;
+                PromptLibrarySearchVisibility = Visibility.Collapsed;
+            }
         }
         #endregion
 

@@ -39,6 +39,8 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 if (e.NewValue is ICommand)
                 {
+                    // Removed first, so a command replacing another one keeps a single handler.
+                    scrollViewer.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
                     scrollViewer.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
                 }
                 else

@@ -162,8 +162,8 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             ThreadHelper.ThrowIfNotOnUIThread(nameof(OnButton1Click));
             try
             { 
-                // The buttons are hidden first so they are gone even if a later step throws, since
-                // the catch block below swallows every exception.
+                // The buttons are hidden first so they are gone even if a later step throws; the
+                // catch block below logs the error.
                 HideButtons();
                 IDifferenceViewer diffViewer = GetDiffViewer(_frame);
                 // Trailing newlines are trimmed because the temp file was written with WriteLine,
@@ -195,8 +195,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 // Formatting runs on the replaced text, which is still selected after ReplaceText.
                 _dte.ExecuteCommand("Edit.FormatSelection", "");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ServiceLocator.Resolve<Norlelio.Docify.Domain.Logging.UseCase.ILogging>().LogError(new Norlelio.Docify.Domain.Logging.Model.ErrorModel(Norlelio.Docify.Domain.Logging.Model.ErrorType.Other, ex.Message, ex.StackTrace));
             }
         }
 

@@ -57,22 +57,22 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         /// </summary>
         protected override async Task ExecuteAsync(OleMenuCmdEventArgs e)
         {
+            // DTE, selection and message-box calls all need the UI thread.
+            await Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+
+            // The flag is set before the login check is awaited, so a second run started meanwhile
+            // is turned away here, before the finally block that belongs to the running one.
+            if (isProcessing)
+            {
+                ShowMessageBox($"Another process is running please wait for it to complete");
+                return;
+            }
+            isProcessing = true;
             try
             {
-                // DTE, selection and message-box calls all need the UI thread.
-                await Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-
                 if (_dte == null)
                 {
                     _dte = GetDte();
-                }
-
-                // The flag is set by ShowStatusBarMessage, so a second run started while the
-                // service call is awaited is turned away here.
-                if (isProcessing)
-                {
-                    ShowMessageBox($"Another process is running please wait for it to complete");
-                    return;
                 }
 
                 if (await _loginSevice.IsLogined(true))
@@ -96,7 +96,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                         ShowMessageBox($"The selected code is too long!");
                         return;
                     }
-                    // This also sets isProcessing, which must happen before the await below.
+                    // This also sets isProcessing and starts the progress loop.
                     ShowStatusBarMessage(_dte, NumLine);
                     if (SeletedAllFile)
                     {
@@ -173,11 +173,12 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 }
                 else
                 {
-                    // Exceptions other than DomainException are logged only, and the user sees no
-                    // message.
+                    // Exceptions other than DomainException are logged, and the user sees the
+                    // general error message.
                     var eLog = new Domain.Logging.Model.ErrorModel(Domain.Logging.Model.ErrorType.Other, ex.Message, ex.StackTrace);
                     _loggingService.LogError(eLog);
                     _loggingService.SplunkLogError(eLog);
+                    ShowMessageBox("Have an error please try again later");
                 }
             }
             finally
@@ -195,7 +196,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         // Run StatusBarMessage on another thread
         public void ShowStatusBarMessage(DTE dte, int NumberLineOfCode)
         {
-            // Setting the flag here is what the re-entry check in ExecuteAsync depends on.
+            // The progress loop below runs while the flag stays set.
             isProcessing = true;
             int processingTimes = NumberLineOfCode;
             // Ticks are 50 ms each: under 60 lines gives 100 ticks (about 5 s), 71 to 999 gives
@@ -412,7 +413,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 "New",
                 null,
                 null,
-                (uint)__VSDIFFSERVICEOPTIONS.VSDIFFOPT_DetectBinaryFiles);
+                (uint)(__VSDIFFSERVICEOPTIONS.VSDIFFOPT_DetectBinaryFiles | __VSDIFFSERVICEOPTIONS.VSDIFFOPT_LeftFileIsTemporary | __VSDIFFSERVICEOPTIONS.VSDIFFOPT_RightFileIsTemporary));
 
             return frame;
         }
@@ -423,7 +424,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         private string CreateTempFile(string text)
         {
             // A Guid name avoids clashes between runs; the files have no extension and are not
-            // deleted here.
+            // deleted here: the diff window, told they are temporary, deletes them when it closes.
             var fileName = Path.GetTempPath() + Guid.NewGuid().ToString();
             using (StreamWriter writer = new StreamWriter(fileName))
             {

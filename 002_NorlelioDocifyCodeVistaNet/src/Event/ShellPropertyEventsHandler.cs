@@ -9,9 +9,9 @@ namespace Norlelio.Docify.CodeVistaNet.Event
 
         public int OnShellPropertyChange(int propid, object var)
         {
-            // The event named BeforeShutdown is raised only for the shell-initialized property id;
-            // every other property change is ignored.
-            if (propid == (int)__VSSPROPID4.VSSPROPID_ShellInitialized)
+            // BeforeShutdown is raised when the shell turns zombie, that is when it starts to shut
+            // down; every other property change is ignored.
+            if (propid == (int)__VSSPROPID.VSSPROPID_Zombie && var is bool isZombie && isZombie)
             {
                 BeforeShutdown?.Invoke(this, EventArgs.Empty);
             }
