@@ -572,7 +572,7 @@ namespace Norlelio.Docify.CodeVistaNet
                         int caretIndex = txtHumanMessage.CaretIndex;
 
                         // Find the last occurrence of '/' before the caret position
-                        int slashIndex = currentText.LastIndexOf('/', caretIndex - 1);
+                        int slashIndex = caretIndex > 0 ? currentText.LastIndexOf('/', caretIndex - 1) : -1;
 
                         if (slashIndex > 0 && currentText[slashIndex - 1] == '/')
                         {
@@ -676,15 +676,15 @@ namespace Norlelio.Docify.CodeVistaNet
         }
 
         /// <summary>
-        /// Keys off Visibility, not IsVisible. Showing the list takes 80 from the chat height and
-        /// starts the 5 s auto-hide; hiding gives the 80 back. The scroll is queued at Background
-        /// priority so it runs after the new height is laid out.
+        /// Keys off Visibility, not IsVisible. Showing the list takes 80 from the chat height,
+        /// floored at 0, and starts the 5 s auto-hide; hiding gives the 80 back. The scroll is
+        /// queued at Background priority so it runs after the new height is laid out.
         /// </summary>
         private void SuggestionsQuestionListBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (SuggestionsQuestionListBox.Visibility == Visibility.Visible)
             {
-                rtbChat.Height = rtbChat.Height - 80;
+                rtbChat.Height = Math.Max(0, rtbChat.Height - 80);
                 rtbChat.Dispatcher.InvokeAsync(() => { (rtbChat).ScrollToEnd(); }, DispatcherPriority.Background);
 
                 StartAutoCollapse();
@@ -919,7 +919,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     int caretIndex = txtHumanMessage.CaretIndex;
 
                     // Find the last occurrence of '@' before the caret position
-                    int slashIndex = currentText.LastIndexOf('@', caretIndex - 1);
+                    int slashIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
 
                     if (slashIndex > 0 && currentText[slashIndex - 1] == '@')
                     {
@@ -985,7 +985,7 @@ namespace Norlelio.Docify.CodeVistaNet
                         int caretIndex = txtHumanMessage.CaretIndex;
 
                         // Find the last occurrence of '@' before the caret position
-                        int slashIndex = currentText.LastIndexOf('@', caretIndex - 1);
+                        int slashIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
 
                         if (slashIndex > 0 && currentText[slashIndex - 1] == '@')
                         {

@@ -1076,8 +1076,8 @@ namespace Norlelio.Docify.CodeVistaNet
             watcher.EnableRaisingEvents = true;
         }
         /// <summary>
-        /// This is async void because it is an event handler. Only OperationCanceledException is
-        /// caught here, so any other exception from the sync escapes the handler.
+        /// This is async void because it is an event handler. A cancelled run ends quietly; any
+        /// other exception from the sync goes to ExceptionHandler.
         /// </summary>
         private async void OnChanged(object sender, FileSystemEventArgs e, DateTime changeTime)
         {
@@ -1101,13 +1101,17 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 Console.WriteLine($"Operation for {e.FullPath} was canceled.");
             }
+            catch (Exception ex)
+            {
+                ExceptionHandler(ex);
+            }
         }
 
 
         /// <summary>
         /// Runs on every change of the watched file, after any earlier run's token has been
-        /// cancelled. The token is checked only once at entry, so a run that is already past that
-        /// check still completes its work even when a newer change arrives.
+        /// cancelled. The token is checked at entry and cuts the 900 ms wait short, so of a burst
+        /// of changes only the last run goes on to the state check.
         /// </summary>
         private async Task SyncStateToAnyInstace(CancellationToken token)
         {
@@ -1115,9 +1119,9 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 token.ThrowIfCancellationRequested();
                 await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-                // The 900 ms wait runs on the UI thread after the switch, and it is not tied to
-                // the token, so cancelling does not cut it short.
-                await Task.Delay(900);
+                // The 900 ms wait runs on the UI thread after the switch, and it is tied to the
+                // token, so a newer change cancels it.
+                await Task.Delay(900, token);
                 // This compares the login flag this panel shows with the state read from storage.
                 // The panel reinitialises only when the two differ and the service says a refresh
                 // is needed. When the states match, nothing happens.

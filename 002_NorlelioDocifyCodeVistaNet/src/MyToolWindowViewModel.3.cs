@@ -486,11 +486,10 @@ namespace Norlelio.Docify.CodeVistaNet
                                 string linkText = sourceMatch.Groups[3].Value;
                                 string linkUrl = sourceMatch.Groups[4].Value;
                                 _flowTmp.Inlines.Add(new Run(sourcePart));
-                                // new Uri throws on a relative or malformed URL. The exception
-                                // propagates out of DisplayMessage, since nothing here catches it.
+                                // A relative or malformed URL leaves the link without a target.
                                 Hyperlink hyperlink = new Hyperlink(new Run(linkText))
                                 {
-                                    NavigateUri = new Uri(linkUrl)
+                                    NavigateUri = Uri.TryCreate(linkUrl, UriKind.Absolute, out Uri navigateUri) ? navigateUri : null
                                 };
                                 // Hyperlinks inside a FlowDocument do not open on their own.
                                 // RequestNavigate hands the URL to the shell, which uses the
@@ -507,21 +506,21 @@ namespace Norlelio.Docify.CodeVistaNet
                             else
                             {
                                 // Matches "[text](url)" where the text may be wrapped in "**".
-                                // Only group 1, the bold form, is used as the link text, so a
-                                // plain link text shows an empty link.
+                                // Group 1 holds the bold form and group 2 the plain one; only
+                                // one of them matches, so together they give the link text.
                                 Regex regex = new Regex(@"\[\s*(?:\*\*(.*?)\*\*|([^*]+))\s*\]\((.*?)\)");
 
                                 Match match = regex.Match(processedText);
 
                                 if (match.Success)
                                 {
-                                    string linkText = match.Groups[1].Value;
+                                    string linkText = match.Groups[1].Value + match.Groups[2].Value;
 
                                     string linkUrl = match.Groups[3].Value;
 
                                     Hyperlink hyperlink = new Hyperlink(new Run(linkText))
                                     {
-                                        NavigateUri = new Uri(linkUrl),
+                                        NavigateUri = Uri.TryCreate(linkUrl, UriKind.Absolute, out Uri navigateUri) ? navigateUri : null,
                                         FontWeight = FontWeights.Bold,
                                         TextDecorations = null
                                     };
@@ -812,12 +811,23 @@ namespace Norlelio.Docify.CodeVistaNet
                     ProcessMessageV3(chunk);
                 }
             }
-            catch
+            catch (OperationCanceledException)
             {
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler(ex);
             }
             finally
             {
                 _isProcessingQueue = false;
+            }
+
+            // A chunk queued after the loop found the queue empty, but before the flag was
+            // cleared, saw the flag still set; it is drained here.
+            if (!_messageQueue.IsEmpty && !cancellationToken.IsCancellationRequested)
+            {
+                await ProcessQueueAsync(cancellationToken);
             }
         }
 

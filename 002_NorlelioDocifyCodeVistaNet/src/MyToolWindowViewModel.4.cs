@@ -424,11 +424,6 @@ namespace Norlelio.Docify.CodeVistaNet
             SolidColorBrush userBrush = new(mediaBackgroundColor);
 
             // rating
-            var wrapPanel = new StackPanel
-            {
-                Orientation = Orientation.Horizontal,
-                Margin = new Thickness(0, 0, 0, 10),
-            };
             // This is the same transparent, chromeless button template as the code toolbar, here
             // aligned left.
             var buttonTemplate = new ControlTemplate(typeof(Button));
@@ -488,20 +483,27 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
             };
 
-            wrapPanel.Resources = new ResourceDictionary
-            {
-                { typeof(Border), border },
-                { typeof(Button), buttonStyle },
-                { typeof(Image), imgStyle }
-            };
-
-            var borderCrossCheck = new Border()
-            {
-                Margin = new Thickness(0, 0, 10, 0),
-            };
-
             for (var i = 0; i < ContentResponses[ContentId].Count; i++)
             {
+                // Each row gets its own panel and border: a WPF element can have only one parent.
+                var wrapPanel = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Margin = new Thickness(0, 0, 0, 10),
+                };
+
+                wrapPanel.Resources = new ResourceDictionary
+                {
+                    { typeof(Border), border },
+                    { typeof(Button), buttonStyle },
+                    { typeof(Image), imgStyle }
+                };
+
+                var borderCrossCheck = new Border()
+                {
+                    Margin = new Thickness(0, 0, 10, 0),
+                };
+
                 // Tag carries the response index and DataContext carries ContentId, so the click
                 // handler can tell which answer is being cross-checked. Name is what GetEventType
                 // matches on.
@@ -579,19 +581,20 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private void CrossCheckHistoryResponse()
         {
-            var wrapPanel = new StackPanel
-            {
-                Orientation = Orientation.Horizontal,
-                Margin = new Thickness(0),
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Left
-            };
-            var borderCrossCheck = new Border()
-            {
-                Margin = new Thickness(0)
-            };
-
             for (var i = 0; i < ContentResponses[ContentId].Count; i++)
             {
+                // Each row gets its own panel and border: a WPF element can have only one parent.
+                var wrapPanel = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Margin = new Thickness(0),
+                    HorizontalAlignment = System.Windows.HorizontalAlignment.Left
+                };
+                var borderCrossCheck = new Border()
+                {
+                    Margin = new Thickness(0)
+                };
+
                 var crossCheckButton = new Button()
                 {
                     Tag = i,

@@ -214,7 +214,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 var border = ((sender as Button).Parent as Border);
                 // The button sits in a Border, DockPanel, StackPanel and BlockUIContainer, and the
                 // code text is the Paragraph that follows that container; any other layout makes a
-                // cast yield null and the catch ends the click silently.
+                // cast yield null and the catch ends the click.
                 var paragrap = ((((border).Parent as DockPanel).Parent as StackPanel).Parent as BlockUIContainer).NextBlock as Paragraph;
                 var text = string.Empty;
                 if (paragrap != null)
@@ -238,8 +238,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 var activeDocument = await VS.Documents.GetActiveDocumentViewAsync();
                 if (activeDocument is null) return;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionHandler(ex);
                 return;
             }
             finally
@@ -309,8 +310,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 _loggingService.GitLogging(currentVsTextView.FilePath, text.Trim());
                 return;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionHandler(ex);
                 return;
             }
             finally

@@ -341,7 +341,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 string vsixInstallerPath = GetVsixInstallerPathWithVsWhere();
                 // The installer runs on a pool thread so that WaitForExit does not block the UI
                 // thread while the install runs.
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     Process process = new Process();
                     process.StartInfo = new ProcessStartInfo
@@ -358,6 +358,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
                     if (process.ExitCode != 0)
                     {
+                        // The message box needs the UI thread.
+                        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
                         VsShellUtilities.ShowMessageBox(
                             ServiceProvider.GlobalProvider,
                             "CodeVista installation failed. Please run Visual Studio as Administrator and try again.",
@@ -370,13 +372,21 @@ namespace Norlelio.Docify.CodeVistaNet
                         Process.GetCurrentProcess().Kill(); // Autoclose Visual Studio make error VSIX
                     }
                 });
-                // Reached only when the installer exits with code 0; an HttpRequestException
-                // during download skips this and leaves the updating screen active.
+                // Reached only when the installer exits with code 0; a failed download or
+                // installer start skips this and goes back to the force-update screen.
                 SetActiveUpdateSuccessScreen(true);
 
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
+                SetActiveForceUpdate(true);
+                VsShellUtilities.ShowMessageBox(
+                   ServiceProvider.GlobalProvider,
+                   "CodeVista update failed. Please try again.",
+                   "Update Failed",
+                   OLEMSGICON.OLEMSGICON_WARNING,
+                   OLEMSGBUTTON.OLEMSGBUTTON_OK,
+                   OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST);
             }
         }
         public string GetVsixInstallerPathWithVsWhere()
@@ -516,8 +526,8 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
                 // The code text is found by walking up from the button through Border, DockPanel,
                 // StackPanel and BlockUIContainer to the Paragraph that follows it. If the
-                // template layout changes, a cast yields null and the resulting exception is
-                // swallowed below.
+                // template layout changes, a cast yields null and the resulting exception goes to
+                // ExceptionHandler below.
                 Button _button = sender as Button;
                 Border _border = _button.Parent as Border;
                 DockPanel _dockPanel = _border.Parent as DockPanel;
@@ -564,6 +574,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
             catch (Exception ex)
             {
+                ExceptionHandler(ex);
             }
             finally
             {

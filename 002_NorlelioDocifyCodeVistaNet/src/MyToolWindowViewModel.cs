@@ -166,6 +166,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // handled. The fence logic uses that to hold back text that follows a fence on the
                 // last line.
                 lastLine = lines.Count();
+                bool keepAfterFence = false;
                 foreach (string line in lines)
                 {
                     if (isCanceled) return;
@@ -232,9 +233,10 @@ namespace Norlelio.Docify.CodeVistaNet
                             string linkUrl = match.Groups[4].Value;
                             _paragraph.Inlines.Add(new Run(prefix));
 
+                            // A relative or malformed URL leaves the link without a target.
                             Hyperlink hyperlink = new Hyperlink(new Run(linkText))
                             {
-                                NavigateUri = new Uri(linkUrl)
+                                NavigateUri = Uri.TryCreate(linkUrl, UriKind.Absolute, out Uri navigateUri) ? navigateUri : null
                             };
                             hyperlink.RequestNavigate += (sender, e) =>
                             {
@@ -304,6 +306,7 @@ namespace Norlelio.Docify.CodeVistaNet
                                 if (word.Length > 0)
                                 {
                                     TodoChractor.AppendLine(word);
+                                    keepAfterFence = true;
                                 }
                                 continue;
                             }
@@ -543,9 +546,9 @@ namespace Norlelio.Docify.CodeVistaNet
                     }
                 }
 
-                // Everything flushed has been rendered, or kept after a fence, so the buffer is
-                // cleared. Text left over after a fence on the last piece is lost here as well.
-                TodoChractor.Clear();
+                // Everything flushed has been rendered, so the buffer is cleared, unless it holds
+                // the text kept after a fence on the last piece for the next flush.
+                if (!keepAfterFence) TodoChractor.Clear();
                 return;
             }
             TodoChractor.Append(token);

@@ -912,8 +912,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
 
         /// <summary>
-        /// async void means any exception other than cancellation, for example from
-        /// CurrentUserCredential or EmitAsync, is not observed by the caller.
+        /// async void, so any exception other than cancellation, for example from
+        /// CurrentUserCredential or EmitAsync, goes to ExceptionHandler here.
         /// </summary>
         private async void StartTriggerChatFailed()
         {
@@ -938,6 +938,10 @@ namespace Norlelio.Docify.CodeVistaNet
             catch (OperationCanceledException)
             {
                 Console.WriteLine("Task was canceled before completion.");
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler(ex);
             }
         }
 
