@@ -288,8 +288,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
         /// <summary>
         /// Waits 6000 ms on the token of ctsTriggerChat. If the wait completes, it fetches a fresh
-        /// message id, re-authenticates, waits 300 ms and emits SEND_MESSAGE. Only cancellation is
-        /// caught here.
+        /// message id, re-authenticates, waits 300 ms and emits SEND_MESSAGE. Any other failure is
+        /// logged.
         /// </summary>
         private async void StartTriggerChatFailed()
         {
@@ -302,6 +302,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 // If not canceled, send the message again
                 inlineChatRequest.MessageId = await _chatService.GetMessageIdAsync(ConversationId);
+                // Kept in chatMessageId so that CancelResponse stops the message sent again.
+                chatMessageId = inlineChatRequest.MessageId;
                 var authClient = await _loginService.CurrentUserCredential(false);
                 // The credential is mapped first, and then userId is set from the profile.
                 var auth = authClient.Adapt<ClientAuthRequest>();
@@ -317,6 +319,10 @@ namespace Norlelio.Docify.CodeVistaNet
             catch (OperationCanceledException)
             {
                 Console.WriteLine("Task was canceled before completion.");
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex);
             }
         }
 

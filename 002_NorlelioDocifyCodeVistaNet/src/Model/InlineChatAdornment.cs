@@ -81,10 +81,10 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         private void OnFileClosed(object sender, EventArgs args)
         {
             ThreadHelper.ThrowIfNotOnUIThread("OnFileClosed");
-            if (sender is IWpfTextView)
+            // InlineChatState is static and shared by all views, so only closing the view that
+            // holds the chat clears it.
+            if (sender is IWpfTextView && InlineChatState.PreviousTextView == sender)
             {
-                // InlineChatState is static, so closing this view clears the chat record shared by
-                // all views.
                 _adornmentLayer.RemoveAllAdornments();
                 InlineChatState.InsertedLineNumber = 0;  // Reset line number
                 InlineChatState.SelectedCode = string.Empty; // Reset selected code
@@ -158,6 +158,10 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         var caretBufferPosition = _textView.Caret.Position.BufferPosition;
                         var textViewLine = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(caretBufferPosition);
                         var endInsert = textViewLine.End;
+                        // The buffer's own line break, so the file keeps its line endings.
+                        var lineBreak = caretBufferPosition.GetContainingLine().GetLineBreakText();
+                        if (lineBreak.Length == 0)
+                            lineBreak = _textView.Options.GetOptionValue(DefaultOptions.NewLineCharacterOptionId);
 
                         // Insert a new line at the marked position
                         using (var edit = _textView.TextBuffer.CreateEdit())
@@ -165,7 +169,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                             // Inserting at the end of the caret line, before its line break,
                             // leaves that line's text in place and adds an empty line directly
                             // below it. That empty line keeps the original line break.
-                            edit.Insert((int)endInsert, "\n");  // Insert a new line at the marked end
+                            edit.Insert((int)endInsert, lineBreak);  // Insert a new line at the marked end
                             edit.Apply();
 
                             // Record the line number of the inserted line
@@ -178,7 +182,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         var latestSnapshot = _textView.TextBuffer.CurrentSnapshot;
 
                         // Create a new SnapshotPoint for the inserted line
-                        var newSnapshotPoint = new SnapshotPoint(latestSnapshot, endInsert.Position + 1);
+                        var newSnapshotPoint = new SnapshotPoint(latestSnapshot, endInsert.Position + lineBreak.Length);
                         tag.Span.TranslateTo(latestSnapshot, SpanTrackingMode.EdgeExclusive);
                         var textViewLine2 = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(newSnapshotPoint);
                         // The height was read before the edit. The adornment's bottom edge is
@@ -386,13 +390,15 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         targetTextView = _textView;
                     }
 
-                    var insertedLine = snapshot.GetLineFromLineNumber(lineNumber);
+                    // A stored line beyond the buffer's end, for example after lines were
+                    // deleted, is not edited; the state is still reset and the chat hidden.
+                    var insertedLine = lineNumber < snapshot.LineCount ? snapshot.GetLineFromLineNumber(lineNumber) : null;
 
                     // Remove the entire line, including line break
                     using (var edit = targetTextView.TextBuffer.CreateEdit())
                     {
 
-                        if (insertedLine.Length == 0)
+                        if (insertedLine != null && insertedLine.Length == 0)
                         {
                             edit.Delete(insertedLine.Start, insertedLine.LengthIncludingLineBreak);
                             edit.Apply();

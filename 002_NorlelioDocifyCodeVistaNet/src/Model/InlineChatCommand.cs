@@ -60,6 +60,9 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
         protected override async Task ExecuteAsync(OleMenuCmdEventArgs e)
         {
+            // Set when this invocation takes the busy flag, so a refused invocation leaves the
+            // flag of the running one alone.
+            bool isOwnProcess = false;
             try
             {
                 // DTE, the active view and message boxes all need the UI thread, so everything
@@ -76,7 +79,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 }
                 // Set only after the busy check; any early return below still clears it in the
                 // finally block.
-                isProcessing = true;
+                isProcessing = isOwnProcess = true;
                 if (await _loginSevice.IsLogined(true))
                 {
                     // Current Code Selected
@@ -88,9 +91,9 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         if (System.Windows.Forms.MessageBox.Show("Please open CodeVista for the first time to use the inline chat feature.", "Confirm Message", MessageBoxButtons.OKCancel, MessageBoxIcon.Information) == DialogResult.OK)
                         {
                             await MyToolWindow.ShowAsync();
-                            // Polls every 300 ms with no timeout or cancellation, so the command
-                            // stays busy until the tool window provides a socket.
-                            while (_socketClient == null)
+                            // Polls every 300 ms for up to 30 seconds. Without a socket the chat
+                            // still opens, and the panel starts the socket when a message is sent.
+                            for (int i = 0; _socketClient == null && i < 100; i++)
                             {
                                 _socketClient = MyToolWindowViewModel.Instance.GetSocketClient();
                                 await Task.Delay(300);
@@ -167,7 +170,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             finally
             {
                 // Covers the early returns above, which skip the reset after the if/else.
-                if (isProcessing)
+                if (isOwnProcess)
                 {
                     isProcessing = false;
                 }
@@ -184,9 +187,10 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
         private IWpfTextView GetWpfTextView()
         {
-            // The 1 asks GetActiveView to require focus.
+            // The 0 lets GetActiveView return the last active view even when a tool window has
+            // focus, such as the one opened on first use.
             IVsEditorAdaptersFactoryService adapterService = ((IComponentModel)Package.GetGlobalService(typeof(SComponentModel))).GetService<IVsEditorAdaptersFactoryService>();
-            ((IVsTextManager)Package.GetGlobalService(typeof(SVsTextManager))).GetActiveView(1, (IVsTextBuffer)null, out IVsTextView view);
+            ((IVsTextManager)Package.GetGlobalService(typeof(SVsTextManager))).GetActiveView(0, (IVsTextBuffer)null, out IVsTextView view);
             return adapterService.GetWpfTextView(view);
         }
         public void ShowMessageBox(string message)

@@ -60,10 +60,11 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             if (!_isInlineChatVisibility)
                 yield break;
 
-            // The anchor is taken from the caret only on the first call after showing, so later
-            // caret moves do not move the panel.
+            // The anchor is the end of the caret line, taken only on the first call after showing,
+            // so later caret moves do not move the panel. The line break inserted there pushes it
+            // onto the new empty line, so the panel takes that line and hides no code.
             if (!_inlineChatPosition.HasValue)
-                _inlineChatPosition = _textView.Caret.Position.BufferPosition;
+                _inlineChatPosition = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(_textView.Caret.Position.BufferPosition).End;
 
             // Translating with positive tracking keeps the anchor on the current snapshot, so text
             // inserted exactly at the anchor pushes it forward.
@@ -95,19 +96,17 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 width = _textView.ViewportWidth;
                 chatAdornment.Width = width;
 
-                chatAdornment.GotFocus += (sender, e) => IsInlineChatFocused = true;
-                chatAdornment.LostFocus += (sender, e) => IsInlineChatFocused = false;
-                chatAdornment.MouseDown += (sender, e) =>
-                {
-                    IsInlineChatFocused = true;
-                    // Marking the click handled stops it bubbling up to the editor.
-                    e.Handled = true;
-                };
+                // Removed before being added, so each handler is attached once however often the
+                // tags are asked for.
+                chatAdornment.GotFocus -= OnInlineChatGotFocus;
+                chatAdornment.GotFocus += OnInlineChatGotFocus;
+                chatAdornment.LostFocus -= OnInlineChatLostFocus;
+                chatAdornment.LostFocus += OnInlineChatLostFocus;
+                chatAdornment.MouseDown -= OnInlineChatMouseDown;
+                chatAdornment.MouseDown += OnInlineChatMouseDown;
 
-                _textView.ViewportWidthChanged += (sender, e) =>
-                {
-                    chatAdornment.Width = _textView.ViewportWidth;
-                };
+                _textView.ViewportWidthChanged -= OnViewportWidthChanged;
+                _textView.ViewportWidthChanged += OnViewportWidthChanged;
             }
             catch (Exception ex)
             {
@@ -126,6 +125,26 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 adornment);
 
             _isInlineChatVisibility = true;
+        }
+
+        private void OnInlineChatGotFocus(object sender, RoutedEventArgs e) => IsInlineChatFocused = true;
+
+        private void OnInlineChatLostFocus(object sender, RoutedEventArgs e) => IsInlineChatFocused = false;
+
+        private void OnInlineChatMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            IsInlineChatFocused = true;
+            // Marking the click handled stops it bubbling up to the editor.
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Sizes the window currently in the property bag, so a hidden window is not kept alive.
+        /// </summary>
+        private void OnViewportWidthChanged(object sender, EventArgs e)
+        {
+            if (_textView.Properties.TryGetProperty(typeof(InlineChatWindow), out InlineChatWindow chatAdornment))
+                chatAdornment.Width = _textView.ViewportWidth;
         }
 
         public void ShowInlineChat()

@@ -37,12 +37,14 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
             InlineHintsTagger tagger = textView.Properties.GetOrCreateSingletonProperty(() => new InlineHintsTagger(textView));
             var viewAdapter = AdapterService.GetViewAdapter(textView);
-            if (viewAdapter != null)
+            // One command filter per view, however many consumers ask for a tagger.
+            if (viewAdapter != null && !textView.Properties.ContainsProperty(typeof(TabCustomCommandTagger)))
             {
                 var filter = new TabCustomCommandTagger(tagger);
                 // Add the command filter to the editor
                 viewAdapter.AddCommandFilter(filter, out IOleCommandTarget next);
                 filter.SetNextCommandTarget(next);
+                textView.Properties.AddProperty(typeof(TabCustomCommandTagger), filter);
             }
             return tagger as ITagger<T>;
         }
@@ -136,12 +138,13 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
 
                 // These statements run only after the consumer moves past the yielded tag, and
-                // they repeat on each full enumeration while the hint is showing, logging the
-                // response each time.
+                // they repeat on each full enumeration while the hint is showing. The response is
+                // logged only on the first one after the completion source triggered it.
+                var isNewHint = _isCompletionTriggered;
                 _isShowHint = true;
                 _isCompletionTriggered = false;
                 _filePath = GetPath(_textView);
-                if (_otherData != null)
+                if (isNewHint && _otherData != null)
                 {
                     _loggingService.LogEvent(_ideVersion, "AUTOCOMPLETE", "RESPONSE_AUTOCOMPLETE_CODE", _otherData);
                 }
@@ -204,8 +207,8 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
         /// <summary>
         /// The spans are copied before clearing because TagsChanged handlers may call GetTags. Each
-        /// event is a zero-length span at the old start in the current snapshot, so that start must
-        /// still lie within it. _currentHint is kept.
+        /// event is a zero-length span at the old start translated to the current snapshot, so an
+        /// edit that shortened the text does not put it past the end. _currentHint is kept.
         /// </summary>
         public void ClearHints()
         {
@@ -217,7 +220,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 _isShowHint = false;
                 foreach (SnapshotSpan span in oldSpans)
                 {
-                    var changedSpan = new SnapshotSpanEventArgs(new SnapshotSpan(snapshot, (int)span.Start, 0));
+                    var changedSpan = new SnapshotSpanEventArgs(new SnapshotSpan(span.Start.TranslateTo(snapshot, PointTrackingMode.Negative), 0));
                     TagsChanged?.Invoke(this, changedSpan);
                 }
             }

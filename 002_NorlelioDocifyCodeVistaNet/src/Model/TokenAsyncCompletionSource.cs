@@ -86,8 +86,15 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             string key = GetCacheKey(triggerLocation);
 
             // A cache hit replays the stored suggestion and its event data without calling the
-            // service, and returns null rather than an empty context.
-            if (_completionCache.TryGetValue(key, out CompletionCacheModel cachedCompletionContext))
+            // service, and returns null rather than an empty context. The cache is read under
+            // _cacheLock, as OnTextBufferChanged clears it on the UI thread.
+            CompletionCacheModel cachedCompletionContext;
+            bool isCached;
+            lock (_cacheLock)
+            {
+                isCached = _completionCache.TryGetValue(key, out cachedCompletionContext);
+            }
+            if (isCached)
             {
                 // The tagger and text view are touched on the UI thread only, so switch before
                 // drawing hints.
@@ -102,17 +109,21 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             DocifyCredentials userCredential = await _loginService.CurrentUserCredential(false);
             var profileId = userCredential.ProfileId;
 
+            // The caret, options and snapshot of the view are read on the UI thread only.
+            await _joinableTaskFactory.SwitchToMainThreadAsync(token);
             if (IsAllowToGetCodeCompletion())
             {
                 token.ThrowIfCancellationRequested();
 
-                // The request build, logging and service call run off the UI thread; the token is
-                // checked before and after the call so a stale result is dropped.
+                // The request is built on the UI thread, and the logging and service call run off
+                // it; the token is checked before and after the call so a stale result is dropped.
                 CompletionResponseModel completionResponse = await Task.Run(async () =>
                 {
                     token.ThrowIfCancellationRequested();
 
+                    await _joinableTaskFactory.SwitchToMainThreadAsync(token);
                     CompletionRequestModel completionRequest = InitCompletionRequestModel();
+                    await TaskScheduler.Default;
                     var eventData = new Dictionary<string, object> { { "request_id", $"{profileId}:{requestId}" } };
 
                     _loggingService.LogEvent(_ideVersion, "AUTOCOMPLETE", "REQUEST_AUTOCOMPLETE_CODE", eventData);
@@ -130,8 +141,11 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
                 var responseEventData = new Dictionary<string, object> { { "request_id", $"{profileId}:{requestId}" }, { "rule_id", completionResponse.Data.RuleId } };
 
-                // Written without taking _cacheLock, while OnTextBufferChanged clears under it.
-                _completionCache[key] = new CompletionCacheModel(completionResponse.Data.Text, responseEventData);
+                // Written under _cacheLock, as OnTextBufferChanged clears under it.
+                lock (_cacheLock)
+                {
+                    _completionCache[key] = new CompletionCacheModel(completionResponse.Data.Text, responseEventData);
+                }
 
                 token.ThrowIfCancellationRequested();
 

@@ -56,20 +56,24 @@ public class CustomCommandTagger : IOleCommandTarget
         if (pguidCmdGroup == VSConstants.VSStd2K || pguidCmdGroup == VSConstants.GUID_VSStandardCommandSet97) // Standard Visual Studio command set
         {
             // Only commands in this list are candidates for rerouting. Any other ID from these two
-            // command groups falls through to the next target unchanged.
-            if (nCmdID == 4 || // TAB
-                nCmdID == 2 || // BACKSPACE
-                nCmdID == 31 || // Ctrl + A
-                nCmdID == 15 || // Ctrl + C
-                nCmdID == 26 || // Ctrl + V
-                nCmdID == 16 || // Ctrl + X
-                nCmdID == 17 || // DELETE
-                nCmdID == 3 || // RETURN
-                nCmdID == 7 || // Left
-                nCmdID == 9 || // Right
-                nCmdID == 11 || // Up
-                nCmdID == 13 || //Down
-                nCmdID == 71 // ctrl + z
+            // command groups falls through to the next target unchanged. Each ID is checked with
+            // its own group, since the same number names another command in the other group (17 is
+            // End in VSStd2K and Delete in VSStd97).
+            bool isStd2K = pguidCmdGroup == VSConstants.VSStd2K;
+            if (isStd2K && nCmdID == 4 || // TAB
+                isStd2K && nCmdID == 2 || // BACKSPACE
+                !isStd2K && nCmdID == 31 || // Ctrl + A
+                !isStd2K && nCmdID == 15 || // Ctrl + C
+                !isStd2K && nCmdID == 26 || // Ctrl + V
+                !isStd2K && nCmdID == 16 || // Ctrl + X
+                !isStd2K && nCmdID == 17 || // DELETE
+                isStd2K && nCmdID == 3 || // RETURN
+                isStd2K && nCmdID == 7 || // Left
+                isStd2K && nCmdID == 9 || // Right
+                isStd2K && nCmdID == 11 || // Up
+                isStd2K && nCmdID == 13 || //Down
+                isStd2K && nCmdID == 71 || // ctrl + z
+                !isStd2K && nCmdID == 43 // ctrl + z (standard undo)
             )
             {
                 // Both flags must be true. If the chat is visible but unfocused, the keystroke
@@ -132,6 +136,7 @@ public class CustomCommandTagger : IOleCommandTarget
                         // Undo follows the same Ctrl rule. A menu-driven undo keeps acting on the
                         // editor buffer.
                         case 71:
+                        case 43:
                             // Ctrl + Z
                             if (isCtrlPressed)
                                 key = Key.Z;
