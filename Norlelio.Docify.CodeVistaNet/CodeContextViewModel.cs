@@ -93,7 +93,7 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             SolutionModel = LoadSolutionStructure();
             OnPropertyChanged(nameof(SolutionModel));
-            IsUseAutoSyncChanges = (HorizontalAlignment)_codeContextService.GetAutoSyncSate();
+            IsUseAutoSyncChanges = (HorizontalAlignment)_codeContextService.GetAutoSyncState();
             LoadAutoSyncState();
         }
 

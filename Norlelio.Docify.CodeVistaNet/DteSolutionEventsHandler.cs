@@ -165,7 +165,7 @@ namespace Norlelio.Docify.CodeVistaNet
             };
 
             // Only with auto sync on is the saved file indexed; the chat panel is told either way.
-            if (_codeContextService.GetAutoSyncSate() == AutoSyncType.button)
+            if (_codeContextService.GetAutoSyncState() == AutoSyncType.button)
             {
                 _codeContextService.IndexFile(new List<FileModel>() { file }, ActionType.index);
                 _chatEventListenHandler.PublishEvent(this, new ChatEventListenArgs(ChatEventType.CodeContextBeginAutoSync));

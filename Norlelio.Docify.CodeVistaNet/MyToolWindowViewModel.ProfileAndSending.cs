@@ -122,7 +122,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 UserProfile = await _userService.GetUserInfo(isCached: !isReload);
-                await _userService.UpdateExtentconfig(UserProfile);
+                await _userService.UpdateExtensionConfig(UserProfile);
                 IsUseSuggestNextPromt = UserProfile.ExtensionConfig.EnableSuggestNextPrompt ? HorizontalAlignment.Right : HorizontalAlignment.Left;
                 ConversationId = await _chatService.GetConversationIdAsync();
                 SetActiveChatScreen(true);
@@ -384,8 +384,8 @@ namespace Norlelio.Docify.CodeVistaNet
                 // Logging and submission are awaited before LogOut, while the session is still
                 // valid.
                 await _loggingService.LogEvent(IdeVersion, "AUTHEN", "CLICK_LOGOUT");
-                await _loggingService.SummitGitLogging();
-                await _loggingService.SummitLog();
+                await _loggingService.SubmitGitLogging();
+                await _loggingService.SubmitLog();
                 await _loginService.LogOut();
                 ResetVarible();
                 ClearChatHistory();
@@ -963,8 +963,8 @@ namespace Norlelio.Docify.CodeVistaNet
                 // ctsTriggerUpdateSyncState just before it calls this method, so only that newest
                 // token can cut the wait short.
                 await Task.Delay(delayTimeMilisecon, ctsTriggerUpdateSyncState.Token); // Wait asynchronously, with cancellation support
-                SyncUploadState = _codeContextService.SyncUploadSateCodeContext();
-                SyncIndexState = _codeContextService.SyncSateIndexCodeContext();
+                SyncUploadState = _codeContextService.SyncUploadStateCodeContext();
+                SyncIndexState = _codeContextService.SyncStateIndexCodeContext();
                 ListFileIndexErrors = await _codeContextService.GetListFileIndexErrors("");
                 // A separate copy is kept so that later edits to ListFileIndexErrors, such as the
                 // retry path replacing it, leave the fetched list unchanged.

@@ -1016,8 +1016,8 @@ namespace Norlelio.Docify.CodeVistaNet
         }
         /// <summary>
         /// Records where a chosen context label sits in the message, as the range [StartPos,
-        /// EndPost). For a non-zero caret the end is moved one place right. Example: caret 10 and a
-        /// 6-character label give StartPos 5 and EndPost 11. At caret 0 a label of length 4 gives
+        /// EndPos). For a non-zero caret the end is moved one place right. Example: caret 10 and a
+        /// 6-character label give StartPos 5 and EndPos 11. At caret 0 a label of length 4 gives
         /// StartPos -4.
         /// </summary>
         public void AddMarkedIndex(int CaretPosition, string MarkedTextValue, string SymbolId)
@@ -1030,7 +1030,7 @@ namespace Norlelio.Docify.CodeVistaNet
             markedText.DisplayText = MarkedTextValue;
             markedText.SymbolId = SymbolId;
             markedText.StartPos = CaretPosition - MarkedTextValue.Length;
-            markedText.EndPost = CaretPosition;
+            markedText.EndPos = CaretPosition;
             LstMarkObject.Add(markedText);
 
         }
@@ -1040,14 +1040,14 @@ namespace Norlelio.Docify.CodeVistaNet
         /// the updated message. The shared LstMarkObject list itself is passed in, not a snapshot
         /// of it.
         /// </summary>
-        public string RemoveMarkedIndex(string OldHumanMessage, string NewHumanmessage)
+        public string RemoveMarkedIndex(string OldHumanMessage, string NewHumanMessage)
         {
             MessageMarkedText messageMarkedText = new MessageMarkedText();
             messageMarkedText.OldHumanMessage = OldHumanMessage;
-            messageMarkedText.NewHumanmessage = NewHumanmessage;
+            messageMarkedText.NewHumanMessage = NewHumanMessage;
             messageMarkedText.MarkedTexts = LstMarkObject;
 
-            return _codeContextService.UpdateMarkIndexTex(messageMarkedText).Message;
+            return _codeContextService.UpdateMarkIndexText(messageMarkedText).Message;
         }
 
 

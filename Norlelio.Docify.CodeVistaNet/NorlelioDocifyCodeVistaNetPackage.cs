@@ -211,9 +211,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 //chat auto save
                 await _chatService.SaveConversationIdAsync();
                 // logging
-                await _logingService.SummitLog();
+                await _logingService.SubmitLog();
                 //git logging 
-                await _logingService.SummitGitLogging();
+                await _logingService.SubmitGitLogging();
             }
         }
 

@@ -58,12 +58,12 @@ namespace Norlelio.Docify.Tests
             var codeContext = _fixture.NewContainer().Resolve<ICodeContextUseCase>();
             var spans = new List<MarkedText>
             {
-                new MarkedText { DisplayText = "@Calculator", StartPos = 8, EndPost = 19 },
-                new MarkedText { DisplayText = "@Add", StartPos = 24, EndPost = 28 },
+                new MarkedText { DisplayText = "@Calculator", StartPos = 8, EndPos = 19 },
+                new MarkedText { DisplayText = "@Add", StartPos = 24, EndPos = 28 },
             };
             var old = "Explain @Calculator and @Add";
 
-            var cut = codeContext.UpdateMarkIndexTex(new MessageMarkedText { OldHumanMessage = old, NewHumanmessage = "Explain @Calculaor and @Add", MarkedTexts = spans });
+            var cut = codeContext.UpdateMarkIndexText(new MessageMarkedText { OldHumanMessage = old, NewHumanMessage = "Explain @Calculaor and @Add", MarkedTexts = spans });
 
             Assert.Equal("Explain  and @Add", cut.Message);
             Assert.Equal("@Add", spans.Single().DisplayText);
@@ -80,10 +80,10 @@ namespace Norlelio.Docify.Tests
             File.WriteAllText(file, "int x = 1;\nint y = 2;\n");
 
             await logging.LogEvent("Microsoft Visual Studio 2022", "CHAT", "CLICK_SEND_MESSAGE");
-            await logging.SummitLog();
+            await logging.SubmitLog();
             await logging.LogError(new ErrorModel(ErrorType.Business, "ER_11001", "No related questions"));
             await logging.GitLogging(file, "int x = 1;\nint y = 2;");
-            await logging.SummitGitLogging();
+            await logging.SubmitGitLogging();
 
             Assert.Contains(await _fixture.StateAsync("events"), e => (string)e["event"] == "CLICK_SEND_MESSAGE" && (string)e["feature"] == "CHAT");
             Assert.Contains(await _fixture.StateAsync("errors"), e => (string)e["eventType"] == "Business" && (string)e["message"] == "ER_11001");

@@ -29,7 +29,7 @@ namespace Norlelio.Docify.Tests
             Assert.True(await login.IsLogined(false, true));
             Assert.False(string.IsNullOrEmpty(credentials.ProfileId));
 
-            await login.RefreshSection();
+            await login.RefreshSession();
             Assert.NotEqual(credentials.AccessToken, (await login.CurrentUserCredential(false)).AccessToken);
 
             await login.LogOut();
@@ -71,7 +71,7 @@ namespace Norlelio.Docify.Tests
             Assert.Equal(0, (await users.GetPromptsSent30days()).Total);
 
             switched.ExtensionConfig = new ExtensionConfigModel { EnableAutoComplete = true, EnablePreviousMessage = true };
-            await users.UpdateExtentconfig(switched);
+            await users.UpdateExtensionConfig(switched);
             var config = await autocompleteUsers.GetExtensionConfigAsync();
             Assert.Equal(other.Id, config.ProfileId);
             Assert.True(config.AutoCompleteStatus);

@@ -59,7 +59,7 @@ namespace Norlelio.Docify.Application.Interfaces
                 {
                     var credential = await _Login.CurrentUserCredential(false);
                     var header = new ChatHistoryHeader(credential);
-                    response = await TryExcute(async () =>
+                    response = await TryExecute(async () =>
                     {
                         return await _VistaCodeRepository.GetChatHistory(requestModel, header);
                     }, _VariableConfig.MaxtimeRetry);
@@ -68,7 +68,7 @@ namespace Norlelio.Docify.Application.Interfaces
                     // built from the refreshed credential on the next pass.
                     if (response.Status != 401 || retryTimes <= 0) break;
 
-                    await _Login.RefreshSection();
+                    await _Login.RefreshSession();
                     retryTimes--;
                 }
                 else
@@ -137,7 +137,7 @@ namespace Norlelio.Docify.Application.Interfaces
             SuggestQuestionResponse response;
             while (true)
             {
-                response = await TryExcute(async () => await _VistaCodeRepository.GetSuggestQuestionAsync(requestModel, header),
+                response = await TryExecute(async () => await _VistaCodeRepository.GetSuggestQuestionAsync(requestModel, header),
                     Math.Max(1, retryTimes));
 
                 if (response == null)
@@ -145,7 +145,7 @@ namespace Norlelio.Docify.Application.Interfaces
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new SuggestQuestionHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -170,7 +170,7 @@ namespace Norlelio.Docify.Application.Interfaces
             ChatInitMessageIdResponse response;
             while (true)
             {
-                response = await TryExcute(async () => await _VistaCodeRepository.GetChatMessageId(requestModel, header),
+                response = await TryExecute(async () => await _VistaCodeRepository.GetChatMessageId(requestModel, header),
                     Math.Max(1, retryTimes));
 
                 if (response == null)
@@ -178,7 +178,7 @@ namespace Norlelio.Docify.Application.Interfaces
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new ChatInitMessageIdHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }

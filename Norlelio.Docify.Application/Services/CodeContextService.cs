@@ -212,7 +212,7 @@ namespace Norlelio.Docify.Application.Services
         /// Syncing while an IndexFile upload runs, else Synced, or None when the workspace has no
         /// file in the code context.
         /// </summary>
-        public SyncUploadState SyncUploadSateCodeContext()
+        public SyncUploadState SyncUploadStateCodeContext()
         {
             if (_Uploading > 0) return SyncUploadState.Syncing;
             return Snapshot().Values.Any(InWorkspace) ? SyncUploadState.Synced : SyncUploadState.None;
@@ -222,7 +222,7 @@ namespace Norlelio.Docify.Application.Services
         /// None with no file; Syncing while an upload runs or an uploaded file awaits its index
         /// result; else Failed if any file failed, otherwise Indexed.
         /// </summary>
-        public SyncIndexState SyncSateIndexCodeContext()
+        public SyncIndexState SyncStateIndexCodeContext()
         {
             var files = Snapshot().Values.Where(InWorkspace).ToList();
             if (files.Count == 0) return SyncIndexState.None;
@@ -230,7 +230,7 @@ namespace Norlelio.Docify.Application.Services
             return files.Any(p => p.IsFailed) ? SyncIndexState.Failed : SyncIndexState.Indexed;
         }
 
-        public AutoSyncType GetAutoSyncSate()
+        public AutoSyncType GetAutoSyncState()
         {
             lock (_Sync)
             {
@@ -321,17 +321,17 @@ namespace Norlelio.Docify.Application.Services
         }
 
         /// <summary>
-        /// Applies the user's edit of the chat message to the marked spans ([StartPos, EndPost) in
+        /// Applies the user's edit of the chat message to the marked spans ([StartPos, EndPos) in
         /// OldHumanMessage). The edit is what lies between the common prefix and suffix of the two
         /// messages. Spans after it move by the change in length; a span the edit cuts into leaves
         /// the list and what remains of its text leaves the message. MarkedTexts is updated in
         /// place; Message is the resulting message.
         /// </summary>
-        public MessageMarkedText UpdateMarkIndexTex(MessageMarkedText messageMarkedText)
+        public MessageMarkedText UpdateMarkIndexText(MessageMarkedText messageMarkedText)
         {
             if (messageMarkedText == null) return null;
             var oldText = messageMarkedText.OldHumanMessage ?? string.Empty;
-            var newText = messageMarkedText.NewHumanmessage ?? string.Empty;
+            var newText = messageMarkedText.NewHumanMessage ?? string.Empty;
             var marks = messageMarkedText.MarkedTexts;
             if (marks == null || marks.Count == 0 || oldText == newText)
             {
@@ -349,12 +349,12 @@ namespace Norlelio.Docify.Application.Services
             foreach (var mark in marks)
             {
                 int start = Math.Max(0, Math.Min(mark.StartPos, oldText.Length));
-                int end = Math.Max(start, Math.Min(mark.EndPost, oldText.Length));
+                int end = Math.Max(start, Math.Min(mark.EndPos, oldText.Length));
                 if (end <= prefix) continue;
                 if (start >= editEnd)
                 {
                     mark.StartPos += delta;
-                    mark.EndPost += delta;
+                    mark.EndPos += delta;
                     continue;
                 }
                 // Ranges of the new message still holding the span's text, on each side of the edit.
@@ -381,7 +381,7 @@ namespace Norlelio.Docify.Application.Services
             {
                 var removed = merged.Where(p => p[1] <= mark.StartPos).Sum(p => p[1] - p[0]);
                 mark.StartPos -= removed;
-                mark.EndPost -= removed;
+                mark.EndPos -= removed;
             }
             messageMarkedText.Message = message.ToString();
             return messageMarkedText;
@@ -464,10 +464,10 @@ namespace Norlelio.Docify.Application.Services
                 Os = "Win32",
                 FileHash = file.FileHash
             };
-            var sas = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GenerateSAS(sasRequest, new GenerateSASHeader(credential)));
+            var sas = await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GenerateSAS(sasRequest, new GenerateSASHeader(credential)));
             if (sas?.Status != 200) return ErrorText(sas, "Can't prepare the upload");
 
-            var upload = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextUploadFile(new CodeContextFileUploadRequest(),
+            var upload = await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextUploadFile(new CodeContextFileUploadRequest(),
                 new CodeContextFileUploadHeader(credential, file.FileName, file.WorkspacePath, file.FileHash, file.FullFilePath),
                 new Dictionary<string, string> { { file.FileName, file.FullFilePath } }));
             return upload?.Status == 200 ? null : ErrorText(upload, "Upload failed");
@@ -480,7 +480,7 @@ namespace Norlelio.Docify.Application.Services
         private async Task<bool> DeleteRemote(List<IndexedFile> files)
         {
             var request = new CodeContextDeleteFileRequest(files.Select(p => p.FullFilePath).ToArray(), files[0].WorkspacePath);
-            var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextDeleteFile(request, new CodeContextDeleteFileHeader(credential)));
+            var response = await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.CodeContextDeleteFile(request, new CodeContextDeleteFileHeader(credential)));
             if (response?.Status != 200) return false;
             Update(all => files.ForEach(p => all.Remove(Key(p.FullFilePath))));
             return true;

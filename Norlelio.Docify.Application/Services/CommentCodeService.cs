@@ -35,7 +35,7 @@ namespace Norlelio.Docify.Application.Services
         public async Task<CommentCodeModel?> GetCommentCode(string code, string filePath)
         {        
             GenCommentRequest requestBody = new GenCommentRequest(code,filePath);
-            // This one budget does two jobs. It is the attempt count given to TryExcute, and it is
+            // This one budget does two jobs. It is the attempt count given to TryExecute, and it is
             // also the number of session refreshes still allowed after a 401.
             int retryTimes = _VariableConfig.MaxtimeRetry;
             GenCommentResponse response;
@@ -43,10 +43,10 @@ namespace Norlelio.Docify.Application.Services
             while (true)
             {
                 // Credentials and header are rebuilt on every pass, so a request made after
-                // RefreshSection carries the renewed session.
+                // RefreshSession carries the renewed session.
                 credentials = await _Login.CurrentUserCredential(false);
                 GenCommentHeader requestHeader = new GenCommentHeader(credentials);
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _AlratraRepository.GetComment(requestBody, requestHeader);
                 }, Math.Max(1, retryTimes));
@@ -56,7 +56,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 retryTimes--;
             }
             if (response.Status != 200)

@@ -33,7 +33,7 @@ namespace Norlelio.Docify.Application.Services
         /// status is retried. If every attempt ends in a non-returning status, a new T() is
         /// returned.
         /// </summary>
-        public async Task<T> TryExcute<T>(Func<Task<T>> func, int times, List<HttpStatusCode> codeNeedRetrys = null) where T : ResponseBase, new()
+        public async Task<T> TryExecute<T>(Func<Task<T>> func, int times, List<HttpStatusCode> codeNeedRetries = null) where T : ResponseBase, new()
         {
 
             while (times > 0)
@@ -79,16 +79,16 @@ namespace Norlelio.Docify.Application.Services
         /// Calls func with the signed-in credential; after a 401 it refreshes the session and calls
         /// again, up to times refreshes. Returns null when no user is signed in.
         /// </summary>
-        protected async Task<T> TryExcuteSignedIn<T>(ILogin login, int times, Func<DocifyCredentials, Task<T>> func) where T : ResponseBase, new()
+        protected async Task<T> TryExecuteSignedIn<T>(ILogin login, int times, Func<DocifyCredentials, Task<T>> func) where T : ResponseBase, new()
         {
             var retryTimes = times;
             while (true)
             {
                 var credential = await login.CurrentUserCredential(false);
                 if (credential == null) return null;
-                var response = await TryExcute(() => func(credential), Math.Max(1, times));
+                var response = await TryExecute(() => func(credential), Math.Max(1, times));
                 if (response.Status != 401 || retryTimes <= 0) return response;
-                await login.RefreshSection();
+                await login.RefreshSession();
                 retryTimes--;
             }
         }

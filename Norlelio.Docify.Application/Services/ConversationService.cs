@@ -45,30 +45,30 @@ namespace Norlelio.Docify.Application.Services
             {
             };
             DocifyCredentials credentials = await _Login.CurrentUserCredential(false);
-            // The header is built again after each RefreshSection, so the next pass sends the
+            // The header is built again after each RefreshSession, so the next pass sends the
             // renewed session.
             NewMunticonversationHeader header = new NewMunticonversationHeader(credentials);
             int retryTimes = _VariableConfig.MaxtimeRetry;
             MunticonversationResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.GetMultiConversation(request, header);
                 }, Math.Max(1, retryTimes));
-                // A null response means this class's TryExcute used up its attempts without
+                // A null response means this class's TryExecute used up its attempts without
                 // getting a success or a returning status.
                 if (response == null)
                 {
                     throw new DomainException("ER-00001", "Failed to retrieve new conversation");
                 }
                 // A 401 triggers a session refresh and another pass until retryTimes reaches zero.
-                // That budget also sets how many attempts TryExcute makes on the next pass.
+                // That budget also sets how many attempts TryExecute makes on the next pass.
                 if (response.Status != 401 || retryTimes <= 0)
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -93,7 +93,7 @@ namespace Norlelio.Docify.Application.Services
             MunticonversationResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.SearchNewConversation(conversation, request, header);
                 }, Math.Max(1, retryTimes));
@@ -105,7 +105,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -130,7 +130,7 @@ namespace Norlelio.Docify.Application.Services
             NewMunticonversationResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.CreateNewConversation(request, header);
                 }, Math.Max(1, retryTimes));
@@ -142,7 +142,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -165,7 +165,7 @@ namespace Norlelio.Docify.Application.Services
             NewMunticonversationResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.RenameNewConversation(conversationId, request, header);
                 }, Math.Max(1, retryTimes));
@@ -177,7 +177,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -205,7 +205,7 @@ namespace Norlelio.Docify.Application.Services
             NewMunticonversationResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.DeleteNewConversation(conversationId, header);
                 }, Math.Max(1, retryTimes));
@@ -228,7 +228,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new NewMunticonversationHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -248,7 +248,7 @@ namespace Norlelio.Docify.Application.Services
         /// and any status not listed are retried. It returns null when attempts run out, and the
         /// callers turn that null into ER-00001.
         /// </summary>
-        private async Task<T> TryExcute<T>(Func<Task<T>> func, int times) where T : ResponseBase
+        private async Task<T> TryExecute<T>(Func<Task<T>> func, int times) where T : ResponseBase
         {
             while (times > 0)
             {

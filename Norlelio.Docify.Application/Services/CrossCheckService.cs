@@ -52,7 +52,7 @@ namespace Norlelio.Docify.Application.Services
             CrossCheckResponse response;
             while (true)
             {
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.GetCrossCheck(requestBody, header);
                 }, Math.Max(1, retryTimes));
@@ -65,7 +65,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     break;
                 }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 header = new CrossCheckHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -108,7 +108,7 @@ namespace Norlelio.Docify.Application.Services
         /// Returns at once on 401, 403 and 409. A 400, a 500 and any other failed status are
         /// retried. Returns null when attempts run out.
         /// </summary>
-        private async Task<T> TryExcute<T>(Func<Task<T>> func, int times) where T : ResponseBase
+        private async Task<T> TryExecute<T>(Func<Task<T>> func, int times) where T : ResponseBase
         {
             while (times > 0)
             {

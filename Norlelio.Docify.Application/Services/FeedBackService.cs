@@ -58,20 +58,20 @@ namespace Norlelio.Docify.Application.Services
             var FileUploads = new Dictionary<string, string>();
             if (request.ImageFile != null)
             { FileUploads.Add("imageFile", request.ImageFile.FullName); }
-            // One budget covers both the value handed to TryExcute and the number of session
+            // One budget covers both the value handed to TryExecute and the number of session
             // refreshes. It shrinks by one per refresh, so later attempts pass a smaller number.
             int retryTimes = _VariableConfig.MaxtimeRetry;
             AppFeedback.FeedBackResponse r;
             while (true)
             {
-                r = await TryExcute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
+                r = await TryExecute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
                 // A 401 triggers a refresh and another attempt until the budget reaches zero. With
                 // MaxtimeRetry = 3 there are at most 4 attempts and 3 refreshes. After that, a 401
                 // result falls through to the checks below.
                 if (r.Status != 401 || retryTimes <= 0)
                 { break; }
                 retryTimes--;
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 feedBackHeader = new AppFeedback.FeedBackHeader(await _Login.CurrentUserCredential(trackLog: false));
             }
             // Only 403 and 500 are turned into exceptions here. Any other status, including a
@@ -101,11 +101,11 @@ namespace Norlelio.Docify.Application.Services
             AppFeedback.FeedBackUploadResponse r;
             while (true)
             {
-                r = await TryExcute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
+                r = await TryExecute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
                 if (r.Status != 401 || retryTimes <= 0)
                 { break; }
                 retryTimes--;
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 feedBackHeader = new AppFeedback.FeedBackUploadHeader(await _Login.CurrentUserCredential(trackLog: false), request.FileName);
             }
             if (r.Status == 403)

@@ -49,13 +49,13 @@ namespace Norlelio.Docify.Application.Services
                 Ide = request.Ide
             };
      
-            // The budget is handed to TryExcute. It is not decreased inside this loop.
+            // The budget is handed to TryExecute. It is not decreased inside this loop.
             int retryTimes = _VariableConfig.MaxtimeRetry;
 
             AppUpdate.ForceUpdateResponse r;
             while (true)
             {
-                r = await TryExcute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, Math.Max(1, retryTimes));
+                r = await TryExecute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, Math.Max(1, retryTimes));
                 // A null result is reported as its own error code, distinct from a non-success
                 // status.
                 if(r == null)
@@ -66,7 +66,7 @@ namespace Norlelio.Docify.Application.Services
                 { throw new DomainException("ER_00000", "An error occurred, please reload the app"); }
                 if (r.Status != 401 || retryTimes <= 0)
                 { break; }
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
             }
 
             // The whole response is mapped, not just a data field as in the feedback calls. The

@@ -24,7 +24,7 @@ namespace Norlelio.Docify.Application.Services
     /// <summary>
     /// Usage events, error reports and the AI code the user accepted. Events wait in one queue
     /// shared by every instance of the process and go out in a batch when LogNumberSize are
-    /// waiting, every IntervalSecondSendLog seconds, or on SummitLog. Nothing is sent while no
+    /// waiting, every IntervalSecondSendLog seconds, or on SubmitLog. Nothing is sent while no
     /// user is signed in: events wait and accepted code stays in storage. No method throws, since
     /// logging must never break the caller.
     /// </summary>
@@ -85,12 +85,12 @@ namespace Norlelio.Docify.Application.Services
                     if (_Timer == null && _VariableConfig.IntervalSecondSendLog > 0)
                     {
                         var period = TimeSpan.FromSeconds(_VariableConfig.IntervalSecondSendLog);
-                        _Timer = new Timer(_ => SummitLog(), null, period, period);
+                        _Timer = new Timer(_ => SubmitLog(), null, period, period);
                     }
                 }
                 if (count >= Math.Max(1, _VariableConfig.LogNumberSize))
                 {
-                    await SummitLog();
+                    await SubmitLog();
                 }
             }
             catch
@@ -105,7 +105,7 @@ namespace Norlelio.Docify.Application.Services
             try
             {
                 var logEvent = new ErrorEvent(error.Type.ToString(), error.Message, error.Detail, AppVersion, ReleasedVersion);
-                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.ErrorLogging(new ErrorLoggingRequest(logEvent), new ErrorLoggingHeader(credential)));
+                await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.ErrorLogging(new ErrorLoggingRequest(logEvent), new ErrorLoggingHeader(credential)));
             }
             catch
             {
@@ -118,7 +118,7 @@ namespace Norlelio.Docify.Application.Services
             try
             {
                 var logEvent = new ErrorEvent(error.Type.ToString(), error.Message, error.Detail, AppVersion, ReleasedVersion);
-                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.SplunkErrorLogging(new SplunkErrorLoggingRequest(logEvent), new SplunkErrorLoggingHeader(credential)));
+                await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.SplunkErrorLogging(new SplunkErrorLoggingRequest(logEvent), new SplunkErrorLoggingHeader(credential)));
             }
             catch
             {
@@ -127,7 +127,7 @@ namespace Norlelio.Docify.Application.Services
 
         /// <summary>
         /// Adds acceptedCode to the file's record in codeGenerated.json (GIT_LOGGING), which keeps
-        /// it across restarts until SummitGitLogging sends it.
+        /// it across restarts until SubmitGitLogging sends it.
         /// </summary>
         public async Task GitLogging(string filePath, string acceptedCode)
         {
@@ -155,7 +155,7 @@ namespace Norlelio.Docify.Application.Services
         /// <summary>
         /// Sends every waiting event now. Events stay queued while no user is signed in.
         /// </summary>
-        public async Task SummitLog()
+        public async Task SubmitLog()
         {
             List<LogEventItem> batch;
             await _SendLock.WaitAsync();
@@ -174,7 +174,7 @@ namespace Norlelio.Docify.Application.Services
                 {
                     SetUser(item, user);
                 }
-                await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
+                await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.BatchEvent(new EventLoggingRequest(batch), new EventLoggingHeader(credential)));
             }
             catch
             {
@@ -190,7 +190,7 @@ namespace Norlelio.Docify.Application.Services
         /// lines accepted and the file's current content, then drops what was sent from storage
         /// (code accepted meanwhile stays). Relative paths are read under the working folder.
         /// </summary>
-        public async Task SummitGitLogging()
+        public async Task SubmitGitLogging()
         {
             try
             {
@@ -224,7 +224,7 @@ namespace Norlelio.Docify.Application.Services
                     }
                 }).ToList();
 
-                var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GitLogging(requests, new GitLoggingHeader(credential)));
+                var response = await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry, credential => _AlratraRepository.GitLogging(requests, new GitLoggingHeader(credential)));
                 if (response?.Status != 200) return;
 
                 lock (_StorageLock)

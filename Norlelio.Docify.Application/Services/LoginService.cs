@@ -63,12 +63,12 @@ namespace Norlelio.Docify.Application.Services
         }
 
         /// <summary>
-        /// arg is the query string the sign-in page hands to /vistalogin: code, state and
+        /// callbackQuery is the query string the sign-in page hands to /vistalogin: code, state and
         /// isExternal. The code is exchanged with the stored verifier for the session and the user.
         /// </summary>
-        public async Task HandleCallBack(string arg)
+        public async Task HandleCallBack(string callbackQuery)
         {
-            var query = HttpUtility.ParseQueryString(arg.Trim().Trim('"'));
+            var query = HttpUtility.ParseQueryString(callbackQuery.Trim().Trim('"'));
             _LocalStorage.Load();
             if (!_LocalStorage.Exists(StorageKeyConstaint.LOGIN_VERIFIER))
                 throw new DomainException("ER_10004", "No sign-in was started.");
@@ -124,11 +124,11 @@ namespace Norlelio.Docify.Application.Services
         /// Renews the access token with the refresh token. A refresh token the service rejects ends
         /// the session; other failures keep it for the next try.
         /// </summary>
-        public async Task RefreshSection()
+        public async Task RefreshSession()
         {
             var credentials = await CurrentUserCredential(false);
             if (credentials == null) return;
-            var response = await TryExcute(async () => await _VistaCodeRepository.RefreshToken(
+            var response = await TryExecute(async () => await _VistaCodeRepository.RefreshToken(
                 new RefreshTokenRquest(credentials.RefreshToken, credentials.AccessToken),
                 new RefreshTokenHeader(credentials.RefreshToken, credentials.AccessToken)), _VariableConfig.MaxtimeRetry);
             if (response.Status == 401 || response.Status == 403)
@@ -191,7 +191,7 @@ namespace Norlelio.Docify.Application.Services
             {
                 try
                 {
-                    await RefreshSection();
+                    await RefreshSession();
                 }
                 catch (DomainException)
                 {

@@ -29,7 +29,7 @@ namespace Norlelio.Docify.Application.Services
         /// </summary>
         public async Task<PromptLibraryModel> GetPromptLibrary(int page, int size, string name)
         {
-            var response = await TryExcuteSignedIn(_Login, _VariableConfig.MaxtimeRetry,
+            var response = await TryExecuteSignedIn(_Login, _VariableConfig.MaxtimeRetry,
                 credential => _VistaCodeRepository.GetPromptLibrary(page, size, name, new PromptLibraryRequest(), new PromptLibraryHeader(credential)));
             if (response?.Status != 200)
                 throw new DomainException("ER_18001", "Can't get prompt library.");

@@ -94,7 +94,7 @@ namespace Norlelio.Docify.Application.Services
                 return this._LocalStorage.Get<UserProfileModel>(strProfilKey);
             }
 
-            // retryTimes counts session refreshes after a 401. Each TryExcute call also gets the
+            // retryTimes counts session refreshes after a 401. Each TryExecute call also gets the
             // full MaxtimeRetry on its own.
             var retryTimes = _VariableConfig.MaxtimeRetry;
             var requestModel = new UserprofileRequest();
@@ -103,19 +103,19 @@ namespace Norlelio.Docify.Application.Services
             while (true)
             {
                 // The credential is read again on each pass so that a request sent after
-                // RefreshSection carries the new token.
+                // RefreshSession carries the new token.
                 var userCredential = await CurrentUserCredential();
                 var header = new UserprofileHeader(userCredential);
-                response = await TryExcute(async () =>
+                response = await TryExecute(async () =>
                 {
                     return await _VistaCodeRepository.UserProfile(requestModel, header);
                 }, _VariableConfig.MaxtimeRetry);
 
                 // The loop stops on any non-401 status, or once the refresh budget is used up.
-                // With MaxtimeRetry = 2 there are at most 3 requests, each wrapped in TryExcute.
+                // With MaxtimeRetry = 2 there are at most 3 requests, each wrapped in TryExecute.
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 retryTimes--;
             }
 
@@ -139,7 +139,7 @@ namespace Norlelio.Docify.Application.Services
             DocifyCredentials credential = await CurrentUserCredential();
             var requestModel = new UpdateUserProfileRequest(profile.Id);
             var updateUserProfileHeader = new UpdateUserProfileHeader(credential);
-            UpdateUserProfileResponse response = await TryExcute(async () =>
+            UpdateUserProfileResponse response = await TryExecute(async () =>
             {
                 return await _VistaCodeRepository.UpdateUserProfile(requestModel, updateUserProfileHeader);
             }, _VariableConfig.MaxtimeRetry);
@@ -190,7 +190,7 @@ namespace Norlelio.Docify.Application.Services
         /// Inserts or updates the entry for userInfo's profile in the CONFIG_EXTENSION list. The
         /// list holds at most one entry per ProfileId when written only through this method.
         /// </summary>
-        public async Task UpdateExtentconfig(UserInfoModel userInfo)
+        public async Task UpdateExtensionConfig(UserInfoModel userInfo)
         {
             var userExtensionConfigModel = new UserExtensionConfigModel()
             {
@@ -243,9 +243,9 @@ namespace Norlelio.Docify.Application.Services
             PromptsSentRespone response;
             while (true)
             {
-                // retryTimes is passed to TryExcute and it shrinks with each pass, so later
+                // retryTimes is passed to TryExecute and it shrinks with each pass, so later
                 // attempts get a smaller inner retry count, never less than one attempt.
-                response = await TryExcute(async () => await _VistaCodeRepository.GetPromptsSent7days(promptsRequest, promptsHeader),
+                response = await TryExecute(async () => await _VistaCodeRepository.GetPromptsSent7days(promptsRequest, promptsHeader),
                     Math.Max(1, retryTimes));
 
                 // A null response throws at once and is not retried.
@@ -254,7 +254,7 @@ namespace Norlelio.Docify.Application.Services
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 promptsHeader = new PromptsSentHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }
@@ -283,7 +283,7 @@ namespace Norlelio.Docify.Application.Services
             PromptsSentRespone response;
             while (true)
             {
-                response = await TryExcute(async () => await _VistaCodeRepository.GetPromptsSent30days(promptsRequest, promptsHeader),
+                response = await TryExecute(async () => await _VistaCodeRepository.GetPromptsSent30days(promptsRequest, promptsHeader),
                     Math.Max(1, retryTimes));
 
                 if (response == null)
@@ -291,7 +291,7 @@ namespace Norlelio.Docify.Application.Services
 
                 if (response.Status != 401 || retryTimes <= 0) break;
 
-                await _Login.RefreshSection();
+                await _Login.RefreshSession();
                 promptsHeader = new PromptsSentHeader(await _Login.CurrentUserCredential(false));
                 retryTimes--;
             }

@@ -21,6 +21,6 @@ namespace Norlelio.Docify.Domain.Common.UseCase
 {
     public interface ICommonUseCase
     {
-        Task<T> TryExcute<T>(Func<Task<T>> func, int times, List<HttpStatusCode> codeNeedRetrys = null) where T : ResponseBase, new();
+        Task<T> TryExecute<T>(Func<Task<T>> func, int times, List<HttpStatusCode> codeNeedRetries = null) where T : ResponseBase, new();
     }
 }

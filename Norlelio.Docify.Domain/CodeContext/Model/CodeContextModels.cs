@@ -81,7 +81,7 @@ namespace Norlelio.Docify.Domain.CodeContext.Model
         public string DisplayText { get; set; }
         public string SymbolId { get; set; }
         public int StartPos { get; set; }
-        public int EndPost { get; set; }
+        public int EndPos { get; set; }
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ namespace Norlelio.Docify.Domain.CodeContext.Model
     public class MessageMarkedText
     {
         public string OldHumanMessage { get; set; }
-        public string NewHumanmessage { get; set; }
+        public string NewHumanMessage { get; set; }
         public List<MarkedText> MarkedTexts { get; set; }
         public string Message { get; set; }
     }
@@ -106,14 +106,14 @@ namespace Norlelio.Docify.Domain.CodeContext.UseCase
         Task Delete(string fullFilePath);
         Task<List<FileModel>> GetListFileIndexeds();
         Task<List<FileModel>> GetListFileIndexErrors(string fileName);
-        SyncUploadState SyncUploadSateCodeContext();
-        SyncIndexState SyncSateIndexCodeContext();
-        AutoSyncType GetAutoSyncSate();
+        SyncUploadState SyncUploadStateCodeContext();
+        SyncIndexState SyncStateIndexCodeContext();
+        AutoSyncType GetAutoSyncState();
         void SaveAutoSync(int autoSyncType);
         Task<bool> IsAllowFileType(string fileName);
         void SetWorkingFolder(string folderPath);
         Task<List<SearchCodeContextModel>> GetListCodeContext(string textSearch, bool isShowCurrentFile, bool isShowSelectedCode);
         Task<SearchCodeContextModel> GetCodeContext(string name);
-        MessageMarkedText UpdateMarkIndexTex(MessageMarkedText messageMarkedText);
+        MessageMarkedText UpdateMarkIndexText(MessageMarkedText messageMarkedText);
     }
 }

@@ -40,8 +40,8 @@ namespace Norlelio.Docify.Domain.Logging.UseCase
         Task LogError(ErrorModel error);
         Task SplunkLogError(ErrorModel error);
         Task GitLogging(string filePath, string acceptedCode);
-        Task SummitLog();
-        Task SummitGitLogging();
+        Task SubmitLog();
+        Task SubmitGitLogging();
         Task SetClipboard(string text);
         Task<string> GetClipboard();
         void SetWorkingFolder(string folderPath);

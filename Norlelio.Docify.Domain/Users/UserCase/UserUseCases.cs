@@ -6,10 +6,10 @@ namespace Norlelio.Docify.Domain.Users.UserCase
     public interface ILogin
     {
         Task LoginViaClientAsync(string provider, long loginTimeTicks);
-        Task HandleCallBack(string arg);
+        Task HandleCallBack(string callbackQuery);
         Task<DocifyCredentials> CurrentUserCredential(bool trackLog = true);
         Task SyncCredentials(DocifyCredentials credentials);
-        Task RefreshSection();
+        Task RefreshSession();
         Task<bool> IsLogined(bool trackLog = true, bool checkExpired = false);
         Task<bool> NeedRefreshState();
         Task LogOut(bool force = false);
@@ -22,7 +22,7 @@ namespace Norlelio.Docify.Domain.Users.UserCase
         Task<UserProfileModel> GetUserProfile();
         Task<UserInfoModel> UpdateProfile(ProfileConfig profile);
         Task<UserExtensionConfigModel> GetExtensionConfigAsync();
-        Task UpdateExtentconfig(UserInfoModel userInfo);
+        Task UpdateExtensionConfig(UserInfoModel userInfo);
         Task<PromptsSentModel> GetPromptsSent7days();
         Task<PromptsSentModel> GetPromptsSent30days();
         Task UpdateProfileStorageAsync(UserInfoModel userInfo);
