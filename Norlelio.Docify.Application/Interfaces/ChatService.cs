@@ -73,9 +73,7 @@ namespace Norlelio.Docify.Application.Interfaces
                 }
                 else
                 {
-                    var _chatHistoryModel = new ChatHistoryModel();
-                    _chatHistoryModel = _LocalStorage.Get<ChatHistoryModel>(StorageKeyConstaint.CHAT_HISTORY);
-                    return _chatHistoryModel;
+                    return _LocalStorage.Get<ChatHistoryModel>(StorageKeyConstaint.CHAT_HISTORY);
                 }
             }
 
@@ -153,9 +151,7 @@ namespace Norlelio.Docify.Application.Interfaces
             if (response.Status != 200)
                 throw new DomainException(ErrorCode.ER_11003, "Service related question unavailable.");
 
-            var suggestQuestion = response.Data.Adapt<ChatSuggestQuestionModel>();
-
-            return suggestQuestion;
+            return response.Data.Adapt<ChatSuggestQuestionModel>();
         }
 
         /// <summary>
@@ -226,7 +222,7 @@ namespace Norlelio.Docify.Application.Interfaces
         /// </summary>
         public async Task<bool> SaveConversationIdAsync()
         {
-            var chatHistoryExtensionConfigModel = new ChatHistoryInfoModel()
+            var conversationEntry = new ChatHistoryInfoModel()
             {
                 ProfileId = (await CurrentUserCredential()).ProfileId,
                 ConverId = ChatService.conversationId,
@@ -234,22 +230,22 @@ namespace Norlelio.Docify.Application.Interfaces
             _LocalStorage.Load();
             if (_LocalStorage.Exists(StorageKeyConstaint.CONVERSATION_ID))
             {
-                var userID = await CurrentUserCredential();
+                var credential = await CurrentUserCredential();
                 var lstConfig = _LocalStorage.Get<List<ChatHistoryInfoModel>>(StorageKeyConstaint.CONVERSATION_ID);
-                var found = lstConfig.FirstOrDefault(x => x.ProfileId == chatHistoryExtensionConfigModel.ProfileId);
+                var found = lstConfig.FirstOrDefault(x => x.ProfileId == conversationEntry.ProfileId);
                 if (found == null)
                 {
-                    lstConfig.Add(chatHistoryExtensionConfigModel);
+                    lstConfig.Add(conversationEntry);
                 }
                 else
                 {
-                    found.ConverId = chatHistoryExtensionConfigModel.ConverId;
+                    found.ConverId = conversationEntry.ConverId;
                 }
                 _LocalStorage.Store<List<ChatHistoryInfoModel>>(StorageKeyConstaint.CONVERSATION_ID, lstConfig);
             }
             else
             {
-                _LocalStorage.Store<List<ChatHistoryInfoModel>>(StorageKeyConstaint.CONVERSATION_ID, new List<ChatHistoryInfoModel>() { chatHistoryExtensionConfigModel });
+                _LocalStorage.Store<List<ChatHistoryInfoModel>>(StorageKeyConstaint.CONVERSATION_ID, new List<ChatHistoryInfoModel>() { conversationEntry });
             }
             _LocalStorage.Persist();
 

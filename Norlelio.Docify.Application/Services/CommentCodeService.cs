@@ -78,16 +78,16 @@ namespace Norlelio.Docify.Application.Services
                 // is emitted just before the source line whose zero-based index equals
                 // StartPos[0]. For example, code "a\nb" with an item at [1,4] and content "x"
                 // gives "a\n    x\nb".
-                int intdex = 0;
+                int lineIndex = 0;
                 StringBuilder codeBuilder = new StringBuilder();
-                Regex regex = new Regex("\\r");
+                Regex carriageReturn = new Regex("\\r");
                 // Splitting on "\n" keeps any trailing "\r" on each line when the input uses CRLF
                 // endings.
                 foreach (var line in Regex.Split(code, "\n"))
                 {
-                    if (response.Data.Output.Where(p => p.StartPos[0] == intdex).Any())
+                    if (response.Data.Output.Where(p => p.StartPos[0] == lineIndex).Any())
                     {
-                        var values = response.Data.Output.Where(p => p.StartPos[0] == intdex);
+                        var values = response.Data.Output.Where(p => p.StartPos[0] == lineIndex);
 
                         if (values != null && values.Any())
                         {
@@ -115,7 +115,7 @@ namespace Norlelio.Docify.Application.Services
                         }
                     }
                     // A line that still holds its "\r" gets only the "\n" back, keeping its CRLF ending.
-                    if (regex.Matches(line).Count > 0)
+                    if (carriageReturn.Matches(line).Count > 0)
                     {
                         codeBuilder.Append(line + "\n");
                     }
@@ -123,7 +123,7 @@ namespace Norlelio.Docify.Application.Services
                     {
                         codeBuilder.AppendLine(line);
                     }
-                    intdex++;
+                    lineIndex++;
                 }
 
                 // Removes the line break added after the last source line, so the result does not

@@ -25,7 +25,7 @@ namespace Norlelio.Docify.Application.Services
     }
     public class CommonService : ICommonUseCase
     {
-        private List<HttpStatusCode> IgnorRetyCodes = new List<HttpStatusCode>() { HttpStatusCode.InternalServerError, HttpStatusCode.Unauthorized, HttpStatusCode.ServiceUnavailable, HttpStatusCode.Forbidden, HttpStatusCode.Conflict };
+        private List<HttpStatusCode> IgnoreRetryCodes = new List<HttpStatusCode>() { HttpStatusCode.InternalServerError, HttpStatusCode.Unauthorized, HttpStatusCode.ServiceUnavailable, HttpStatusCode.Forbidden, HttpStatusCode.Conflict };
 
         /// <summary>
         /// Calls func up to times attempts. A successful response returns at once. A 401, 403, 409

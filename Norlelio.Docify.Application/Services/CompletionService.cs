@@ -17,7 +17,7 @@ namespace Norlelio.Docify.Application.Services
     {
         private readonly IVariableConfig _VariableConfig;
         private readonly ILocalStorage _LocalStorage;
-        private readonly ILogin _ILogin;
+        private readonly ILogin _Login;
         private readonly IAlratraRepository _VistaCodeRepository;
 
         public CompletionService(IVariableConfig variableConfig,
@@ -28,7 +28,7 @@ namespace Norlelio.Docify.Application.Services
         {
             _VariableConfig = variableConfig;
             _LocalStorage = localStorage;
-            _ILogin = Login;
+            _Login = Login;
             _VistaCodeRepository = vistaCodeRepository;
         }
 
@@ -43,7 +43,7 @@ namespace Norlelio.Docify.Application.Services
                 CompletionRequest completionRequest = completionRequestModel.Adapt<CompletionRequest>();
                 // Passing false to CurrentUserCredential is the same argument the other services
                 // use before building request headers.
-                DocifyCredentials credentials = await _ILogin.CurrentUserCredential(false);
+                DocifyCredentials credentials = await _Login.CurrentUserCredential(false);
                 Data.Entity.ChatHistory.CompletionHeader completionHeader = new Data.Entity.ChatHistory.CompletionHeader(credentials);
                 CompletionResponse completionResponse = await _VistaCodeRepository.GetCompletionAsync(completionRequest, completionHeader);
                 // Mapster maps the repository response onto the domain model by matching member

@@ -10,7 +10,6 @@ using Norlelio.Docify.Application.Interfaces.Repository;
 using Norlelio.Docify.Domain.Exceptions;
 using Norlelio.Docify.Domain.Users.Model;
 using Norlelio.Docify.Domain.Users.UserCase;
-using mergeErr = Norlelio.Docify.Domain.Exceptions;
 using System.IO;
 using Norlelio.Docify.Domain.FeedBack.UseCase;
 using DomainFeedback = Norlelio.Docify.Domain.FeedBack.Model;
@@ -46,8 +45,8 @@ namespace Norlelio.Docify.Application.Services
         {
             // The header is built again after each session refresh, so a repeated call carries the
             // renewed session.
-            DocifyCredentials DocifyCredential = await _Login.CurrentUserCredential(trackLog: false);
-            var feedBackHeader = new AppFeedback.FeedBackHeader(DocifyCredential);
+            DocifyCredentials credential = await _Login.CurrentUserCredential(trackLog: false);
+            var feedBackHeader = new AppFeedback.FeedBackHeader(credential);
             var feedBackRequest = new AppFeedback.FeedBackRequest();
             feedBackRequest.Error = request.Error;
             feedBackRequest.AiMsg = request.AiMsg;
@@ -61,26 +60,26 @@ namespace Norlelio.Docify.Application.Services
             // One budget covers both the value handed to TryExecute and the number of session
             // refreshes. It shrinks by one per refresh, so later attempts pass a smaller number.
             int retryTimes = _VariableConfig.MaxtimeRetry;
-            AppFeedback.FeedBackResponse r;
+            AppFeedback.FeedBackResponse response;
             while (true)
             {
-                r = await TryExecute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
+                response = await TryExecute<AppFeedback.FeedBackResponse>(async () => { return await _VistaCodeRepository.FeedBack(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
                 // A 401 triggers a refresh and another attempt until the budget reaches zero. With
                 // MaxtimeRetry = 3 there are at most 4 attempts and 3 refreshes. After that, a 401
                 // result falls through to the checks below.
-                if (r.Status != 401 || retryTimes <= 0)
+                if (response.Status != 401 || retryTimes <= 0)
                 { break; }
                 retryTimes--;
                 await _Login.RefreshSession();
                 feedBackHeader = new AppFeedback.FeedBackHeader(await _Login.CurrentUserCredential(trackLog: false));
             }
             // Only 403 and 500 are turned into exceptions here. Any other status, including a
-            // final 401, is mapped from r.Data as is.
-            if (r.Status == 403)
+            // final 401, is mapped from response.Data as is.
+            if (response.Status == 403)
             { throw new DomainException("ER_21001", "Run out feedback quota, could not send message"); }
-            if (r.Status == 500)
+            if (response.Status == 500)
             { throw new DomainException("ER_21002", "File too large"); }
-            return TypeAdapter.Adapt<DomainFeedback.FeedBackModel>(r.Data);
+            return TypeAdapter.Adapt<DomainFeedback.FeedBackModel>(response.Data);
         }
 
         /// <summary>
@@ -89,30 +88,30 @@ namespace Norlelio.Docify.Application.Services
         /// </summary>
         public async Task<DomainFeedback.FeedBackUploadModel> FeedBackUploadFile(DomainFeedback.FeedBackUploadRequestModel request)
         {
-            DocifyCredentials DocifyCredential = await _Login.CurrentUserCredential(trackLog: false);
+            DocifyCredentials credential = await _Login.CurrentUserCredential(trackLog: false);
             // The file name goes in both the header and the upload key, so both must carry the
             // same value.
-            var feedBackHeader = new AppFeedback.FeedBackUploadHeader(DocifyCredential, request.FileName);
+            var feedBackHeader = new AppFeedback.FeedBackUploadHeader(credential, request.FileName);
             var feedBackRequest = new AppFeedback.FeedBackUploadRequest();
             int retryTimes = _VariableConfig.MaxtimeRetry;
             var FileUploads = new Dictionary<string, string>();
             FileUploads.Clear();
             FileUploads.Add(request.FileName, request.FullFilePath);
-            AppFeedback.FeedBackUploadResponse r;
+            AppFeedback.FeedBackUploadResponse response;
             while (true)
             {
-                r = await TryExecute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
-                if (r.Status != 401 || retryTimes <= 0)
+                response = await TryExecute<AppFeedback.FeedBackUploadResponse>(async () => { return await _VistaCodeRepository.FeedBackUploadFile(feedBackRequest, feedBackHeader, FileUploads); }, Math.Max(1, retryTimes));
+                if (response.Status != 401 || retryTimes <= 0)
                 { break; }
                 retryTimes--;
                 await _Login.RefreshSession();
                 feedBackHeader = new AppFeedback.FeedBackUploadHeader(await _Login.CurrentUserCredential(trackLog: false), request.FileName);
             }
-            if (r.Status == 403)
+            if (response.Status == 403)
             { throw new DomainException("ER_21001", "Run out feedback quota, could not send message"); }
-            if (r.Status == 500)
+            if (response.Status == 500)
             { throw new DomainException("ER_21002", "File too large"); }
-            return TypeAdapter.Adapt<DomainFeedback.FeedBackUploadModel>(r.Data);
+            return TypeAdapter.Adapt<DomainFeedback.FeedBackUploadModel>(response.Data);
         }
     }
 }

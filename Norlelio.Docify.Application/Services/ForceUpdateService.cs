@@ -11,7 +11,6 @@ using Norlelio.Docify.Domain.ForceUpdate.Model;
 using Norlelio.Docify.Domain.ForceUpdate.UseCase;
 using Norlelio.Docify.Domain.Users.Model;
 using Norlelio.Docify.Domain.Users.UserCase;
-using mergeErr = Norlelio.Docify.Domain.Exceptions;
 using DomainUpdate = Norlelio.Docify.Domain.ForceUpdate.Model;
 using TypeAdapter = Mapster.TypeAdapter;
 using AppUpdate = Norlelio.Docify.Application.Data.Entity.ForceUpdate;
@@ -52,26 +51,26 @@ namespace Norlelio.Docify.Application.Services
             // The budget is handed to TryExecute. It is not decreased inside this loop.
             int retryTimes = _VariableConfig.MaxtimeRetry;
 
-            AppUpdate.ForceUpdateResponse r;
+            AppUpdate.ForceUpdateResponse response;
             while (true)
             {
-                r = await TryExecute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, Math.Max(1, retryTimes));
+                response = await TryExecute<AppUpdate.ForceUpdateResponse>(async () => { return await _VistaCodeRepository.ForceUpdateVersion(forceUpdateRequest, header); }, Math.Max(1, retryTimes));
                 // A null result is reported as its own error code, distinct from a non-success
                 // status.
-                if(r == null)
+                if(response == null)
                 { throw new DomainException("ER_15001", "An error occurred."); }
                 // Any status other than 200 ends the call with ER_00000. Only a 200 response
                 // reaches the break below.
-                if (r.Status != 200)
+                if (response.Status != 200)
                 { throw new DomainException("ER_00000", "An error occurred, please reload the app"); }
-                if (r.Status != 401 || retryTimes <= 0)
+                if (response.Status != 401 || retryTimes <= 0)
                 { break; }
                 await _Login.RefreshSession();
             }
 
             // The whole response is mapped, not just a data field as in the feedback calls. The
             // target model must match the response's member names for Mapster to fill it.
-            return TypeAdapter.Adapt<DomainUpdate.ForceUpdateResponseModel>(r);
+            return TypeAdapter.Adapt<DomainUpdate.ForceUpdateResponseModel>(response);
 
         }
 

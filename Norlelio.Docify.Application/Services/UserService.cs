@@ -58,13 +58,13 @@ namespace Norlelio.Docify.Application.Services
                 {
                     throw new DomainException("ER-00000", "An error occurred, please reload the app.");
                 }
-                var userprofileModel = response.Data.User.Adapt<UserInfoModel>();
+                var userInfo = response.Data.User.Adapt<UserInfoModel>();
                 // Storage is loaded before the store so that the persist writes back the other
                 // cached keys along with this one.
                 _LocalStorage.Load();
-                _LocalStorage.Store<UserInfoModel>(StorageKeyConstaint.LOGIN_INFO, userprofileModel);
+                _LocalStorage.Store<UserInfoModel>(StorageKeyConstaint.LOGIN_INFO, userInfo);
                 _LocalStorage.Persist();
-                return userprofileModel;
+                return userInfo;
             }
             else
             {
@@ -86,12 +86,11 @@ namespace Norlelio.Docify.Application.Services
         /// </summary>
         public async Task<UserProfileModel> GetUserProfile()
         {
-            string strProfilKey = StorageKeyConstaint.KEY_USERPROFILE;
+            string profileKey = StorageKeyConstaint.KEY_USERPROFILE;
             _LocalStorage.Load();
-            if (this._LocalStorage.Exists(strProfilKey))
+            if (this._LocalStorage.Exists(profileKey))
             {
-                UserProfileModel _result = new UserProfileModel();
-                return this._LocalStorage.Get<UserProfileModel>(strProfilKey);
+                return this._LocalStorage.Get<UserProfileModel>(profileKey);
             }
 
             // retryTimes counts session refreshes after a 401. Each TryExecute call also gets the
@@ -125,7 +124,7 @@ namespace Norlelio.Docify.Application.Services
             }
             // The whole response is mapped here, not response.Data, unlike the other calls.
             var userprofileResult = response.Adapt<UserProfileModel>();
-            _LocalStorage.Store<UserProfileModel>(strProfilKey, userprofileResult);
+            _LocalStorage.Store<UserProfileModel>(profileKey, userprofileResult);
             _LocalStorage.Persist();
             return userprofileResult;
         }
@@ -147,15 +146,15 @@ namespace Norlelio.Docify.Application.Services
             {
                 throw new DomainException("ER-00000", "An error occurred, please reload the app.");
             }
-            var userProfileResult = response.Data.User.Adapt<UserInfoModel>();
+            var userInfo = response.Data.User.Adapt<UserInfoModel>();
             _LocalStorage.Load();
-            _LocalStorage.Store<UserInfoModel>(StorageKeyConstaint.LOGIN_INFO, userProfileResult);
+            _LocalStorage.Store<UserInfoModel>(StorageKeyConstaint.LOGIN_INFO, userInfo);
             _LocalStorage.Persist();
             // The credential is updated only after the service returns 200, so a failed switch
             // leaves the old profile active.
             credential.ProfileId = profile.Id;
             await _Login.SyncCredentials(credential);
-            return userProfileResult;
+            return userInfo;
         }
 
         /// <summary>
@@ -202,7 +201,7 @@ namespace Norlelio.Docify.Application.Services
             _LocalStorage.Load();
             if (_LocalStorage.Exists(StorageKeyConstaint.CONFIG_EXTENSION))
             {
-                var userID = await CurrentUserCredential();
+                var credential = await CurrentUserCredential();
                 var lstConfig = _LocalStorage.Get<List<UserExtensionConfigModel>>(StorageKeyConstaint.CONFIG_EXTENSION);
                 var found = lstConfig.FirstOrDefault(x=> x.ProfileId == userExtensionConfigModel.ProfileId);
                 if(found == null)

@@ -10,9 +10,9 @@ namespace Norlelio.Docify.Application.Data.Entity.ErorrLogging
         /// <summary>
         /// Wraps one event in a new single-item list under "events".
         /// </summary>
-        public ErrorLoggingRequest(LogEvent logvent)
+        public ErrorLoggingRequest(LogEvent logEvent)
         {
-            LogEvents = new List<LogEvent> { logvent};
+            LogEvents = new List<LogEvent> { logEvent};
         }
         [JsonProperty("events")]
         public List<LogEvent> LogEvents { get; set; }

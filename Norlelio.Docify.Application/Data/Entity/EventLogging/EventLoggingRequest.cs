@@ -46,7 +46,7 @@ namespace Norlelio.Docify.Application.Data.Entity.EventLogging
         /// start, fixed at first read.
         /// </summary>
         private static long sessionTime { get; set; }
-        private long SessionData
+        private long SessionStart
         {
             get
             {
@@ -65,7 +65,7 @@ namespace Norlelio.Docify.Application.Data.Entity.EventLogging
         /// serialized.
         /// </summary>
         [JsonProperty("session_id")]
-        public string SessionId => $"{UserId}::{SessionData}";
+        public string SessionId => $"{UserId}::{SessionStart}";
 
         [JsonProperty("jira")]
         public Jira Jira { get; set; }

@@ -28,7 +28,7 @@ namespace Norlelio.Docify.Application.Data.Entity.GitLogging
         /// Static, so every Meta in the process shares one session start time.
         /// </summary>
         private static long sessionTime { get; set; }
-        private long SessionData
+        private long SessionStart
         {
             get
             {
@@ -52,7 +52,7 @@ namespace Norlelio.Docify.Application.Data.Entity.GitLogging
         /// Computed on each read, e.g. user "u1" with session start 1700000000 gives
         /// "u1::1700000000"; it changes only if UserId changes.
         /// </summary>
-        [JsonProperty("sessionId")] public string SessionId => $"{UserId}::{SessionData}";
+        [JsonProperty("sessionId")] public string SessionId => $"{UserId}::{SessionStart}";
 
         [JsonProperty("jiraUsername")]
         public string JiraUsername { get; set; }

@@ -8,17 +8,17 @@ namespace Norlelio.Docify.Application.Data.Entity.SplunkErorrLogging
     /// </summary>
     public class SplunkErrorLoggingRequest
     {
-        public SplunkErrorLoggingRequest(LogEvent logvent)
+        public SplunkErrorLoggingRequest(LogEvent logEvent)
         {
             // The event type is passed through as the level string unchanged.
-            Level = logvent.EventType;
+            Level = logEvent.EventType;
             Feat = "common";
-            Message = logvent.Message;
+            Message = logEvent.Message;
             // The message is sent twice, as the top-level message and as context.error.
             Context = new SplunkErrorContext
             {
-                Error = logvent.Message,
-                Stack = logvent.StackTrace
+                Error = logEvent.Message,
+                Stack = logEvent.StackTrace
             };
         }
 
