@@ -89,13 +89,13 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
             return await _RequestAPI.Execute<UserInfoRequest, UserInfoHeader, UserInfoResponse>(_VariableConfig.NonAI_Uri + _VariableConfig.NonAI_UserInfo, userInfoRequest, userInfoHeader);
         }
 
-        public async Task<UpdateUserProfileResponse> UpdateUserProfile(UpdateUserProfileRequest userprofileRequest, UpdateUserProfileHeader UpdateUserProfileHeader)
+        public async Task<UpdateUserProfileResponse> UpdateUserProfile(UpdateUserProfileRequest updateUserProfileRequest, UpdateUserProfileHeader updateUserProfileHeader)
         {
             // Profile selection is sent as a PUT, unlike the other calls to the user base URI.
             return await _RequestAPI.Execute<UpdateUserProfileRequest, UpdateUserProfileHeader, UpdateUserProfileResponse>(
                         _VariableConfig.NonAI_Uri + _VariableConfig.NonAI_UserSelectProfile, 
-                        userprofileRequest, 
-                        UpdateUserProfileHeader,
+                        updateUserProfileRequest, 
+                        updateUserProfileHeader,
                         RequestType.Put);
         }
 
@@ -128,17 +128,17 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
             return await _RequestAPI.Execute<List<GitLoggingRequest>, GitLoggingHeader, GitLoggingResponse>(_VariableConfig.NonAI_Socket_EndPoint + _VariableConfig.NonAI_LogGitPath, gitLoggingRequest, gitLoggingHeader, RequestType.Post);
         }
 
-        public async Task<ErrorLoggingResponse> ErrorLogging(ErrorLoggingRequest erorrLoggingRequest, ErrorLoggingHeader erorrLoggingHeader)
+        public async Task<ErrorLoggingResponse> ErrorLogging(ErrorLoggingRequest errorLoggingRequest, ErrorLoggingHeader errorLoggingHeader)
         {
-            return await _RequestAPI.Execute<ErrorLoggingRequest, ErrorLoggingHeader, ErrorLoggingResponse>(_VariableConfig.NonAI_Socket_EndPoint + _VariableConfig.NonAI_LogErrorPath, erorrLoggingRequest, erorrLoggingHeader, RequestType.Post);
+            return await _RequestAPI.Execute<ErrorLoggingRequest, ErrorLoggingHeader, ErrorLoggingResponse>(_VariableConfig.NonAI_Socket_EndPoint + _VariableConfig.NonAI_LogErrorPath, errorLoggingRequest, errorLoggingHeader, RequestType.Post);
         }
         /// <summary>
         /// This matches ErrorLogging but uses its own request and response types and the configured
         /// path NonAI_LogErrorSplunkPath.
         /// </summary>
-        public async Task<SplunkErrorLoggingResponse> SplunkErrorLogging(SplunkErrorLoggingRequest splunkErorrLoggingRequest, SplunkErrorLoggingHeader splunkErorrLoggingHeader)
+        public async Task<SplunkErrorLoggingResponse> SplunkErrorLogging(SplunkErrorLoggingRequest splunkErrorLoggingRequest, SplunkErrorLoggingHeader splunkErrorLoggingHeader)
         {
-            return await _RequestAPI.Execute<SplunkErrorLoggingRequest, SplunkErrorLoggingHeader, SplunkErrorLoggingResponse>(_VariableConfig.NonAI_Socket_EndPoint + _VariableConfig.NonAI_LogErrorSplunkPath, splunkErorrLoggingRequest, splunkErorrLoggingHeader, RequestType.Post);
+            return await _RequestAPI.Execute<SplunkErrorLoggingRequest, SplunkErrorLoggingHeader, SplunkErrorLoggingResponse>(_VariableConfig.NonAI_Socket_EndPoint + _VariableConfig.NonAI_LogErrorSplunkPath, splunkErrorLoggingRequest, splunkErrorLoggingHeader, RequestType.Post);
         }
 
         public async Task<SuggestQuestionResponse> GetSuggestQuestionAsync(SuggestQuestionRequest questionRequest, SuggestQuestionHeader questionHeader)
@@ -159,12 +159,12 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
         }
 
 
-        public async Task<CodeContextFileUploadResponse> CodeContextUploadFile(CodeContextFileUploadRequest codeContextFileUploadRequest, CodeContextFileUploadHeader odeContextFileUploadHeader, Dictionary<string, string> FileUploads)
+        public async Task<CodeContextFileUploadResponse> CodeContextUploadFile(CodeContextFileUploadRequest codeContextFileUploadRequest, CodeContextFileUploadHeader codeContextFileUploadHeader, Dictionary<string, string> FileUploads)
         {
             // Upload calls go to the vault base URI, not the chat base URI. FileUploads is handed
             // to Execute with FormData and MultipartFormData, so the files travel in the multipart
             // body next to the request fields.
-            return await _RequestAPI.Execute<CodeContextFileUploadRequest, CodeContextFileUploadHeader, CodeContextFileUploadResponse>(_VariableConfig.NonAI_UriVault + _VariableConfig.NonAI_FileUpLoadPath, codeContextFileUploadRequest, odeContextFileUploadHeader, RequestType.Post,RequestFormat.FormData, BodyType.MultipartFormData, FileUploads);
+            return await _RequestAPI.Execute<CodeContextFileUploadRequest, CodeContextFileUploadHeader, CodeContextFileUploadResponse>(_VariableConfig.NonAI_UriVault + _VariableConfig.NonAI_FileUpLoadPath, codeContextFileUploadRequest, codeContextFileUploadHeader, RequestType.Post,RequestFormat.FormData, BodyType.MultipartFormData, FileUploads);
         }
 
        
@@ -209,16 +209,16 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
             return await _RequestAPI.Execute<NewMunticonversationRequest, NewMunticonversationHeader, MunticonversationResponse>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_NewConversation + "/" + Uri.EscapeDataString(conversation), requestBody, newMunticonversationHeader, RequestType.Get);
         }
 
-        public async Task<PromptsSentRespone> GetPromptsSent7days(PromptsSentRequest requestBody, PromptsSentHeader newPromptsSentHeader)
+        public async Task<PromptsSentRespone> GetPromptsSent7days(PromptsSentRequest requestBody, PromptsSentHeader promptsSentHeader)
         {
             // The 7-day query states GET explicitly, while the 30-day one below passes no
             // RequestType.
-            return await _RequestAPI.Execute<PromptsSentRequest, PromptsSentHeader, PromptsSentRespone>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_PromptsSent7days, requestBody, newPromptsSentHeader, RequestType.Get);
+            return await _RequestAPI.Execute<PromptsSentRequest, PromptsSentHeader, PromptsSentRespone>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_PromptsSent7days, requestBody, promptsSentHeader, RequestType.Get);
         }
 
-        public async Task<PromptsSentRespone> GetPromptsSent30days(PromptsSentRequest requestBody, PromptsSentHeader newPromptsSentHeader)
+        public async Task<PromptsSentRespone> GetPromptsSent30days(PromptsSentRequest requestBody, PromptsSentHeader promptsSentHeader)
         {
-            return await _RequestAPI.Execute<PromptsSentRequest, PromptsSentHeader, PromptsSentRespone>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_PromptsSent30days, requestBody, newPromptsSentHeader);
+            return await _RequestAPI.Execute<PromptsSentRequest, PromptsSentHeader, PromptsSentRespone>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_PromptsSent30days, requestBody, promptsSentHeader);
         }
 
         public async Task<ForceUpdateResponse> ForceUpdateVersion(ForceUpdateRequest request, ForceUpdateHeader forceUpdateHeader)
@@ -238,11 +238,11 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
             return await _RequestAPI.Execute<FeedBackRequest, FeedBackHeader, FeedBackResponse>(_VariableConfig.NonAI_UriChat + _VariableConfig.NonAI_FeedBack, requestBody, feedBackHeader, RequestType.Post, RequestFormat.FormData, BodyType.Json, FileUploads);
         }
 
-        public async Task<FeedBackUploadResponse> FeedBackUploadFile(FeedBackUploadRequest requestBody, FeedBackUploadHeader feedBackHeader, Dictionary<string, string> FileUploads)
+        public async Task<FeedBackUploadResponse> FeedBackUploadFile(FeedBackUploadRequest requestBody, FeedBackUploadHeader feedBackUploadHeader, Dictionary<string, string> FileUploads)
         {
             // Feedback attachments go to the vault base URI through a separate multipart call.
             // FeedBack itself posts to the chat base URI.
-            return await _RequestAPI.Execute<FeedBackUploadRequest, FeedBackUploadHeader, FeedBackUploadResponse>(_VariableConfig.NonAI_UriVault + _VariableConfig.NonAI_FeedBackUpFile, requestBody, feedBackHeader, RequestType.Post, RequestFormat.FormData, BodyType.MultipartFormData, FileUploads);
+            return await _RequestAPI.Execute<FeedBackUploadRequest, FeedBackUploadHeader, FeedBackUploadResponse>(_VariableConfig.NonAI_UriVault + _VariableConfig.NonAI_FeedBackUpFile, requestBody, feedBackUploadHeader, RequestType.Post, RequestFormat.FormData, BodyType.MultipartFormData, FileUploads);
         }
 
         public async Task<CrossCheckResponse> GetCrossCheck(CrossCheckRequest crossCheckRequest, CrossCheckHeader crossCheckHeader)
@@ -255,8 +255,8 @@ namespace Norlelio.Docify.Infastructure.Common.ALRATRAService
             // The name is escaped, so characters like "&" or "=" stay in its value. For example,
             // page 2, size 10 and name "sql" give "...?page=2&size=10&name=sql". A null name
             // leaves "name=" with no value.
-            var resqustpath = $"{_VariableConfig.NonAI_UriChat}{_VariableConfig.NonAI_PromptLibrary}?page={page}&size={size}&name={Uri.EscapeDataString(name ?? string.Empty)}";
-            return await _RequestAPI.Execute<PromptLibraryRequest, PromptLibraryHeader, PromptLibraryResponse>(resqustpath, requestBody, promptLibraryHeader, RequestType.Get);
+            var requestPath = $"{_VariableConfig.NonAI_UriChat}{_VariableConfig.NonAI_PromptLibrary}?page={page}&size={size}&name={Uri.EscapeDataString(name ?? string.Empty)}";
+            return await _RequestAPI.Execute<PromptLibraryRequest, PromptLibraryHeader, PromptLibraryResponse>(requestPath, requestBody, promptLibraryHeader, RequestType.Get);
         }
     }
 }
