@@ -275,7 +275,7 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
         /// Always sends AuthenticationBody as the JSON body, whatever request_type is. The switch
         /// below adds nothing for any verb.
         /// </summary>
-        public async Task<TResponse> ExecuteAuthenticate<TResponse, TAuthenticate>(string end_point, AuthenticationApiConfig authenticaton, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
+        public async Task<TResponse> ExecuteAuthenticate<TResponse, TAuthenticate>(string end_point, AuthenticationApiConfig authentication, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
             where TResponse : ResponseBase
         {
             try
@@ -285,14 +285,14 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                 request.RequestFormat = (RestSharp.DataFormat)request_format;
                 request.Method = (RestSharp.Method)request_type;
                 
-                var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                var headers = authentication.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(part => part.Split(':'))
                         .ToDictionary(split => split[0], split => split[1]);
                 foreach (var header in headers)
                 {
                     request.AddHeader(header.Key, header.Value);
                 }
-                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(authenticaton.AuthenticationBody), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(authentication.AuthenticationBody), RestSharp.ParameterType.RequestBody);
                 switch (request_type)
                 {
                     case Application.Enum.RequestType.GET:
@@ -361,7 +361,7 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                 throw;
             }
         }
-        public async Task<TResponse> ExecuteAuthenticateSELVILIN<TResponse, TAuthenticate>(string end_point, AuthenticationApiConfig authenticaton, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
+        public async Task<TResponse> ExecuteAuthenticateSELVILIN<TResponse, TAuthenticate>(string end_point, AuthenticationApiConfig authentication, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
             where TResponse : ResponseBase
         {
             try
@@ -377,14 +377,14 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
-                var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                var headers = authentication.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(part => part.Split(':'))
                         .ToDictionary(split => split[0], split => split[1]);
                 foreach (var header in headers)
                 {
                     request.AddHeader(header.Key, header.Value);
                 }
-                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(authenticaton.AuthenticationBody), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(authentication.AuthenticationBody), RestSharp.ParameterType.RequestBody);
                 switch (request_type)
                 {
                     case Application.Enum.RequestType.GET:
@@ -450,10 +450,10 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             }
         }
         /// <summary>
-        /// The optional authenticaton supplies extra headers in the same "Name:Value;Name:Value"
+        /// The optional authentication supplies extra headers in the same "Name:Value;Name:Value"
         /// form. The bearer header is always added after them.
         /// </summary>
-        public async Task<TResponse> ExecuteWithBearer<TRequest, TResponse>(TRequest body, string end_point, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json, AuthenticationApiConfig authenticaton = null)
+        public async Task<TResponse> ExecuteWithBearer<TRequest, TResponse>(TRequest body, string end_point, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json, AuthenticationApiConfig authentication = null)
             where TResponse : ResponseBase
         {
             try
@@ -465,9 +465,9 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                 // This is a process-wide setting. It replaces any protocol list set earlier,
                 // including the wider list set in ExecuteAuthenticateSELVILIN.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                if (authenticaton != null)
+                if (authentication != null)
                 {
-                    var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                    var headers = authentication.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(part => part.Split(':'))
                         .ToDictionary(split => split[0], split => split[1]);
                     foreach (var header in headers)
@@ -550,9 +550,9 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
             }
         }
         /// <summary>
-        /// Here authenticaton is required. Its Header is read without a null check.
+        /// Here authentication is required. Its Header is read without a null check.
         /// </summary>
-        public async Task<TResponse> ExecuteSELVILIN<TRequest, TResponse>(TRequest body, string end_point, AuthenticationApiConfig authenticaton, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
+        public async Task<TResponse> ExecuteSELVILIN<TRequest, TResponse>(TRequest body, string end_point, AuthenticationApiConfig authentication, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
             where TResponse : ResponseBase
         {
             try
@@ -563,7 +563,7 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                 request.Method = (RestSharp.Method)request_type;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                var headers = authentication.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(part => part.Split(':'))
                     .ToDictionary(split => split[0], split => split[1]);
                 foreach (var header in headers)
@@ -659,7 +659,7 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
         /// Sends one multipart request made of the file under the form field "file" and the whole
         /// body as a JSON string under the field "object".
         /// </summary>
-        public async Task<TResponse> ExecuteWithBearerAndFile<TRequest, TResponse>(TRequest body, string end_point, FileData file, AuthenticationApiConfig authenticaton, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
+        public async Task<TResponse> ExecuteWithBearerAndFile<TRequest, TResponse>(TRequest body, string end_point, FileData file, AuthenticationApiConfig authentication, string BearerToken, Application.Enum.RequestType request_type = Application.Enum.RequestType.POST, Application.Enum.RequestFormat request_format = Application.Enum.RequestFormat.Json)
             where TResponse : ResponseBase
         {
             try
@@ -670,7 +670,7 @@ namespace Norlelio.Docify.Infastructure.RequestMaker
                 request.Method = (RestSharp.Method)request_type;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var headers = authenticaton.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                var headers = authentication.Header.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(part => part.Split(':'))
                     .ToDictionary(split => split[0], split => split[1]);
                 foreach (var header in headers)
