@@ -72,7 +72,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
 
             // Shows the hint only while the search text is empty.
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Norlelio.Docify.CodeVistaNet
         }
         private async void txtHistoryConversation_TextChangedAsync(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
             var historyConversationViewModel = this.DataContext as HistoryConversationViewModel;
             historyConversationViewModel.LoadHistoryConversationAsync(txtHistoryConversation.Text);
         }
@@ -141,10 +141,10 @@ namespace Norlelio.Docify.CodeVistaNet
 
             _placeholderAdorner = placeholderAdorner;
             adornerLayer.Add(_placeholderAdorner);
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
 
-        private void RemovePlaceholderVisibility()
+        private void UpdatePlaceholderVisibility()
         {
             if (_placeholderAdorner != null)
             {

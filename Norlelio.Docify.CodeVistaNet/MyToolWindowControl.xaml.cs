@@ -117,13 +117,13 @@ namespace Norlelio.Docify.CodeVistaNet
             if (e.Category == UserPreferenceCategory.Color)
             {
                 // Convert the system color to a media color
-                var systemColor = VSColorTheme.GetThemedColor(EnvironmentColors.AccentPaleBrushKey);
-                var systemColorSubmit = VSColorTheme.GetThemedColor(EnvironmentColors.SystemCaptionTextBrushKey);
+                var backgroundColor = VSColorTheme.GetThemedColor(EnvironmentColors.AccentPaleBrushKey);
+                var captionColor = VSColorTheme.GetThemedColor(EnvironmentColors.SystemCaptionTextBrushKey);
 
                 // VSColorTheme returns a System.Drawing color; the ARGB channels are copied into a
                 // WPF brush.
-                var mediaColor = new SolidColorBrush(Color.FromArgb(systemColor.A, systemColor.R, systemColor.G, systemColor.B));
-                var mediaColorSubmit = new SolidColorBrush(Color.FromArgb(systemColorSubmit.A, systemColorSubmit.R, systemColorSubmit.G, systemColorSubmit.B));
+                var backgroundBrush = new SolidColorBrush(Color.FromArgb(backgroundColor.A, backgroundColor.R, backgroundColor.G, backgroundColor.B));
+                var captionBrush = new SolidColorBrush(Color.FromArgb(captionColor.A, captionColor.R, captionColor.G, captionColor.B));
 
                 // Set the Border Background or Foreground property to the media color
                 foreach (var block in rtbChat.Document.Blocks)
@@ -134,18 +134,18 @@ namespace Norlelio.Docify.CodeVistaNet
                         {
                             if (inline is InlineUIContainer container && container.Child is Border border && border.Name.StartsWith("BackgroundMessage"))
                             {
-                                border.Background = mediaColor;
+                                border.Background = backgroundBrush;
 
-                                Style styleLable = new Style(typeof(Label));
-                                styleLable.Setters.Add(new Setter(Control.ForegroundProperty, mediaColorSubmit));
+                                Style labelStyle = new Style(typeof(Label));
+                                labelStyle.Setters.Add(new Setter(Control.ForegroundProperty, captionBrush));
 
                                 Style styleTextBox = new Style(typeof(TextBox));
-                                styleTextBox.Setters.Add(new Setter(Control.ForegroundProperty, mediaColorSubmit));
+                                styleTextBox.Setters.Add(new Setter(Control.ForegroundProperty, captionBrush));
 
                                 // ResourceDictionary.Add throws on a duplicate key, so the earlier
                                 // implicit style is removed first.
                                 border.Resources.Remove(typeof(Label));
-                                border.Resources.Add(typeof(Label), styleLable);
+                                border.Resources.Add(typeof(Label), labelStyle);
 
                                 if (border.Child is UIElement child)
                                 {
@@ -254,32 +254,32 @@ namespace Norlelio.Docify.CodeVistaNet
                     var result = heightConverter.Convert(mainGridActualHeight, typeof(double), null, CultureInfo.CurrentCulture);
                     if (result is double)
                     {
-                        double colorListUnVisible = (double)result;
-                        double calculate = 0;
+                        double availableHeight = (double)result;
+                        double reservedHeight = 0;
                         if (SuggestionsQuestionListBox.IsVisible && MyButton.IsVisible)
                         {
-                            calculate = 340;
+                            reservedHeight = 340;
                         }
                         else
                         {
-                            calculate = 250;
+                            reservedHeight = 250;
                         }
 
-                        codeContextWindow.Height = colorListUnVisible + 80;
-                        errorListCodeContext.Height = colorListUnVisible + 80;
+                        codeContextWindow.Height = availableHeight + 80;
+                        errorListCodeContext.Height = availableHeight + 80;
                         // Floored at 0 so a short window never yields a negative height, which WPF
                         // rejects.
-                        codeContextWindow.TreeViewHeight = Math.Max(0, colorListUnVisible - 230);
-                        historyConversationWindow.Height = colorListUnVisible + 80;
-                        listFileError.Height = Math.Max(0, colorListUnVisible - 150);
-                        promptLibraryWindow.Height = colorListUnVisible + 80;
+                        codeContextWindow.TreeViewHeight = Math.Max(0, availableHeight - 230);
+                        historyConversationWindow.Height = availableHeight + 80;
+                        listFileError.Height = Math.Max(0, availableHeight - 150);
+                        promptLibraryWindow.Height = availableHeight + 80;
                         // Chat height is the converter result minus 340 when both the
                         // related-question list and its button are visible, or minus 250
                         // otherwise, then minus txtHumanMessageHeight, floored at 0. For example,
                         // a result of 600 with the list hidden and txtHumanMessageHeight 0 gives
                         // 350; with the list shown it gives 260. A later call replaces the ±80
                         // applied in SuggestionsQuestionListBox_IsVisibleChanged.
-                        rtbChat.Height = colorListUnVisible - calculate - txtHumanMessageHeight <= 0 ? 0 : colorListUnVisible - calculate - txtHumanMessageHeight;
+                        rtbChat.Height = availableHeight - reservedHeight - txtHumanMessageHeight <= 0 ? 0 : availableHeight - reservedHeight - txtHumanMessageHeight;
                     }
                 }
             }
@@ -292,7 +292,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private async void txtHumanMessage_TextChangedAsync(object sender, TextChangedEventArgs e)
         {
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
 
             if (_isSuggestionSelected)
             {
@@ -336,20 +336,20 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 // Check for the "/" character
-                string Command = txtHumanMessage.Text.Trim();
+                string trimmedText = txtHumanMessage.Text.Trim();
 
-                if (Command.Contains("/"))
+                if (trimmedText.Contains("/"))
                 {
                     // Show the suggestions ListBox
                     string temp = txtHumanMessage.Text;
 
                     // Filtering runs only when the text holds exactly one slash. With two or more,
                     // the list is hidden.
-                    int count_slash = Command.Count(c => c == '/');
+                    int slashCount = trimmedText.Count(c => c == '/');
 
                     List<CommandSuggestion> filteredSuggestions = null;
 
-                    if (count_slash == 1)
+                    if (slashCount == 1)
                     {
                         // The search text is everything after the first slash in the untrimmed
                         // text, matched as a case-insensitive substring of the command. "please
@@ -440,9 +440,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 Point currentPoint = e.GetPosition(this);
                 double deltaY = currentPoint.Y - _startPoint.Y;
 
-                double _newHeight = Math.Max(70, Math.Min(_startHeight - deltaY, maxHeight));
-                txtHumanMessage.MinHeight = _newHeight;
-                HeightDynamic(_newHeight);
+                double newHeight = Math.Max(70, Math.Min(_startHeight - deltaY, maxHeight));
+                txtHumanMessage.MinHeight = newHeight;
+                HeightDynamic(newHeight);
             }
             UpdateRtbChatHeight();
         }
@@ -760,10 +760,10 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private void Button_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            Button MyButton = sender as Button;
-            if (MyButton != null)
+            Button button = sender as Button;
+            if (button != null)
             {
-                if (MyButton.IsVisible)
+                if (button.IsVisible)
                 {
                     // Set the ScrollViewer to scroll to the bottom
                     rtbChat.ScrollToEnd();
@@ -808,7 +808,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
             }
 
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
 
 
         }
@@ -831,7 +831,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// <summary>
         /// Sets the hint both ways: shown when the input is empty, hidden otherwise.
         /// </summary>
-        private void RemovePlaceholderVisibility()
+        private void UpdatePlaceholderVisibility()
         {
             if (_placeholderAdorner != null)
             {
@@ -897,7 +897,7 @@ namespace Norlelio.Docify.CodeVistaNet
             _placeholderAdorner = placeholderAdorner;
             layer.Add(_placeholderAdorner);
 
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
         private void SuggestionsSelectedCodeAndCurrentFile_MouseUp(object sender, MouseButtonEventArgs e)
         {
@@ -914,32 +914,32 @@ namespace Norlelio.Docify.CodeVistaNet
                         // cleared once the list is hidden.
                         viewModel._isShowSuggestion = true;
                     }
-                    string result = selectedSuggestion.UniqueName;
+                    string uniqueName = selectedSuggestion.UniqueName;
                     string currentText = txtHumanMessage.Text;
                     int caretIndex = txtHumanMessage.CaretIndex;
 
                     // Find the last occurrence of '@' before the caret position
-                    int slashIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
+                    int atIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
 
-                    if (slashIndex > 0 && currentText[slashIndex - 1] == '@')
+                    if (atIndex > 0 && currentText[atIndex - 1] == '@')
                     {
-                        slashIndex--;
+                        atIndex--;
                     }
 
-                    if (slashIndex >= 0)
+                    if (atIndex >= 0)
                     {
-                        string parts = currentText.Substring(0, slashIndex) + result ;
+                        string newText = currentText.Substring(0, atIndex) + uniqueName ;
 
-                        if(parts.Split(new[] {result}, StringSplitOptions.None).Length - 1 > 1)
+                        if(newText.Split(new[] {uniqueName}, StringSplitOptions.None).Length - 1 > 1)
                         {
-                            parts = currentText.Substring(0, slashIndex);
+                            newText = currentText.Substring(0, atIndex);
                         }
                         else
                         {
                             // The pick is recorded as the span ending at its last character.
-                            viewModel.AddMarkedIndex(parts.Length - 1, result, selectedSuggestion.SymbolId);
+                            viewModel.AddMarkedIndex(newText.Length - 1, uniqueName, selectedSuggestion.SymbolId);
                         }
-                        txtHumanMessage.Text = parts;
+                        txtHumanMessage.Text = newText;
 
                         txtHumanMessage.CaretIndex = txtHumanMessage.Text.Length;
 
@@ -980,32 +980,32 @@ namespace Norlelio.Docify.CodeVistaNet
                         {
                             viewModel._isShowSuggestion = true;
                         }
-                        string result = selectedSuggestion.UniqueName;
+                        string uniqueName = selectedSuggestion.UniqueName;
                         string currentText = txtHumanMessage.Text;
                         int caretIndex = txtHumanMessage.CaretIndex;
 
                         // Find the last occurrence of '@' before the caret position
-                        int slashIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
+                        int atIndex = caretIndex > 0 ? currentText.LastIndexOf('@', caretIndex - 1) : -1;
 
-                        if (slashIndex > 0 && currentText[slashIndex - 1] == '@')
+                        if (atIndex > 0 && currentText[atIndex - 1] == '@')
                         {
-                            slashIndex--;
+                            atIndex--;
                         }
 
-                        if (slashIndex >= 0)
+                        if (atIndex >= 0)
                         {
-                            string parts = currentText.Substring(0, slashIndex) + result;
+                            string newText = currentText.Substring(0, atIndex) + uniqueName;
 
-                            if (parts.Split(new[] { result }, StringSplitOptions.None).Length - 1 > 1)
+                            if (newText.Split(new[] { uniqueName }, StringSplitOptions.None).Length - 1 > 1)
                             {
-                                parts = currentText.Substring(0, slashIndex);
+                                newText = currentText.Substring(0, atIndex);
                             }
                             else
                             {
-                                viewModel.AddMarkedIndex(parts.Length - 1, result, selectedSuggestion.SymbolId);
+                                viewModel.AddMarkedIndex(newText.Length - 1, uniqueName, selectedSuggestion.SymbolId);
                             }
 
-                            txtHumanMessage.Text = parts;
+                            txtHumanMessage.Text = newText;
 
                             txtHumanMessage.CaretIndex = txtHumanMessage.Text.Length;
 
@@ -1095,7 +1095,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 viewModel.EventTriggerPlaceHolder += CheckPlaceholderVisibility;
             }
 
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
 
         
@@ -1126,10 +1126,8 @@ namespace Norlelio.Docify.CodeVistaNet
             if (textBlock != null)
             {
                 // Get the text content of the selected TextBlock
-                string selectedText = textBlock.Text;
-
                 // Assign the text content to the corresponding property
-                txtHumanMessage.Text = selectedText;
+                txtHumanMessage.Text = textBlock.Text;
 
                 txtHumanMessage.CaretIndex = txtHumanMessage.Text.Length;
                 txtHumanMessage.Focus();
@@ -1188,7 +1186,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
 
             rtbChat.ScrollToEnd();
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
 
         /// <summary>
@@ -1200,7 +1198,7 @@ namespace Norlelio.Docify.CodeVistaNet
             updateDotsStoryboard.Begin(this);
         }
 
-        private void RemovePlaceholderErrorListVisibility()
+        private void UpdatePlaceholderErrorListVisibility()
         {
             if (_placeholderErrorCodeContextAdorner != null)
             {
@@ -1228,7 +1226,7 @@ namespace Norlelio.Docify.CodeVistaNet
             _placeholderErrorCodeContextAdorner = placeholderAdorner;
             layer.Add(_placeholderErrorCodeContextAdorner);
 
-            RemovePlaceholderErrorListVisibility();
+            UpdatePlaceholderErrorListVisibility();
 
             var layerMessage = AdornerLayer.GetAdornerLayer(txtHumanMessage);
             if (layerMessage != null && _placeholderAdorner != null)
@@ -1241,7 +1239,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private void txtErrorList_TextChangedAsync(object sender, TextChangedEventArgs e)
         {
-            RemovePlaceholderErrorListVisibility();
+            UpdatePlaceholderErrorListVisibility();
         }
 
         private void RemovePlaceHolderErrorCodeContext_Click(object sender, RoutedEventArgs e)
@@ -1277,7 +1275,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 layer?.Remove(_placeholderErrorCodeContextAdorner);
             }
 
-            RemovePlaceholderErrorListVisibility();
+            UpdatePlaceholderErrorListVisibility();
 
         }
 

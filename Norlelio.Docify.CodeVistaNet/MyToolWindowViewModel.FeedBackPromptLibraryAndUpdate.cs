@@ -528,17 +528,17 @@ namespace Norlelio.Docify.CodeVistaNet
                 // StackPanel and BlockUIContainer to the Paragraph that follows it. If the
                 // template layout changes, a cast yields null and the resulting exception goes to
                 // ExceptionHandler below.
-                Button _button = sender as Button;
-                Border _border = _button.Parent as Border;
-                DockPanel _dockPanel = _border.Parent as DockPanel;
-                StackPanel _stackPanel = _dockPanel.Parent as StackPanel;
-                var _BlockUIContainer = _stackPanel.Parent as BlockUIContainer;
-                var _paragraph = _BlockUIContainer.NextBlock as Paragraph;
+                Button button = sender as Button;
+                Border border = button.Parent as Border;
+                DockPanel dockPanel = border.Parent as DockPanel;
+                StackPanel stackPanel = dockPanel.Parent as StackPanel;
+                var headerContainer = stackPanel.Parent as BlockUIContainer;
+                var codeParagraph = headerContainer.NextBlock as Paragraph;
                 string runContent = string.Empty;
-                if (_paragraph != null)
+                if (codeParagraph != null)
                 {
                     // Only Run text and LineBreaks are collected; other inline types add nothing.
-                    foreach (var inline in _paragraph.Inlines)
+                    foreach (var inline in codeParagraph.Inlines)
                     {
                         if (inline is Run run)
                         {
@@ -556,13 +556,13 @@ namespace Norlelio.Docify.CodeVistaNet
                 // count. For example, "a\nb\nc" gives 3, and empty content still gives 1.
                 int lineCount = System.Text.RegularExpressions.Regex.Split(runContent, @"\n").Count();
                 var snap = doc.TextView.TextSnapshot;
-                var preposition = doc.TextView.Caret.Position.BufferPosition;
-                if (preposition != null)
+                var caretPosition = doc.TextView.Caret.Position.BufferPosition;
+                if (caretPosition != null)
                 {
                     var edit = doc.TextBuffer.CreateEdit();
                     // The code is inserted at the caret position of the active view's buffer;
                     // selected text is not replaced.
-                    _ = edit.Insert(preposition.Position, runContent.Trim());
+                    _ = edit.Insert(caretPosition.Position, runContent.Trim());
                     edit.Apply();
                 }
                 var customProperties = new Dictionary<string, object>

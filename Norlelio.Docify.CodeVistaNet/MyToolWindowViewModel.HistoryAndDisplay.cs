@@ -164,21 +164,21 @@ namespace Norlelio.Docify.CodeVistaNet
                         {
                             // Both branches build the same card. Only the way it is placed
                             // differs: after the anchor, or appended when no anchor exists.
-                            var block = UserSendMessagexxx(UserProfile.Username, item.Message, item.CreatedAt.DateTime.ToLocalTime());
+                            var block = UserMessageCard(UserProfile.Username, item.Message, item.CreatedAt.DateTime.ToLocalTime());
 
                             Document.Blocks.InsertAfter(lastBlock, block);
                             lastBlock = block;
                         }
                         else
                         {
-                            var block = UserSendMessagexxx(UserProfile.Username, item.Message, item.CreatedAt.DateTime.ToLocalTime());
+                            var block = UserMessageCard(UserProfile.Username, item.Message, item.CreatedAt.DateTime.ToLocalTime());
                             Document.Blocks.Add(block);
                             lastBlock = block;
                         }
 
                         // Streaming state is reset after each user card, so a reply rendered later
                         // starts with clean formatting flags.
-                        ResetVarible();
+                        ResetVariable();
                     }
                     else
                     {
@@ -326,11 +326,11 @@ namespace Norlelio.Docify.CodeVistaNet
                         else
                             isCommentLine = false;
 
-                        foreach (var packet in item.Content.EachLine())
+                        foreach (var line in item.Content.EachLine())
                         {
                             // Splitting on single spaces leaves empty entries for runs of spaces.
                             // Those are rendered as one space each, so indentation is kept.
-                            foreach (var word in packet.Split(' '))
+                            foreach (var word in line.Split(' '))
                             {
                                 if (isCommentLine)
                                 {
@@ -382,16 +382,16 @@ namespace Norlelio.Docify.CodeVistaNet
                         break;
 
                     case BlockMessageType.Text:
-                        foreach (var packet in item.Content.EachLine())
+                        foreach (var line in item.Content.EachLine())
                         {
                             // A line that starts with "###" becomes one bold caption sized run.
                             // Every "###" in the line is removed, not just the leading one, and no
                             // line break is added after it.
-                            if (packet.StartsWith("###"))
+                            if (line.StartsWith("###"))
                             {
                                 #region format to bold with h3
 
-                                _flowTmp.Inlines.Add(new Run(packet.Replace("###", "") ?? "")
+                                _flowTmp.Inlines.Add(new Run(line.Replace("###", "") ?? "")
                                 {
                                     Background = Brushes.Transparent,
 
@@ -403,7 +403,7 @@ namespace Norlelio.Docify.CodeVistaNet
                             }
                             else
                             {
-                                foreach (var word in packet.Split(' '))
+                                foreach (var word in line.Split(' '))
                                 {
                                     // A word containing a backtick is drawn orange with its
                                     // backticks removed. A backticked phrase spanning several
@@ -452,9 +452,9 @@ namespace Norlelio.Docify.CodeVistaNet
                         break;
 
                     case BlockMessageType.Citation:
-                        foreach (var packet in item.Content.EachLine())
+                        foreach (var line in item.Content.EachLine())
                         {
-                            string processedText = packet;
+                            string processedText = line;
                             // The tab-dash prefix is removed first, then any remaining tab.
                             // Replace strips every occurrence in the line, not only the leading
                             // one.
@@ -528,8 +528,7 @@ namespace Norlelio.Docify.CodeVistaNet
                                     // The blue link color is set explicitly and the underline is
                                     // removed, so citation links look the same whatever the theme
                                     // is.
-                                    System.Windows.Media.Brush brush = (new BrushConverter().ConvertFromString("#4daafc")) as System.Windows.Media.Brush;
-                                    hyperlink.Foreground = brush;
+                                    hyperlink.Foreground = new BrushConverter().ConvertFromString("#4daafc") as System.Windows.Media.Brush;
                                     hyperlink.RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler((sender, e) =>
                                     {
                                         Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri)
@@ -655,7 +654,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         public ParseMessage ParseHistoryMessage(string message, bool messageIsCitation = false)
         {
-            ParseMessage newParser = new ParseMessage();
+            ParseMessage parsedMessage = new ParseMessage();
 
             var parts = message.Split(new[] { blockCodeMarkdownTypeTwo, blockCodeMarkdown }, StringSplitOptions.None);
             int index = 1;
@@ -670,7 +669,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 parse.Content = message;
                 parse.TypeOfMessage = BlockMessageType.Citation;
 
-                newParser.ParseMessages.Add(parse);
+                parsedMessage.ParseMessages.Add(parse);
 
                 parse.Index = index;
             }
@@ -717,20 +716,20 @@ namespace Norlelio.Docify.CodeVistaNet
                     }
 
                     isCode = !isCode;
-                    newParser.ParseMessages.Add(parse);
+                    parsedMessage.ParseMessages.Add(parse);
 
                     index += 1;
                 }
             }
 
-            return newParser;
+            return parsedMessage;
         }
 
         /// <summary>
         /// Clears all per-reply streaming state and drains any pending chunks, so that a new reply
         /// or a history item starts from a blank state.
         /// </summary>
-        private async void ResetVarible()
+        private async void ResetVariable()
         {
             isCommentLine = false;
             isOpenBlockCode = false;
@@ -743,14 +742,14 @@ namespace Norlelio.Docify.CodeVistaNet
             // Sets the sentinel that the duplicate empty line check compares against.
             checkEmptyLineDuplicate = "OKVISTA";
             blockStateFomart = new BlockStateFomart();
-            TodoChractor.Clear();
+            pendingText.Clear();
             chatMessageResponse = new ChatMessageResponse();
             _paragraph = new Paragraph();
             isCanceled = false;
-            waittingNumber = 0;
+            waitingNumber = 0;
             isSourceCode = false;
             lines = null;
-            lastLine = 0;
+            linesLeft = 0;
             word = string.Empty;
             chatMessageId = string.Empty;
             while (!_messageQueue.IsEmpty)
@@ -779,7 +778,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// Cancels the shared token source. Any further drain that waits on it stops at the switch
         /// to the main thread. Exceptions from Cancel are swallowed.
         /// </summary>
-        private void StopAppendMesssageCancellation()
+        private void StopAppendMessageCancellation()
         {
             try
             {
@@ -808,7 +807,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 while (_messageQueue.TryDequeue(out string chunk))
                 {
-                    ProcessMessageV3(chunk);
+                    ProcessMessage(chunk);
                 }
             }
             catch (OperationCanceledException)
@@ -839,7 +838,7 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             // State is reset before connecting, so that the reply to the new message does not
             // inherit flags from the previous one.
-            ResetVarible();
+            ResetVariable();
             try
             {
                 if (_socketClient is null || !_socketClient.Connected)
@@ -877,16 +876,16 @@ namespace Norlelio.Docify.CodeVistaNet
                 // placeholder paragraph are removed, so no empty reply is left behind.
                 if (!isAiResponding)
                 {
-                    var para = Document.Blocks.OfType<Paragraph>().LastOrDefault(x => x.Name == ProcessingHeader);
-                    if (para != null)
+                    var headerParagraph = Document.Blocks.OfType<Paragraph>().LastOrDefault(x => x.Name == ProcessingHeader);
+                    if (headerParagraph != null)
                     {
-                        Document.Blocks.Remove(para);
+                        Document.Blocks.Remove(headerParagraph);
                     }
 
-                    var paraa = Document.Blocks.OfType<Paragraph>().LastOrDefault(x => x.Name == Processing);
-                    if (paraa != null)
+                    var placeholderParagraph = Document.Blocks.OfType<Paragraph>().LastOrDefault(x => x.Name == Processing);
+                    if (placeholderParagraph != null)
                     {
-                        Document.Blocks.Remove(paraa);
+                        Document.Blocks.Remove(placeholderParagraph);
                     }
                 }
             }
@@ -901,7 +900,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// the label color follows the theme, and the text is shown in a read only TextBox so it
         /// can be selected. On failure the error is reported and an empty container is returned.
         /// </summary>
-        private BlockUIContainer UserSendMessagexxx(string userName, string message, DateTime createdAt)
+        private BlockUIContainer UserMessageCard(string userName, string message, DateTime createdAt)
         {
             var container = new BlockUIContainer();
             try
@@ -911,21 +910,21 @@ namespace Norlelio.Docify.CodeVistaNet
                 var bg = VSColorTheme.GetThemedColor(EnvironmentColors.AccentPaleBrushKey);
                 var fg = VSColorTheme.GetThemedColor(EnvironmentColors.SystemCaptionTextBrushKey);
 
-                var backgrounddd = new SolidColorBrush(System.Windows.Media.Color.FromArgb(bg.A, bg.R, bg.G, bg.B));
+                var backgroundBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(bg.A, bg.R, bg.G, bg.B));
 
-                var fgg = new SolidColorBrush(System.Windows.Media.Color.FromArgb(fg.A, fg.R, fg.G, fg.B));
+                var foregroundBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(fg.A, fg.R, fg.G, fg.B));
 
                 var mainBorder = new Border()
                 {
                     BorderThickness = new Thickness(1),
                     CornerRadius = new CornerRadius(4),
                     Padding = new Thickness(0, 0, 0, 10),
-                    Background = backgrounddd,
+                    Background = backgroundBrush,
                     Name = $"BackgroundMessage{DateTime.Now.Ticks}"
                 };
 
                 var labelStyle = new System.Windows.Style(typeof(System.Windows.Controls.Label));
-                labelStyle.Setters.Add(new Setter(System.Windows.Controls.Label.ForegroundProperty, fgg));
+                labelStyle.Setters.Add(new Setter(System.Windows.Controls.Label.ForegroundProperty, foregroundBrush));
                 mainBorder.Resources.Add(typeof(System.Windows.Controls.Label), labelStyle);
 
                 var mainStackPanel = new StackPanel();
@@ -973,14 +972,14 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 wrapPanel.Children.Add(stackPanelChild);
 
-                var textBlock = new System.Windows.Controls.TextBox() { Text = message, IsReadOnly = true, Padding = new Thickness(0, 10, 0, 0), BorderThickness = new Thickness(0), Background = new SolidColorBrush(System.Windows.Media.Colors.Transparent), TextWrapping = System.Windows.TextWrapping.Wrap };
+                var messageTextBox = new System.Windows.Controls.TextBox() { Text = message, IsReadOnly = true, Padding = new Thickness(0, 10, 0, 0), BorderThickness = new Thickness(0), Background = new SolidColorBrush(System.Windows.Media.Colors.Transparent), TextWrapping = System.Windows.TextWrapping.Wrap };
                 var textStyle = new System.Windows.Style(typeof(System.Windows.Controls.TextBox));
-                textStyle.Setters.Add(new Setter(System.Windows.Controls.TextBox.ForegroundProperty, fgg));
+                textStyle.Setters.Add(new Setter(System.Windows.Controls.TextBox.ForegroundProperty, foregroundBrush));
 
                 mainStackPanel.Resources.Add(typeof(System.Windows.Controls.TextBox), textStyle);
 
                 mainStackPanel.Children.Add(wrapPanel);
-                mainStackPanel.Children.Add(textBlock);
+                mainStackPanel.Children.Add(messageTextBox);
 
                 mainBorder.Child = mainStackPanel;
 

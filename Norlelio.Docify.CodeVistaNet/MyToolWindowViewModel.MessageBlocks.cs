@@ -43,7 +43,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// then the read-only message text. Any exception is routed to ExceptionHandler rather than
         /// rethrown.
         /// </summary>
-        private void UserSendMessage(string userName, string message, DateTime createdAt, ref Paragraph curentParagraph)
+        private void UserSendMessage(string userName, string message, DateTime createdAt, ref Paragraph currentParagraph)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 SolidColorBrush userBrush = new(mediaBackgroundColor);
 
                 // The background of the user answer
-                var border1 = new Border
+                var messageBorder = new Border
                 {
                     BorderThickness = new Thickness(1),
                     CornerRadius = new CornerRadius(4),
@@ -74,7 +74,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // This is an implicit style keyed by type, so every Label inside this border picks
                 // up the theme caption colour. That covers the initial, the user name and the
                 // timestamp without setting each one.
-                border1.Resources.Add(typeof(Label), style);
+                messageBorder.Resources.Add(typeof(Label), style);
 
                 // user answer content
                 var stackPanel = new StackPanel();
@@ -134,11 +134,11 @@ namespace Norlelio.Docify.CodeVistaNet
                 stackPanel.Children.Add(messageTextBlock);
 
 
-                border1.Child = stackPanel;
+                messageBorder.Child = stackPanel;
 
                 // The border is appended to the caller's paragraph. The method builds no block of
                 // its own.
-                curentParagraph.Inlines.Add(border1);
+                currentParagraph.Inlines.Add(messageBorder);
             }
             catch (Exception ex)
             {
@@ -152,10 +152,10 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private BlockUIContainer ResponseMessageHeader(DateTime? createdAt)
         {
-            var blo = new BlockUIContainer();
+            var container = new BlockUIContainer();
 
             // The background of the AI answer
-            var border2 = new Border();
+            var headerBorder = new Border();
 
             var stackPanel = new StackPanel();
             stackPanel.Margin = new Thickness(10, 20, 10, 0);
@@ -171,8 +171,8 @@ namespace Norlelio.Docify.CodeVistaNet
             styleEllipse.Setters.Add(new Setter(Ellipse.WidthProperty, 40.0));
             wrapPanel.Resources.Add(typeof(Ellipse), styleEllipse);
 
-            var imageUser = new Ellipse();
-            imageUser.Fill = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")));
+            var avatar = new Ellipse();
+            avatar.Fill = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")));
 
             var stackpanelAI = new StackPanel();
             stackpanelAI.Orientation = Orientation.Vertical;
@@ -183,15 +183,15 @@ namespace Norlelio.Docify.CodeVistaNet
             stackpanelAI.Children.Add(generateLabel);
             stackpanelAI.Children.Add(createAt);
 
-            wrapPanel.Children.Add(imageUser);
+            wrapPanel.Children.Add(avatar);
             wrapPanel.Children.Add(stackpanelAI);
 
             stackPanel.Children.Add(wrapPanel);
 
-            border2.Child = stackPanel;
-            blo.Child = border2;
+            headerBorder.Child = stackPanel;
+            container.Child = headerBorder;
 
-            return blo;
+            return container;
         }
 
         /// <summary>
@@ -200,10 +200,10 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private BlockUIContainer ResponseMessageHeaderQuota()
         {
-            var blo = new BlockUIContainer();
+            var container = new BlockUIContainer();
 
             // The background of the AI answer
-            var border2 = new Border
+            var headerBorder = new Border
             {
                 Padding = new Thickness(0)
             };
@@ -220,8 +220,8 @@ namespace Norlelio.Docify.CodeVistaNet
             styleEllipse.Setters.Add(new Setter(Ellipse.WidthProperty, 40.0));
             wrapPanel.Resources.Add(typeof(Ellipse), styleEllipse);
 
-            var imageUser = new Ellipse();
-            imageUser.Fill = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")));
+            var avatar = new Ellipse();
+            avatar.Fill = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")));
 
             var stackpanelAI = new StackPanel();
             stackpanelAI.Orientation = Orientation.Vertical;
@@ -231,14 +231,14 @@ namespace Norlelio.Docify.CodeVistaNet
 
             stackpanelAI.Children.Add(generateLabel);
 
-            wrapPanel.Children.Add(imageUser);
+            wrapPanel.Children.Add(avatar);
             wrapPanel.Children.Add(stackpanelAI);
 
             stackPanel.Children.Add(wrapPanel);
 
-            border2.Child = stackPanel;
-            blo.Child = border2;
-            return blo;
+            headerBorder.Child = stackPanel;
+            container.Child = headerBorder;
+            return container;
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
             // This implicit Border style docks every toolbar border to the right at 20 by 20.
             // Because each child docks right in turn, copy ends up rightmost and insert leftmost.
-            var borderImage = new Style(typeof(Border))
+            var borderStyle = new Style(typeof(Border))
             {
                 Setters =
                 {
@@ -344,19 +344,19 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 { typeof(Button), buttonStyle },
                 { typeof(TextBlock), textBlockStyle },
-                { typeof(Border), borderImage },
+                { typeof(Border), borderStyle },
                 { typeof(Image), imgStyle }
             };
 
-            var tb = new TextBlock
+            var languageLabel = new TextBlock
             {
                 Margin = new Thickness(10, 0, 0, 0),
                 Name = "BlockCodeHeader"
             };
             // The default empty language shows a blank label while the buttons still render.
-            tb.Text = language;
+            languageLabel.Text = language;
 
-            panel.Children.Add(tb);
+            panel.Children.Add(languageLabel);
 
             // copy
             var borderCopy = new Border();
@@ -462,7 +462,7 @@ namespace Norlelio.Docify.CodeVistaNet
             };
 
             // Set a style for the Border
-            var border = new Style(typeof(Border))
+            var borderStyle = new Style(typeof(Border))
             {
                 Setters =
                 {
@@ -486,15 +486,15 @@ namespace Norlelio.Docify.CodeVistaNet
             for (var i = 0; i < ContentResponses[ContentId].Count; i++)
             {
                 // Each row gets its own panel and border: a WPF element can have only one parent.
-                var wrapPanel = new StackPanel
+                var ratingPanel = new StackPanel
                 {
                     Orientation = Orientation.Horizontal,
                     Margin = new Thickness(0, 0, 0, 10),
                 };
 
-                wrapPanel.Resources = new ResourceDictionary
+                ratingPanel.Resources = new ResourceDictionary
                 {
-                    { typeof(Border), border },
+                    { typeof(Border), borderStyle },
                     { typeof(Button), buttonStyle },
                     { typeof(Image), imgStyle }
                 };
@@ -522,7 +522,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 borderCrossCheck.Child = crossCheckButton;
 
-                wrapPanel.Children.Add(borderCrossCheck);
+                ratingPanel.Children.Add(borderCrossCheck);
 
                 var borderHelpful = new Border()
                 {
@@ -558,8 +558,8 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 borderUnHelpful.Child = unHelpfulButton;
 
-                wrapPanel.Children.Add(borderHelpful);
-                wrapPanel.Children.Add(borderUnHelpful);
+                ratingPanel.Children.Add(borderHelpful);
+                ratingPanel.Children.Add(borderUnHelpful);
 
                 // Document blocks are only added under _itemsLockDoc. The field _paragraph is left
                 // pointing at the last rating paragraph added.
@@ -569,7 +569,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     {
                         Name = "RatingAIResponse",
                     };
-                    _paragraph.Inlines.Add(wrapPanel);
+                    _paragraph.Inlines.Add(ratingPanel);
                     Document.Blocks.Add(_paragraph);
                 }
             }
@@ -584,7 +584,7 @@ namespace Norlelio.Docify.CodeVistaNet
             for (var i = 0; i < ContentResponses[ContentId].Count; i++)
             {
                 // Each row gets its own panel and border: a WPF element can have only one parent.
-                var wrapPanel = new StackPanel
+                var ratingPanel = new StackPanel
                 {
                     Orientation = Orientation.Horizontal,
                     Margin = new Thickness(0),
@@ -607,25 +607,24 @@ namespace Norlelio.Docify.CodeVistaNet
                     Name = ChatEventType.CLICK_CROSS_CHECK.ToString()
                 };
 
-                Image crossCheckImage = CreateIconImage("ic_cross_check.png");
-                crossCheckButton.Content = crossCheckImage;
+                crossCheckButton.Content = CreateIconImage("ic_cross_check.png");
                 crossCheckButton.Click += BtnCrossCheckResponse_Click;
 
                 borderCrossCheck.Child = crossCheckButton;
-                wrapPanel.Children.Add(borderCrossCheck);
+                ratingPanel.Children.Add(borderCrossCheck);
 
                 lock (_itemsLockDoc)
                 {
-                    Paragraph _paragraph = new Paragraph()
+                    Paragraph ratingParagraph = new Paragraph()
                     {
                         Name = "RatingAIResponse",
                     };
-                    _paragraph.Inlines.Add(wrapPanel);
+                    ratingParagraph.Inlines.Add(ratingPanel);
 
                     // Inserting after lastBlock and then advancing it keeps successive paragraphs
                     // in loop order. lastBlock must already be a block in Document.Blocks.
-                    Document.Blocks.InsertAfter(lastBlock, _paragraph);
-                    lastBlock = _paragraph;
+                    Document.Blocks.InsertAfter(lastBlock, ratingParagraph);
+                    lastBlock = ratingParagraph;
                 }
             }
         }

@@ -337,8 +337,7 @@ namespace Norlelio.Docify.CodeVistaNet
             };
             // The list is reassigned as a new instance so that bindings see a changed reference
             // after the Indexed flags are set in place.
-            List<FileModel> tempList = new List<FileModel>(ListFileIndexErrors);
-            ListFileIndexErrors = tempList;
+            ListFileIndexErrors = new List<FileModel>(ListFileIndexErrors);
             await _codeContextService.IndexFile(new List<FileModel> { fileModel }, ActionType.Retry);
         }
 
@@ -387,7 +386,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 await _loggingService.SubmitGitLogging();
                 await _loggingService.SubmitLog();
                 await _loginService.LogOut();
-                ResetVarible();
+                ResetVariable();
                 ClearChatHistory();
 
             }
@@ -521,9 +520,9 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             try
             {
-                // ResetVarible and the message-id fetch run before validation, so even a rejected
+                // ResetVariable and the message-id fetch run before validation, so even a rejected
                 // empty message clears state and requests an id.
-                ResetVarible();
+                ResetVariable();
                 chatMessageId = await _chatService.GetMessageIdAsync(ConversationId);
                 RichTextBoxBehavior.DisableScrollToEnd(false);
                 IsSendMessage = true;
@@ -608,7 +607,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     Paragraph headerQuota = Document.Blocks.OfType<Paragraph>().FirstOrDefault(x => x.Name == "HeaderQuotaLimit");
                     if (headerQuota == null)
                     {
-                        InlineUIContainer mainBot = new InlineUIContainer(
+                        InlineUIContainer botAvatar = new InlineUIContainer(
                             new Image
                             {
                                 Source = new BitmapImage(new Uri("pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/ic_avatar.png")),
@@ -620,27 +619,27 @@ namespace Norlelio.Docify.CodeVistaNet
                         {
                             BaselineAlignment = BaselineAlignment.Center
                         };
-                        Paragraph _paragraph = new Paragraph()
+                        Paragraph quotaParagraph = new Paragraph()
                         {
                             Name = "HeaderQuotaLimit",
                             TextAlignment = TextAlignment.Left,
                         };
-                        _paragraph.Inlines.Add(mainBot);
+                        quotaParagraph.Inlines.Add(botAvatar);
                         Run title = new Run("CodeVista")
                         {
                             FontWeight = FontWeights.Bold,
                             FontSize = 12,
                             Foreground = Brushes.Gray
                         };
-                        _paragraph.Inlines.Add(title);
-                        _paragraph.Inlines.Add(new LineBreak());
+                        quotaParagraph.Inlines.Add(title);
+                        quotaParagraph.Inlines.Add(new LineBreak());
                         Run textRun = new Run("You have reached the quota limit. Please contact support to increase your quota.")
                         {
                             Foreground = Brushes.Red,
                             FontSize = 12
                         };
-                        _paragraph.Inlines.Add(textRun);
-                        Document.Blocks.Add(_paragraph);
+                        quotaParagraph.Inlines.Add(textRun);
+                        Document.Blocks.Add(quotaParagraph);
                     }
                     // The header is added to Document before this switch to the main thread. Only
                     // AppendRunAsync runs after it.
@@ -954,7 +953,7 @@ namespace Norlelio.Docify.CodeVistaNet
         }
 
 
-        private async void StartTriggerUpdateSyncState(int delayTimeMilisecon = 3000)
+        private async void StartTriggerUpdateSyncState(int delayTimeMilliseconds = 3000)
         {
             try
             {
@@ -962,7 +961,7 @@ namespace Norlelio.Docify.CodeVistaNet
                 // Delay is in milliseconds, with a default of 3000. SyncCodeContext replaces
                 // ctsTriggerUpdateSyncState just before it calls this method, so only that newest
                 // token can cut the wait short.
-                await Task.Delay(delayTimeMilisecon, ctsTriggerUpdateSyncState.Token); // Wait asynchronously, with cancellation support
+                await Task.Delay(delayTimeMilliseconds, ctsTriggerUpdateSyncState.Token); // Wait asynchronously, with cancellation support
                 SyncUploadState = _codeContextService.SyncUploadStateCodeContext();
                 SyncIndexState = _codeContextService.SyncStateIndexCodeContext();
                 ListFileIndexErrors = await _codeContextService.GetListFileIndexErrors("");

@@ -81,14 +81,14 @@ namespace Norlelio.Docify.CodeVistaNet
             // an empty previous answer is sent.
             if (eventType == "CLICK_CROSS_CHECK")
             {
-                if (sender is Button crossCheckButton && crossCheckButton.Tag is int crossCheckInt)
+                if (sender is Button crossCheckButton && crossCheckButton.Tag is int responseIndex)
                 {
                     var contentId = crossCheckButton.DataContext as string;
                     if (contentId != null && ContentResponses.TryGetValue(contentId, out var responseList))
                     {
                         // The Tag index is not range-checked; an index past the list throws here,
                         // before the try, so the busy flag stays set and sending stays disabled.
-                        answer = responseList[crossCheckInt];
+                        answer = responseList[responseIndex];
                     }
                 }
             }
@@ -154,8 +154,7 @@ namespace Norlelio.Docify.CodeVistaNet
                                 FontWeight = FontWeights.Bold,
                                 TextDecorations = null
                             };
-                            var brush = (Brush)new BrushConverter().ConvertFromString("#4daafc");
-                            hyperlink.Foreground = brush;
+                            hyperlink.Foreground = (Brush)new BrushConverter().ConvertFromString("#4daafc");
                             hyperlink.RequestNavigate += (linkSender, args) =>
                             {
                                 // Only http and https links are handed to the shell; other schemes
@@ -172,8 +171,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                             paragraph.Inlines.Add(hyperlink);
 
-                            var snippetRun = new Run(result.Snippet + "\n\n");
-                            paragraph.Inlines.Add(snippetRun);
+                            paragraph.Inlines.Add(new Run(result.Snippet + "\n\n"));
                         }
                     }
 
@@ -215,16 +213,16 @@ namespace Norlelio.Docify.CodeVistaNet
                 // The button sits in a Border, DockPanel, StackPanel and BlockUIContainer, and the
                 // code text is the Paragraph that follows that container; any other layout makes a
                 // cast yield null and the catch ends the click.
-                var paragrap = ((((border).Parent as DockPanel).Parent as StackPanel).Parent as BlockUIContainer).NextBlock as Paragraph;
+                var codeParagraph = ((((border).Parent as DockPanel).Parent as StackPanel).Parent as BlockUIContainer).NextBlock as Paragraph;
                 var text = string.Empty;
-                if (paragrap != null)
+                if (codeParagraph != null)
                 {
                     // A LineBreak adds a newline only once some non-blank text has been collected,
                     // so leading breaks are dropped; runs carry their own spacing.
-                    foreach (var line in paragrap.Inlines)
+                    foreach (var inline in codeParagraph.Inlines)
                     {
-                        if (line is Run run) { text += run.Text; }
-                        else if (line is LineBreak && !string.IsNullOrWhiteSpace(text)) text += "\n";
+                        if (inline is Run run) { text += run.Text; }
+                        else if (inline is LineBreak && !string.IsNullOrWhiteSpace(text)) text += "\n";
                     }
                 }
                 text = text.Trim();
@@ -255,12 +253,12 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             // Same re-entrancy guard as the copy button: a click during a running replace waits
             // 300 ms on the UI thread and is dropped.
-            if (isBlockReplaceCod)
+            if (isBlockReplaceCode)
             {
                 System.Threading.Thread.Sleep(300);
                 return;
             }
-            isBlockReplaceCod = true;
+            isBlockReplaceCode = true;
             try
             {
 
@@ -271,19 +269,19 @@ namespace Norlelio.Docify.CodeVistaNet
                 {
                     return;
                 }
-                var bor = sender as Button;
-                var parentBorder = bor.Parent as Border;
-                var dp = parentBorder.Parent as DockPanel;
-                var stk = dp.Parent as StackPanel;
-                var bui = stk.Parent as BlockUIContainer;
-                var par = bui.NextBlock as Paragraph;
+                var button = sender as Button;
+                var parentBorder = button.Parent as Border;
+                var dockPanel = parentBorder.Parent as DockPanel;
+                var stackPanel = dockPanel.Parent as StackPanel;
+                var headerContainer = stackPanel.Parent as BlockUIContainer;
+                var codeParagraph = headerContainer.NextBlock as Paragraph;
                 var text = string.Empty;
-                if (par != null)
+                if (codeParagraph != null)
                 {
-                    foreach (var line in par.Inlines)
+                    foreach (var inline in codeParagraph.Inlines)
                     {
-                        if (line is Run run) { text += run.Text; }
-                        else if (line is LineBreak && !string.IsNullOrWhiteSpace(text)) text += "\n";
+                        if (inline is Run run) { text += run.Text; }
+                        else if (inline is LineBreak && !string.IsNullOrWhiteSpace(text)) text += "\n";
                     }
                 }
                 text = text.Trim();
@@ -317,7 +315,7 @@ namespace Norlelio.Docify.CodeVistaNet
             }
             finally
             {
-                isBlockReplaceCod = false;
+                isBlockReplaceCode = false;
             }
         }
 
@@ -568,7 +566,7 @@ namespace Norlelio.Docify.CodeVistaNet
         }
 
         private BlockStateFomart blockStateFomart = new BlockStateFomart();
-        private StringBuilder TodoChractor = new StringBuilder();
+        private StringBuilder pendingText = new StringBuilder();
         private string checkEmptyLineDuplicate = "OKVISTA";
         private Visibility stkLoginVisibility = Visibility.Collapsed;
         private Visibility stkLoginSSOVisibility = Visibility.Collapsed;
@@ -673,7 +671,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// <summary>
         /// Three resend attempts are allowed for a message.
         /// </summary>
-        private int TimeOfResendMessage = 3;
+        private int resendAttemptsLeft = MaxTimesResendMessage;
 
         private List<FileModel> OriginalListFileErrors = new List<FileModel>();
         private List<FileModel> SuccessfullyUploadedFiles = new List<FileModel>();
@@ -744,8 +742,8 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             foreach (var child in currentStack.Children)
             {
-                var bor2 = child as Border;
-                var btn = bor2.Child as Button;
+                var border = child as Border;
+                var btn = border.Child as Button;
                 if (btn.Name == eventType)
                 {
                     var image = btn.Content as Image;
@@ -768,8 +766,8 @@ namespace Norlelio.Docify.CodeVistaNet
         private async void BtnRatingResponse_Click(object sender, RoutedEventArgs e)
         {
             var btn = sender as Button;
-            var stackPanel = btn.Parent as Border;
-            var stack = stackPanel.Parent as StackPanel;
+            var border = btn.Parent as Border;
+            var ratingPanel = border.Parent as StackPanel;
             var image = btn.Content as Image;
             bool isActive = false;
 
@@ -808,12 +806,12 @@ namespace Norlelio.Docify.CodeVistaNet
             if (btn.Name == "RATING_HELPFUL")
             {
                 UpdateImage("ic_like_active.png", "ic_like.png");
-                UpdateOtherButton(stack, "RATING_UNHELPFUL", "ic_dislike_active.png", "ic_dislike.png");
+                UpdateOtherButton(ratingPanel, "RATING_UNHELPFUL", "ic_dislike_active.png", "ic_dislike.png");
             }
             else
             {
                 UpdateImage("ic_dislike_active.png", "ic_dislike.png");
-                UpdateOtherButton(stack, "RATING_HELPFUL", "ic_like_active.png", "ic_like.png");
+                UpdateOtherButton(ratingPanel, "RATING_HELPFUL", "ic_like_active.png", "ic_like.png");
             }
             if (isActive)
             {

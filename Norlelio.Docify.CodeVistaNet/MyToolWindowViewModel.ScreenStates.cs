@@ -971,16 +971,16 @@ namespace Norlelio.Docify.CodeVistaNet
                 await Task.Delay(300, cancellationToken); // Đợi 300ms sau khi người dùng ngừng gõ 
                 if (!string.IsNullOrEmpty(inputText) && inputText.Last() == '@')
                 {
-                    isShowSeletedCode = false;
+                    isShowSelectedCode = false;
                     isShowCurrentFile = false;
-                    var seletedCode = await GetSelectedCodeFromFileAsync();
+                    var selectedCode = await GetSelectedCodeFromFileAsync();
                     var currentFileContent = await ReadCurrentFileContentAsync();
                     // The search text is always empty, so the service is filtered only by whether
                     // a selection and a current file are present.
                     string textSearch = "";
-                    if (!string.IsNullOrEmpty(seletedCode))
+                    if (!string.IsNullOrEmpty(selectedCode))
                     {
-                        isShowSeletedCode = true;
+                        isShowSelectedCode = true;
                     }
                     if (!string.IsNullOrEmpty(currentFileContent))
                     {
@@ -991,7 +991,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     // The selection is non-empty only if the editor has one, and the file content
                     // is non-empty only if a file is open. Those two flags decide which entries
                     // the service can return.
-                    var result = await _codeContextService.GetListCodeContext(textSearch, isShowCurrentFile, isShowSeletedCode);
+                    var result = await _codeContextService.GetListCodeContext(textSearch, isShowCurrentFile, isShowSelectedCode);
 
                     Suggestions = new ObservableCollection<SearchCodeContextModel>(result);
                     // An empty result hides the list rather than showing an empty popup.
@@ -1083,18 +1083,18 @@ namespace Norlelio.Docify.CodeVistaNet
         {
 
             // Hủy task trước đó nếu có sự thay đổi mới
-            if (_cancellationTokenSourceInstaceState != null)
+            if (_cancellationTokenSourceInstanceState != null)
             {
-                _cancellationTokenSourceInstaceState.Cancel();
-                _cancellationTokenSourceInstaceState.Dispose();
+                _cancellationTokenSourceInstanceState.Cancel();
+                _cancellationTokenSourceInstanceState.Dispose();
             }
 
             // Tạo CancellationTokenSource mới cho thay đổi file hiện tại
-            _cancellationTokenSourceInstaceState = new CancellationTokenSource();
-            CancellationToken token = _cancellationTokenSourceInstaceState.Token;
+            _cancellationTokenSourceInstanceState = new CancellationTokenSource();
+            CancellationToken token = _cancellationTokenSourceInstanceState.Token;
             try
             {
-                await SyncStateToAnyInstace(token);
+                await SyncStateToAnyInstance(token);
 
             }
             catch (OperationCanceledException)
@@ -1113,7 +1113,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// cancelled. The token is checked at entry and cuts the 900 ms wait short, so of a burst
         /// of changes only the last run goes on to the state check.
         /// </summary>
-        private async Task SyncStateToAnyInstace(CancellationToken token)
+        private async Task SyncStateToAnyInstance(CancellationToken token)
         {
             try
             {
@@ -1134,7 +1134,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     {
                         // Variables and chat history are cleared before InitDataAsync(true) runs,
                         // so the reload starts from an empty conversation.
-                        ResetVarible();
+                        ResetVariable();
                         ClearChatHistory();
                         await InitDataAsync(true);
                         return;
@@ -1183,12 +1183,12 @@ namespace Norlelio.Docify.CodeVistaNet
                     OnPropertyChanged(nameof(this.Document));
 
 
-                    ResetVarible();
+                    ResetVariable();
 
                     var sb = new StringBuilder();
                     _isProcessingQueue = false;
                     sb.Clear();
-                    TodoChractor.Clear();
+                    pendingText.Clear();
                     sb.Append("| |你好|，我|是|Code|Vista|。|请|问|有什么|与|编|程|相关|的问题|需要|我|帮|忙|吗|？||");
                     isProcessHistory = true;
                     // History mode and the scroll lock are set before any text is appended, so the
@@ -1197,10 +1197,10 @@ namespace Norlelio.Docify.CodeVistaNet
                     _paragraph = new Paragraph();
                     _paragraph.Inlines.Add(new LineBreak());
                     this.Document.Blocks.Add(_paragraph);
-                    string[] array = sb.ToString().Split('|');
+                    string[] pieces = sb.ToString().Split('|');
 
                     countDebug = 0;
-                    foreach (var item in array)
+                    foreach (var item in pieces)
                     {
                         Thread.Sleep(10);
                         Task.Run(async () =>

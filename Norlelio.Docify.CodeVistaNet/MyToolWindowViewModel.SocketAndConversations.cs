@@ -69,11 +69,11 @@ namespace Norlelio.Docify.CodeVistaNet
                     }
                     else
                     {
-                        // TimeOfResendMessage is the retry budget and is reset to 3 only by
+                        // resendAttemptsLeft is the retry budget and is reset to 3 only by
                         // AI_RESPONSE_COMPLETED. Three generic errors in a row without a
                         // completion go 3, 2, 1, 0, and the third one calls Logout.
-                        TimeOfResendMessage--;
-                        if (TimeOfResendMessage <= 0)
+                        resendAttemptsLeft--;
+                        if (resendAttemptsLeft <= 0)
                         {
                             // Logout does not end this handler. The IsLogined check below still
                             // decides whether the resend happens.
@@ -82,11 +82,11 @@ namespace Norlelio.Docify.CodeVistaNet
 
                         if (await _loginService.IsLogined())
                         {
-                            DocifyCredentials cre = await _loginService.CurrentUserCredential();
+                            DocifyCredentials refreshedCredentials = await _loginService.CurrentUserCredential();
 
                             // This reassigns the captured clientAuthRequest, so later reconnects
                             // in OnConnected send this refreshed request.
-                            clientAuthRequest = cre.Adapt<ClientAuthRequest>();
+                            clientAuthRequest = refreshedCredentials.Adapt<ClientAuthRequest>();
                             clientAuthRequest.userId = UserProfile.Id;
                             // CLIENT_AUTH goes before USER_REFRESH_TOKEN so the socket is bound to
                             // the user before the token refresh.
@@ -188,7 +188,7 @@ namespace Norlelio.Docify.CodeVistaNet
                     OnPropertyChanged("ContentResponses");
 
                     // A completed answer restores the full retry budget of 3.
-                    TimeOfResendMessage = 3;
+                    resendAttemptsLeft = MaxTimesResendMessage;
                     //Reset button send - cancel
 
                     BtnCancelResponseState = Visibility.Collapsed;
@@ -426,8 +426,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 // Give the Paragraph a Name
                 _paragraph.Name = "HumanMessage";
-                var result = UserSendMessagexxx(UserProfile.Username, HumanMessage, DateTime.Now);
-                Document.Blocks.Add(result);
+                Document.Blocks.Add(UserMessageCard(UserProfile.Username, HumanMessage, DateTime.Now));
             }
         }
 
@@ -540,8 +539,7 @@ namespace Norlelio.Docify.CodeVistaNet
             var documentView = await VS.Documents.GetActiveDocumentViewAsync();
             if (documentView?.TextBuffer != null)
             {
-                ITextSnapshot snapshot = documentView.TextBuffer.CurrentSnapshot;
-                return CurrentFileContent = snapshot.GetText();
+                return CurrentFileContent = documentView.TextBuffer.CurrentSnapshot.GetText();
             }
             CurrentFileContent = null;
             return null;
@@ -591,9 +589,9 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private async Task ProcessCodeContextAsync()
         {
-            MatchCollection codeContextNamesPattern = Regex.Matches(HumanMessage, parternCodeContext); // extract from input: @LogoutAsync and @LoginAsync
+            MatchCollection codeContextMatches = Regex.Matches(HumanMessage, patternCodeContext); // extract from input: @LogoutAsync and @LoginAsync
 
-            foreach (Match codeContext in codeContextNamesPattern)
+            foreach (Match codeContext in codeContextMatches)
             {
                 if (codeContext.Success)
                 {
@@ -772,9 +770,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
 
                 SetIsEnableHistoryConversation(false);
-                StopAppendMesssageCancellation();
+                StopAppendMessageCancellation();
 
-                ResetVarible();
+                ResetVariable();
 
                 ClearChatHistory();
                 SetActiveChatScreen(true);
@@ -798,12 +796,12 @@ namespace Norlelio.Docify.CodeVistaNet
                 return new DelegateCommand(
                 () =>
                 {
-                    HistoryConvetsationAction();
+                    HistoryConversationAction();
                 });
             }
         }
 
-        private void HistoryConvetsationAction()
+        private void HistoryConversationAction()
         {
             SetIsEnableHistoryConversation(true);
         }
@@ -994,27 +992,25 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private async void ShowButtonUploadImage(string humanMessage)
         {
-            var input = humanMessage;
-
-            if (input.Contains("/feedback_bug"))
+            if (humanMessage.Contains("/feedback_bug"))
             {
                 FeedBackType = "feedbackReportBug";
                 UploadImageVisibility = Visibility.Visible;
                 MessageFeedBack = HumanMessage.Replace("/feedback_bug", string.Empty).Trim();
             }
-            else if (input.Contains("/feedback_feature"))
+            else if (humanMessage.Contains("/feedback_feature"))
             {
                 FeedBackType = "feedbackFeatureRequest";
                 UploadImageVisibility = Visibility.Visible;
                 MessageFeedBack = HumanMessage.Replace("/feedback_feature", string.Empty).Trim();
             }
-            else if (input.Contains("/feedback_comments"))
+            else if (humanMessage.Contains("/feedback_comments"))
             {
                 FeedBackType = "feedbackGeneralComments";
                 UploadImageVisibility = Visibility.Visible;
                 MessageFeedBack = HumanMessage.Replace("/feedback_comments", string.Empty).Trim();
             }
-            else if (input.Contains("/feedback_support_ticket"))
+            else if (humanMessage.Contains("/feedback_support_ticket"))
             {
                 FeedBackType = "feedbackSupportTicket";
                 UploadImageVisibility = Visibility.Visible;

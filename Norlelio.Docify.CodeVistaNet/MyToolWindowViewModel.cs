@@ -58,19 +58,19 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private string[] lines;
         private string[] words;
-        private int lastLine;
-        private int waittingNumber;
+        private int linesLeft;
+        private int waitingNumber;
         private string word;
         private int countDebug = 0;
         private bool isOpenPopupProfile;
         private ObservableCollection<SearchCodeContextModel> _suggestions = new();
         private CancellationTokenSource _cancellationTokenCodeContext;
         public bool _isShowSuggestion;
-        private bool isShowSeletedCode;
+        private bool isShowSelectedCode;
         private bool isShowCurrentFile;
         private int _caretPosition;
         private FileSystemWatcher watcher;
-        private CancellationTokenSource _cancellationTokenSourceInstaceState;
+        private CancellationTokenSource _cancellationTokenSourceInstanceState;
         private Paragraph _paragraphTmp;
         private bool isBlockCodeTmp;
         private bool isOpenBlockCodeTmp;
@@ -92,18 +92,18 @@ namespace Norlelio.Docify.CodeVistaNet
         private bool isCrossCheckInProgress = false;
         private bool isBlockCopyCode;
         private bool isBlockInsertCode;
-        private bool isBlockReplaceCod;
+        private bool isBlockReplaceCode;
         private static string ideVersion;
         static string _versionAppInfo;
         private Theme _selectedTheme;
-        private void ProcessMessageV3(string token)
+        private void ProcessMessage(string token)
         {
             if (isCanceled) return;
             if (token == StopMessage) return;
             if (token == "RatingAIResponse")
             {
                 // The last token of an answer: whatever is still buffered is flushed first.
-                if (TodoChractor.Length > 0) ProcessMessageV3("\n");
+                if (pendingText.Length > 0) ProcessMessage("\n");
                 ChatRatingResponse();
                 return;
             }
@@ -150,27 +150,27 @@ namespace Norlelio.Docify.CodeVistaNet
             // later token ends it.
             if (token.IndexOf("\n") > -1 || token.EndsWith(".") || token.EndsWith("。") || token.EndsWith("?") || token.EndsWith("？"))
             {
-                // While waittingNumber is above zero, tokens are only queued and nothing is
+                // While waitingNumber is above zero, tokens are only queued and nothing is
                 // rendered, so the buffer keeps growing until a later flush.
-                if (waittingNumber > 0)
+                if (waitingNumber > 0)
                 {
-                    TodoChractor.Append(token);
+                    pendingText.Append(token);
                     return;
                 }
-                TodoChractor.Append(token);
+                pendingText.Append(token);
                 // The capturing group keeps each separator as its own element. For "a\nb" the
                 // result is ["a", "\n", "b"], so a newline reaches the duplicate checks below as a
                 // line of its own.
-                lines = Regex.Split(TodoChractor.ToString(), @"(\r\n|\r|\n)");
-                // lastLine counts down as lines are used and is 0 while the final piece is
+                lines = Regex.Split(pendingText.ToString(), @"(\r\n|\r|\n)");
+                // linesLeft counts down as lines are used and is 0 while the final piece is
                 // handled. The fence logic uses that to hold back text that follows a fence on the
                 // last line.
-                lastLine = lines.Count();
+                linesLeft = lines.Count();
                 bool keepAfterFence = false;
                 foreach (string line in lines)
                 {
                     if (isCanceled) return;
-                    lastLine--;
+                    linesLeft--;
                     if (string.IsNullOrEmpty(line))
                     {
                         continue;
@@ -300,12 +300,12 @@ namespace Norlelio.Docify.CodeVistaNet
                             // only the text after the fence. The fence state is already switched,
                             // but that remainder is appended to the cleared buffer rather than
                             // rendered now.
-                            if (lastLine == 0)
+                            if (linesLeft == 0)
                             {
-                                TodoChractor.Clear();
+                                pendingText.Clear();
                                 if (word.Length > 0)
                                 {
-                                    TodoChractor.AppendLine(word);
+                                    pendingText.AppendLine(word);
                                     keepAfterFence = true;
                                 }
                                 continue;
@@ -548,10 +548,10 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 // Everything flushed has been rendered, so the buffer is cleared, unless it holds
                 // the text kept after a fence on the last piece for the next flush.
-                if (!keepAfterFence) TodoChractor.Clear();
+                if (!keepAfterFence) pendingText.Clear();
                 return;
             }
-            TodoChractor.Append(token);
+            pendingText.Append(token);
         }
 
         public static StackPanel MyStackPanel;
@@ -593,7 +593,7 @@ namespace Norlelio.Docify.CodeVistaNet
         private Paragraph _paragraph;
         private List<string> _suggestedQuestions = new ();
         private string _currentFileContent;
-        private const string parternCodeContext = @"(@(\S+))";
+        private const string patternCodeContext = @"(@(\S+))";
         private PlaceholderAdorner _placeholderAdorner;
         private string _conversationId;
         private string _uploadedImageName;

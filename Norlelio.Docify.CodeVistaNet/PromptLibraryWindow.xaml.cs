@@ -17,7 +17,7 @@ namespace Norlelio.Docify.CodeVistaNet
         public event EventHandler AddPlaceHolderClick;
         private readonly PromptLibraryEventHandler _promptLibraryEventHandler;
         private PlaceholderAdorner _placeholderAdorner;
-        private bool isPromptVisibleOnUnload = true;
+        private bool isWindowVisible = true;
 
 
         public PromptLibraryWindow()
@@ -37,7 +37,7 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             // This flag follows every visibility change; the Loaded handler reads it to decide
             // whether the placeholder stays attached.
-            isPromptVisibleOnUnload = promptLibraryWindow.IsVisible;
+            isWindowVisible = promptLibraryWindow.IsVisible;
         }
 
         private void InsertTemplate_Click(object sender, RoutedEventArgs e)
@@ -46,12 +46,12 @@ namespace Norlelio.Docify.CodeVistaNet
             var button = sender as Button;
             // CommandParameter only carries the template Id here; a non-string or empty Id skips
             // publishing.
-            string input = button?.CommandParameter as string;
+            string templateId = button?.CommandParameter as string;
 
-            if (!string.IsNullOrEmpty(input))
+            if (!string.IsNullOrEmpty(templateId))
             {
                 var viewModel = this.DataContext as PromptLibraryViewModel;
-                viewModel?.PublishTemplateEvent(input);
+                viewModel?.PublishTemplateEvent(templateId);
             }
             // Remove placeholder text
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(txtPromptLibrary);
@@ -95,16 +95,16 @@ namespace Norlelio.Docify.CodeVistaNet
 
                     // The icon follows the panel's new visibility: CollapseUp while open,
                     // ExpandDown while closed.
-                    var imageButton = FindVisualChild<Microsoft.VisualStudio.Imaging.CrispImage>(target);
-                    if (imageButton is not null)
+                    var expandIcon = FindVisualChild<Microsoft.VisualStudio.Imaging.CrispImage>(target);
+                    if (expandIcon is not null)
                     {
                         if (templateStackPanel.Visibility == Visibility.Visible)
                         {
-                            imageButton.Moniker = Microsoft.VisualStudio.Imaging.KnownMonikers.CollapseUp;
+                            expandIcon.Moniker = Microsoft.VisualStudio.Imaging.KnownMonikers.CollapseUp;
                         }
                         else
                         {
-                            imageButton.Moniker = Microsoft.VisualStudio.Imaging.KnownMonikers.ExpandDown;
+                            expandIcon.Moniker = Microsoft.VisualStudio.Imaging.KnownMonikers.ExpandDown;
                         }
                     }
                 }
@@ -196,13 +196,13 @@ namespace Norlelio.Docify.CodeVistaNet
             // If the control was hidden at its last visibility change, the new adorner is detached
             // right away but stays in the field, so later Remove calls and visibility updates
             // still target it.
-            if (!isPromptVisibleOnUnload)
+            if (!isWindowVisible)
             {
                 adornerLayer.Remove(_placeholderAdorner);
             }
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
-        private void RemovePlaceholderVisibility()
+        private void UpdatePlaceholderVisibility()
         {
             if (_placeholderAdorner is not null)
             {
@@ -226,7 +226,6 @@ namespace Norlelio.Docify.CodeVistaNet
         private void AddPlaceholder()
         {
             string placeholderText = "Search";
-            var txtPromptLibrary = this.txtPromptLibrary;
             // Add new placeholder text
             PlaceholderAdorner placeholderAdorner = new PlaceholderAdorner(txtPromptLibrary, placeholderText);
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(txtPromptLibrary);
@@ -247,7 +246,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
         private void txtPromptLibrary_TextChanged(object sender, TextChangedEventArgs e)
         {
-            RemovePlaceholderVisibility();
+            UpdatePlaceholderVisibility();
         }
     }
 }
