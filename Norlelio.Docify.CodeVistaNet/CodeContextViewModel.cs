@@ -34,7 +34,7 @@ namespace Norlelio.Docify.CodeVistaNet
         #region Variable
         private DTE2 _dte;
         private readonly ICodeContextUseCase _codeContextService;
-        private readonly ILogin _loginSevice;
+        private readonly ILogin _loginService;
         private readonly IUserUseCase _userService;
 
         private readonly CodeContextEventHandler _updateFileStatusEventHandler;
@@ -45,9 +45,9 @@ namespace Norlelio.Docify.CodeVistaNet
         /// Static, so it is shared by every instance. While true, item selection changes do not
         /// trigger a recount.
         /// </summary>
-        private static bool IsDisnableChangeEvent = false;
+        private static bool IsChangeEventDisabled = false;
         public EventHandler<CodeContextEventArgs> EventPublishedUpdateFileStatus;
-        private SolidColorBrush _autoSyncChanges = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#93a2ba"));
+        private SolidColorBrush _autoSyncChangesBackground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#93a2ba"));
         /// <summary>
         /// The toggle state is stored as the knob position. Right is the default and is drawn with
         /// the #3B82F6 brush; Left is drawn with #93a2ba.
@@ -71,7 +71,7 @@ namespace Norlelio.Docify.CodeVistaNet
         public CodeContextViewModel()
         {
             _codeContextService = ServiceLocator.Resolve<ICodeContextUseCase>()!;
-            _loginSevice = ServiceLocator.Resolve<ILogin>()!;
+            _loginService = ServiceLocator.Resolve<ILogin>()!;
             _userService = ServiceLocator.Resolve<IUserUseCase>()!;
             SolutionModel = new SolutionModel();
 
@@ -113,7 +113,7 @@ namespace Norlelio.Docify.CodeVistaNet
             var selectedFiles = _codeContextService.GetListFileIndexeds().Result.Adapt<List<SolutionItemModel>>();
             // Suppresses per-item recounts while nodes are created; the count is set once after
             // the loop.
-            IsDisnableChangeEvent = true;
+            IsChangeEventDisabled = true;
             foreach (Project project in dte.Solution.Projects)
             {
                 var projectViewModel = new SolutionItemModel { Name = project.Name };
@@ -129,7 +129,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 SolutionModel.SolutionItems.Add(projectViewModel);
             }
-            IsDisnableChangeEvent = false;
+            IsChangeEventDisabled = false;
             SelectedItemCount = SolutionModel.CountCheckedItems();
 
             return SolutionModel;
@@ -151,8 +151,8 @@ namespace Norlelio.Docify.CodeVistaNet
                 // be ticked as files or previewed.
                 if (item.Kind == "{6BB5F8EE-4483-11D3-8BCF-00C04F8EC28C}")  //If is a file
                 {
-                    bool isFile = await _codeContextService.IsAllowFileType(item.Name);    //Is Allow to load file type | exclusion file types
-                    if (isFile)
+                    bool isAllowedFileType = await _codeContextService.IsAllowFileType(item.Name);    //Is Allow to load file type | exclusion file types
+                    if (isAllowedFileType)
                     {
                         itemViewModel.IsFile = true;
                         // DTE FileNames is 1-based, so index 1 is the item's first full path. That
@@ -262,7 +262,7 @@ namespace Norlelio.Docify.CodeVistaNet
         /// </summary>
         private void OnItemSelectionChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (IsDisnableChangeEvent) return;
+            if (IsChangeEventDisabled) return;
             if (e.PropertyName == nameof(SolutionItemModel.IsSelected))
             {
                 if (sender is SolutionItemModel item && item.IsFile)
@@ -327,10 +327,10 @@ namespace Norlelio.Docify.CodeVistaNet
         #region Proprety
         public SolidColorBrush AutoSyncChangesBackground
         {
-            get => _autoSyncChanges;
+            get => _autoSyncChangesBackground;
             set
             {
-                _autoSyncChanges = value;
+                _autoSyncChangesBackground = value;
                 OnPropertyChanged(nameof(AutoSyncChangesBackground));
             }
         }
@@ -481,21 +481,21 @@ namespace Norlelio.Docify.CodeVistaNet
                 List<string> listFileRemove = resultIndex.ListFileRemove.Select(p => p.FullFilePath).ToList();
                 // Removals are applied to the tree first, so they are shown as not uploaded before
                 // failures and successes are marked.
-                foreach (string fileUploaded in listFileRemove)
+                foreach (string removedFile in listFileRemove)
                 {
-                    SolutionModel.SetItemUnUploaded(fileUploaded);
+                    SolutionModel.SetItemUnUploaded(removedFile);
                 }
 
                 #region Handle Result
                 listFileSuccess = resultIndex.ListFileFailed.Select(p => p.FullFilePath);
-                foreach (string fileSuccess in listFileSuccess)
+                foreach (string failedFile in listFileSuccess)
                 {
                     // A failed file is marked with false and also queued as a failed status, using
                     // the same shape as a socket response.
-                    SolutionModel.SetItemUnUploaded(fileSuccess, false);
+                    SolutionModel.SetItemUnUploaded(failedFile, false);
 
 
-                    ContextIndexedSocketResponse contextIndexed = new ContextIndexedSocketResponse(fileSuccess);
+                    ContextIndexedSocketResponse contextIndexed = new ContextIndexedSocketResponse(failedFile);
                     await _codeContextService.UpdateIndexedStatusQueue(Newtonsoft.Json.JsonConvert.SerializeObject(contextIndexed), false);
 
                 }
@@ -589,8 +589,7 @@ namespace Norlelio.Docify.CodeVistaNet
         private void OpenFileAction(SolutionItemModel item)
         {
             // A null item or a folder node does nothing.
-            bool isFile = item?.IsFile == true;
-            if (isFile)
+            if (item?.IsFile == true)
             {
                 PreviewFile(item.FilePath);
             }

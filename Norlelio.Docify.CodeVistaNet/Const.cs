@@ -81,7 +81,7 @@ public static class Const
 	public const string CrossCheckHeader = "This is the result after cross check with Google search";
 
 	/// <summary>
-	/// Pack URI base that ends in '/', so an icon file name is appended directly, e.g. ICON_BASE +
+	/// Pack URI base that ends in '/', so an icon file name is appended directly, e.g. ICON_RESOURCE +
 	/// "ic_like.png".
 	/// </summary>
 	public const string ICON_RESOURCE = "pack://application:,,,/Norlelio.Docify.CodeVistaNet;component/Resources/icons/";

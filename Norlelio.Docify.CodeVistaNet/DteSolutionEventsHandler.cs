@@ -58,14 +58,14 @@ namespace Norlelio.Docify.CodeVistaNet
                 OnSolutionOpened();
                 // A second SolutionOpened is published two seconds later, likely so a chat panel
                 // that subscribes late still receives it.
-                ExecuteAfterDelay();
+                PublishSolutionOpenedAfterDelay();
             }
         }
 
         /// <summary>
         /// Async void: an exception after the delay is not observed by any caller.
         /// </summary>
-        private async void ExecuteAfterDelay()
+        private async void PublishSolutionOpenedAfterDelay()
         {
             await Task.Delay(2000);
             _chatEventListenHandler.PublishEvent(this, new ChatEventListenArgs(ChatEventType.SolutionOpened));
@@ -182,14 +182,14 @@ namespace Norlelio.Docify.CodeVistaNet
         private void OnFileDeleted(object sender, FileSystemEventArgs e)
         {
             // Handle file deletion
-            var _fullFilePath = e.FullPath;
+            var fullFilePath = e.FullPath;
             // Exclude temporary or system files
-            if (_fullFilePath.EndsWith(".TMP"))
+            if (fullFilePath.EndsWith(".TMP"))
             {
                 return;
             }
-            _codeContextService.Delete(_fullFilePath);
-            _chatEventListenHandler.PublishEvent(this, new ChatEventListenArgs(_fullFilePath, ChatEventType.CodeContextDeleteFile));
+            _codeContextService.Delete(fullFilePath);
+            _chatEventListenHandler.PublishEvent(this, new ChatEventListenArgs(fullFilePath, ChatEventType.CodeContextDeleteFile));
         }
 
         private void OnFileRenamed(object sender, RenamedEventArgs e)

@@ -27,9 +27,9 @@ namespace Norlelio.Docify.CodeVistaNet
 			var selectedItem = FeedbackListBox.SelectedItem;
 			// Items are expected as key/value pairs keyed by feedback id; any other item type is
 			// ignored and nothing is published.
-			if (selectedItem is KeyValuePair<string, FeedBackMockModel> feedBackMockModel)
+			if (selectedItem is KeyValuePair<string, FeedBackMockModel> feedBackEntry)
 			{
-				string feedBackId = feedBackMockModel.Key;
+				string feedBackId = feedBackEntry.Key;
 				_feedBackEventHandler.PublishEvent(this, new FeedBackEventArgs(feedBackId, FeedBackTypeEvent.UpdateSelection));
 			}
 		}

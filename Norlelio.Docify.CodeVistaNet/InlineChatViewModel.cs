@@ -212,11 +212,11 @@ namespace Norlelio.Docify.CodeVistaNet
                     // cancelled.
                     BtnSendMessageState = Visibility.Collapsed;
                     BtnCancelResponseState = Visibility.Visible;
-                    // This must run before SendAnotherInlineChat and before HumanMessageInline is
+                    // This must run before SendInlineChatRequestAsync and before HumanMessageInline is
                     // cleared. Both read the current input, and with blank input no header or
                     // "Thinking..." paragraph is added.
                     HandleProcessingMessage(UserProfile.Username);
-                    await SendAnotherInlineChat();
+                    await SendInlineChatRequestAsync();
                     // Clear user input
                     HumanMessageInline = string.Empty;
                 }
@@ -230,7 +230,7 @@ namespace Norlelio.Docify.CodeVistaNet
                  _logger.Error(ex);
             }
         }
-        private async Task SendAnotherInlineChat()
+        private async Task SendInlineChatRequestAsync()
         {
             // A send that arrives while a request is being built is dropped, not queued.
             if (isProcessing)
@@ -408,8 +408,8 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 // A cancelled reply is not sent again by the 6-second fallback.
                 ctsTriggerChat.Cancel();
-                var _cancelReq = new CancelResponseRequest(UserProfile.Id, chatMessageId);
-                await _socketClient.EmitAsync("STOP_STREAMING", Norlelio.Docify.Application.Data.Entity.CancelResponse.Serialize.ToJson(_cancelReq));
+                var cancelRequest = new CancelResponseRequest(UserProfile.Id, chatMessageId);
+                await _socketClient.EmitAsync("STOP_STREAMING", Norlelio.Docify.Application.Data.Entity.CancelResponse.Serialize.ToJson(cancelRequest));
                 await Task.Delay(300); // Wait 300ms to let socket emit send to server.
 
                 BtnCancelResponseState = Visibility.Collapsed;
@@ -530,16 +530,16 @@ namespace Norlelio.Docify.CodeVistaNet
                 switch (block.TypeOfMessage)
                 {
                     case BlockMessageType.Text:
-                        foreach (string lines in block.Content.EachLine())
+                        foreach (string line in block.Content.EachLine())
                         {
                             // A "###" line is shown bold at caption size with every "###" removed.
                             // Its words are not checked for ` or **.
-                            if (lines.StartsWith("###"))
+                            if (line.StartsWith("###"))
                             {
-                                section.Inlines.Add(new Run($"{lines.Replace("###", "")}") { Background = Brushes.Transparent, FontWeight = FontWeights.Bold, FontSize = System.Windows.SystemFonts.CaptionFontSize });
+                                section.Inlines.Add(new Run($"{line.Replace("###", "")}") { Background = Brushes.Transparent, FontWeight = FontWeights.Bold, FontSize = System.Windows.SystemFonts.CaptionFontSize });
                                 continue;
                             }
-                            foreach (string word in lines.Split(' '))
+                            foreach (string word in line.Split(' '))
                             {
                                 // The backtick check comes first and removes all backticks. A word
                                 // with ** has every asterisk removed and is shown bold.
@@ -578,10 +578,10 @@ namespace Norlelio.Docify.CodeVistaNet
                             isCommentLine = false;
                         }
                         
-                        foreach (string lines in block.Content.EachLine())
+                        foreach (string line in block.Content.EachLine())
                         {
-                            int index = lines.IndexOf("//");
-                            if (index >= 0 && (index == 0 || Char.IsWhiteSpace(lines[index - 1])))
+                            int index = line.IndexOf("//");
+                            if (index >= 0 && (index == 0 || Char.IsWhiteSpace(line[index - 1])))
                             {
                                 isCommentLine = true;
                             }
@@ -589,7 +589,7 @@ namespace Norlelio.Docify.CodeVistaNet
                             {
                                 isCommentLine = false;
                             }
-                            foreach (string word in lines.Split(' '))
+                            foreach (string word in line.Split(' '))
                             {
                                 if (isCommentLine)
                                 {
@@ -597,24 +597,24 @@ namespace Norlelio.Docify.CodeVistaNet
                                 }
                                 else
                                 {
-                                    foreach (string items in word.Split(' '))
+                                    foreach (string part in word.Split(' '))
                                     {
                                         // The comparison is made after lowercasing, so "Public"
                                         // and "Console" are coloured. A word carrying punctuation,
                                         // such as "string;", is not.
-                                        if (keywords.Contains(items.ToLower().Trim()))
+                                        if (keywords.Contains(part.ToLower().Trim()))
                                             lock (_itemsLockDoc)
                                             {
-                                                section.Inlines.Add(new Run($"{items} ") { Foreground = Brushes.Blue, FontWeight = FontWeights.Normal });
+                                                section.Inlines.Add(new Run($"{part} ") { Foreground = Brushes.Blue, FontWeight = FontWeights.Normal });
                                                 continue;
                                             }
-                                        if (items.Length > 0)
+                                        if (part.Length > 0)
                                         {
-                                            section.Inlines.Add(new Run($"{items} ") { Background = Brushes.Transparent, Foreground = Brushes.Black, FontWeight = FontWeights.Normal });
+                                            section.Inlines.Add(new Run($"{part} ") { Background = Brushes.Transparent, Foreground = Brushes.Black, FontWeight = FontWeights.Normal });
                                         }
                                         else
                                         {
-                                            // Consecutive spaces produce empty items, and each one
+                                            // Consecutive spaces produce empty parts, and each one
                                             // is rendered as a single space, so "    int" keeps
                                             // four spaces of indentation.
                                             section.Inlines.Add(new Run($" ") { Background = Brushes.Transparent, Foreground = Brushes.Black, FontWeight = FontWeights.Normal });

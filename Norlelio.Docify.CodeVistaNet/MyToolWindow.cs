@@ -52,9 +52,7 @@ namespace Norlelio.Docify.CodeVistaNet
             // come first.
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
 
-            object settingsManagerService = await VS.Services.GetSettingsManagerAsync();
-
-            var settingsManager = new ShellSettingsManager((IVsSettingsManager)settingsManagerService);
+            var settingsManager = new ShellSettingsManager(await VS.Services.GetSettingsManagerAsync());
             SettingsStore settingsStore = settingsManager.GetReadOnlySettingsStore(SettingsScope.UserSettings);
 
             var path = @"ApplicationPrivateSettings\Microsoft\VisualStudio";
@@ -67,9 +65,9 @@ namespace Norlelio.Docify.CodeVistaNet
                 string settingsValue = settingsStore.GetString(path, "ColorTheme");
                 // Only a value with exactly three '*'-separated parts whose third part parses as a
                 // Guid is used; any other shape falls through to Guid.Empty.
-                string[] xx = settingsValue.Split('*');
+                string[] themeParts = settingsValue.Split('*');
 
-                if (xx.Length == 3 && Guid.TryParse(xx[2], out var themeId))
+                if (themeParts.Length == 3 && Guid.TryParse(themeParts[2], out var themeId))
                 {
                     return themeId;
                 }

@@ -5,9 +5,9 @@ using Microsoft.VisualStudio.Shell;
 namespace Norlelio.Docify.CodeVistaNet
 {
     /// <summary>
-    /// Id 256 must match the button id declared in the command table.
+    /// Id PackageIds.MyCommand must match the button id declared in the command table.
     /// </summary>
-    [Command(256)]
+    [Command(PackageIds.MyCommand)]
     internal sealed class MyToolWindowCommand : BaseCommand<MyToolWindowCommand>
     {
         protected override Task ExecuteAsync(OleMenuCmdEventArgs e)

@@ -40,11 +40,11 @@ namespace Norlelio.Docify.CodeVistaNet
     [ProvideAppCommandLine("vistalogin", typeof(NorlelioDocifyCodeVistaNetPackage), Arguments = "1", DemandLoad = 1)]
     [ProvideToolWindow(typeof(MyToolWindow.Pane), Style = VsDockStyle.Tabbed, Window = WindowGuids.SolutionExplorer)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
-    [Guid("9684b3a8-faac-48e3-b637-064cd177e2cc")]
+    [Guid(PackageGuids.NorlelioDocifyCodeVistaNetString)]
     public sealed class NorlelioDocifyCodeVistaNetPackage : ToolkitPackage, IDisposable
     {
         private ILogin _loginService;
-        private ILogging _logingService;
+        private ILogging _loggingService;
         private Domain.Chat.Repository.IChatUserCase _chatService;
         /// <summary>
         /// Guards Dispose so cleanup runs at most once.
@@ -80,7 +80,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 await this.RegisterCommandsAsync();
                 _loginService = ServiceLocator.Resolve<ILogin>();
-                _logingService = ServiceLocator.Resolve<ILogging>();
+                _loggingService = ServiceLocator.Resolve<ILogging>();
                 _chatService = ServiceLocator.Resolve<Domain.Chat.Repository.IChatUserCase>();
 
                 // Find cmd line argument
@@ -145,8 +145,8 @@ namespace Norlelio.Docify.CodeVistaNet
                         }
                         // Both events are sent only after HandleCallBack returns; if it throws,
                         // neither is logged.
-                        await _logingService.LogEvent(ideVersion, EventCategory.AUTHEN.ToString(), AuthenEvent.CLICK_LOGIN.ToString(), null);
-                        await _logingService.LogEvent(ideVersion, EventCategory.AUTHEN.ToString(), AuthenEvent.LOGIN_SUCCESS.ToString(), null);
+                        await _loggingService.LogEvent(ideVersion, EventCategory.AUTHEN.ToString(), AuthenEvent.CLICK_LOGIN.ToString(), null);
+                        await _loggingService.LogEvent(ideVersion, EventCategory.AUTHEN.ToString(), AuthenEvent.LOGIN_SUCCESS.ToString(), null);
 
 
                     }
@@ -206,14 +206,14 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             if (_loginService != null && await _loginService.IsLogined(true, false))
             {
-                _logingService.StopPolling();
+                _loggingService.StopPolling();
                 _loginService.StopPolling();
                 //chat auto save
                 await _chatService.SaveConversationIdAsync();
                 // logging
-                await _logingService.SubmitLog();
+                await _loggingService.SubmitLog();
                 //git logging 
-                await _logingService.SubmitGitLogging();
+                await _loggingService.SubmitGitLogging();
             }
         }
 

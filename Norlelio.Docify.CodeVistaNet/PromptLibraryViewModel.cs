@@ -23,7 +23,7 @@ namespace Norlelio.Docify.CodeVistaNet
         private readonly IPromptLibraryUseCase _promptLibraryUseCase;
         private readonly PromptLibraryEventHandler _promptLibraryEventHandler;
         private List<PromptLibraryData> _promptLibraryModels;
-        private bool IsFirst { get; set; } = true;
+        private bool IsFirstSearch { get; set; } = true;
         List<PromptLibraryData> OriginalListPromptLibrary = new List<PromptLibraryData>();
         private static bool IsAutoRefreshView = true;
 
@@ -197,9 +197,9 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             // The first call only clears the flag. The first SearchText change (null to "" when a
             // load starts) therefore filters nothing; every later change does.
-            if (IsFirst)
+            if (IsFirstSearch)
             {
-                IsFirst = false;
+                IsFirstSearch = false;
             }
             else
             {
@@ -254,8 +254,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 if (template != null && !String.IsNullOrEmpty(template.Template))
                 {
-                    var parseMessage = ParseTemplateMessage(template.Template);
-                    DisplayMessage(parseMessage);
+                    DisplayMessage(ParseTemplateMessage(template.Template));
                 }
             }
         }
@@ -277,7 +276,7 @@ namespace Norlelio.Docify.CodeVistaNet
 
         #region Event handle
 
-        private async void LoadSolution()
+        private async void ReloadPromptLibrary()
         {
             // Requests the first page, size 100, with no name filter.
             await LoadPromptLibraryAsync(1, 100, "");
@@ -290,7 +289,7 @@ namespace Norlelio.Docify.CodeVistaNet
             {
                 // Clearing the query before the reload makes the new list appear unfiltered.
                 SearchText = String.Empty;
-                LoadSolution();
+                ReloadPromptLibrary();
             }
 
         }
@@ -337,7 +336,7 @@ namespace Norlelio.Docify.CodeVistaNet
             // Fences alternate text and code, always starting with text. For example,
             // "a```csharp\nx```b" splits into "a" (text, index 1), "csharp\nx" (code, 2) and "b"
             // (text, 3). An unclosed fence makes everything after it code.
-            foreach (var mes in message.Split(new string[] { "```", "~~~" }, StringSplitOptions.None))
+            foreach (var segment in message.Split(new string[] { "```", "~~~" }, StringSplitOptions.None))
             {
                 block = new BlockMessage();
                 block.Index = index;
@@ -346,14 +345,14 @@ namespace Norlelio.Docify.CodeVistaNet
                     block.TypeOfMessage = BlockMessageType.Code;
                     String firstLine;
 
-                    int index1 = mes.IndexOf("\n");
-                    if (index1 >= 0)
+                    int newLineIndex = segment.IndexOf("\n");
+                    if (newLineIndex >= 0)
                     {
-                        firstLine = mes.Substring(0, index1);
+                        firstLine = segment.Substring(0, newLineIndex);
                     }
                     else
                     {
-                        firstLine = mes;
+                        firstLine = segment;
                     }
                     // The first line must equal a language name exactly: lowercase, with nothing
                     // after it. With CRLF input it ends in "\r", so no header is taken and the
@@ -364,16 +363,16 @@ namespace Norlelio.Docify.CodeVistaNet
                         // The cut is made after TrimEnd, so the content keeps the newline that
                         // followed the header, and a fence holding only "csharp" yields empty
                         // content.
-                        block.Content = mes.TrimEnd().Substring(firstLine.Length);
+                        block.Content = segment.TrimEnd().Substring(firstLine.Length);
                     }
                     else
                     {
-                        block.Content = mes.TrimEnd();
+                        block.Content = segment.TrimEnd();
                     }
                 }
                 else
                 {
-                    block.Content = mes.TrimEnd();
+                    block.Content = segment.TrimEnd();
                     block.TypeOfMessage = BlockMessageType.Text;
                 }
                 isCode = !isCode;
@@ -393,16 +392,16 @@ namespace Norlelio.Docify.CodeVistaNet
             // set. Text blocks get heading, bold and inline-code styling; code blocks get a grey
             // background with comment and keyword colouring.
             Paragraph paragraph;
-            BlockUIContainer BlockUIContainer = null;
-            foreach (var mess in parseMessage.ParseMessages)
+            BlockUIContainer headerBlock = null;
+            foreach (var block in parseMessage.ParseMessages)
             {
 
-                BlockUIContainer = null;
+                headerBlock = null;
                 paragraph = new Paragraph();
-                switch (mess.TypeOfMessage)
+                switch (block.TypeOfMessage)
                 {
                     case BlockMessageType.Text:
-                        foreach (var line in mess.Content.EachLine())
+                        foreach (var line in block.Content.EachLine())
                         {
 
                             if (line.StartsWith("###"))
@@ -471,7 +470,7 @@ namespace Norlelio.Docify.CodeVistaNet
                             Foreground = Brushes.Black,
                             Padding = new Thickness(10, 0, 10, 0),
                         };
-                        foreach (var line in mess.Content.EachLine())
+                        foreach (var line in block.Content.EachLine())
                         {
                             int doubleSlashIndex = line.IndexOf("//");
                             if (doubleSlashIndex >= 0 && (doubleSlashIndex == 0 || char.IsWhiteSpace(line[doubleSlashIndex - 1])))
@@ -539,8 +538,6 @@ namespace Norlelio.Docify.CodeVistaNet
 
                 }
 
-                TextRange range = new TextRange(paragraph.ContentStart, paragraph.ContentEnd);
-                var text = range.Text;
                 //Displaying message
                 if (lastBlock == null)
                 {
@@ -548,25 +545,23 @@ namespace Norlelio.Docify.CodeVistaNet
                 }
                 else
                 {
-                    TextRange range2 = new TextRange(lastBlock.ContentStart, lastBlock.ContentEnd);
-                    var text2 = range2.Text;
-                    if (BlockUIContainer != null)
+                    if (headerBlock != null)
                     {
                         //Add the flowdocument
-                        RichTextBoxRef.Document.Blocks.InsertAfter(lastBlock, BlockUIContainer);
-                        lastBlock = BlockUIContainer;
+                        RichTextBoxRef.Document.Blocks.InsertAfter(lastBlock, headerBlock);
+                        lastBlock = headerBlock;
                     }
 
-                    Paragraph p = new Paragraph();
+                    Paragraph newParagraph = new Paragraph();
                     // ToList snapshots the inlines first, because an inline can belong to only one
-                    // paragraph and adding it to p takes it out of paragraph while the loop would
+                    // paragraph and adding it to newParagraph takes it out of paragraph while the loop would
                     // still be reading it.
-                    p.Inlines.AddRange(paragraph.Inlines.ToList());
-                    p.Background = paragraph.Background;
-                    p.Padding = paragraph.Padding;
+                    newParagraph.Inlines.AddRange(paragraph.Inlines.ToList());
+                    newParagraph.Background = paragraph.Background;
+                    newParagraph.Padding = paragraph.Padding;
                     //Add message
-                    RichTextBoxRef.Document.Blocks.Add(p);
-                    lastBlock = p;
+                    RichTextBoxRef.Document.Blocks.Add(newParagraph);
+                    lastBlock = newParagraph;
 
 
 
@@ -574,12 +569,12 @@ namespace Norlelio.Docify.CodeVistaNet
                     // document, including earlier ones.
                     foreach (var item in RichTextBoxRef.Document.Blocks)
                     {
-                        if (item is Paragraph paragraph1)
+                        if (item is Paragraph documentParagraph)
                         {
                             // Remove margins
-                            paragraph1.Margin = new Thickness(0);
+                            documentParagraph.Margin = new Thickness(0);
                             // Remove padding
-                            paragraph1.Padding = new Thickness(0);
+                            documentParagraph.Padding = new Thickness(0);
                         }
 
                     }

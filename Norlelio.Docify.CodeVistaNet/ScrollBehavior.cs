@@ -35,19 +35,19 @@ namespace Norlelio.Docify.CodeVistaNet
         {
             // Only a RichTextBox target is wired; on any other element the property is stored but
             // never raises the command.
-            if (d is RichTextBox scrollViewer)
+            if (d is RichTextBox richTextBox)
             {
                 if (e.NewValue is ICommand)
                 {
                     // Removed first, so a command replacing another one keeps a single handler.
-                    scrollViewer.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
-                    scrollViewer.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+                    richTextBox.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+                    richTextBox.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
                 }
                 else
                 {
                     // Any non-ICommand value, including null, detaches the handler so scroll
                     // events stop being forwarded.
-                    scrollViewer.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+                    richTextBox.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
                 }
             }
         }
@@ -55,11 +55,11 @@ namespace Norlelio.Docify.CodeVistaNet
         // Method to handle the scroll event
         private static void OnScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (sender is RichTextBox scrollViewer)
+            if (sender is RichTextBox richTextBox)
             {
                 // The command is read at event time, so replacing one command with another needs
                 // no rewiring.
-                var command = GetScrollCommand(scrollViewer);
+                var command = GetScrollCommand(richTextBox);
                 if (command != null && command.CanExecute(sender))
                 {
                     // The parameter is a Tuple of the sending element and the scroll args, so the

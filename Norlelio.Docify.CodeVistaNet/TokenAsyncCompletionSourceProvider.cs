@@ -54,11 +54,11 @@ namespace Norlelio.Docify.CodeVistaNet
             // and null is returned.
             textView.Properties.GetOrCreateSingletonProperty(() => new InlineHintsTagger(textView)).ClearHints();
             // Check AutoCompleteStatus
-            bool isAutoCompleteStatus = _joinableTaskFactory.Run(async () => await IsAutoCompleteAsync());
+            bool isAutoCompleteEnabled = _joinableTaskFactory.Run(async () => await IsAutoCompleteAsync());
             // GetOrCreate is synchronous, so the configuration is read through
             // JoinableTaskFactory.Run, which blocks without deadlocking the UI thread. Returning
             // null tells the editor that this view gets no completion source.
-            if (!isAutoCompleteStatus)
+            if (!isAutoCompleteEnabled)
             {
                 return null;
             }

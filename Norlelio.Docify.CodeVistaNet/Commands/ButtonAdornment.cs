@@ -42,8 +42,8 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
     {
         private readonly IAdornmentLayer _adornmentLayer;
         private readonly IWpfTextView _view;
-        private readonly Button _button1;
-        private readonly Button _button2;
+        private readonly Button _applyButton;
+        private readonly Button _discardButton;
         private readonly StackPanel _buttonPanel;
         private bool _isButtonVisible;
         private IVsWindowFrame _frame;
@@ -55,7 +55,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             _view = view;
             _adornmentLayer = view.GetAdornmentLayer("ButtonAdornment");
 
-            _button1 = new Button
+            _applyButton = new Button
             {
                 Content = "Apply",
                 Padding = new Thickness(5),
@@ -67,9 +67,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             };
             // Handling MouseDown stops the editor from taking the press as a caret move, but Click
             // still fires.
-            _button1.MouseDown += Button_MouseDown;
+            _applyButton.MouseDown += Button_MouseDown;
 
-            _button2 = new Button
+            _discardButton = new Button
             {
                 Content = "Discard",
                 Padding = new Thickness(5),
@@ -77,14 +77,14 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 FontWeight = FontWeights.Bold,
             };
 
-            _button2.MouseDown += Button_MouseDown;
+            _discardButton.MouseDown += Button_MouseDown;
 
-            _button1.Click += OnButton1Click;
-            _button2.Click += OnButton2Click;
+            _applyButton.Click += OnApplyButtonClick;
+            _discardButton.Click += OnDiscardButtonClick;
 
             _buttonPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            _buttonPanel.Children.Add(_button1);
-            _buttonPanel.Children.Add(_button2);
+            _buttonPanel.Children.Add(_applyButton);
+            _buttonPanel.Children.Add(_discardButton);
 
             // Layout and viewport changes clear the layer, so the buttons are drawn again at the
             // top right after each scroll or resize.
@@ -157,9 +157,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             UpdateButtonVisibility();
         }
 
-        private void OnButton1Click(object sender, RoutedEventArgs e)
+        private void OnApplyButtonClick(object sender, RoutedEventArgs e)
         {
-            ThreadHelper.ThrowIfNotOnUIThread(nameof(OnButton1Click));
+            ThreadHelper.ThrowIfNotOnUIThread(nameof(OnApplyButtonClick));
             try
             { 
                 // The buttons are hidden first so they are gone even if a later step throws; the
@@ -175,12 +175,12 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 // Counts the added lines without blank lines; for example one added span of
                 // "a\r\n\r\nb" gives 2.
                 var addedSpans = diffViewer.DifferenceBuffer.CurrentSnapshotDifference.DifferenceSpans.AddedLineSpans;
-                int CodeChangedLength = 0;
+                int acceptedLineCount = 0;
                 foreach (var addedSpan in addedSpans)
                 {
                     string addedText = addedSpan.GetSpan(addedSpan.TextBuffer.CurrentSnapshot).GetText();
                     var lines = addedText.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    CodeChangedLength += lines.Length;
+                    acceptedLineCount += lines.Length;
                 }
                 Norlelio.Docify.Domain.Logging.UseCase.ILogging loggingService = ServiceLocator.Resolve<Norlelio.Docify.Domain.Logging.UseCase.ILogging>();
                 // The diff frame is closed without saving because its temp files are not needed
@@ -189,7 +189,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 var logData = new Dictionary<string, object>
                 {
                     { "docify_file_path", _dte.ActiveDocument.FullName },
-                    { "docify_num_loc_accepted", CodeChangedLength }
+                    { "docify_num_loc_accepted", acceptedLineCount }
                 };
                 loggingService.LogEvent("Microsoft Visual studio 2022", "DOCIFY_AUTODOC", "CLICK_ACCEPTED_DOCIFY_AUTODOC", logData);
                 // Formatting runs on the replaced text, which is still selected after ReplaceText.
@@ -201,9 +201,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             }
         }
 
-        private void OnButton2Click(object sender, RoutedEventArgs e)
+        private void OnDiscardButtonClick(object sender, RoutedEventArgs e)
         {
-            ThreadHelper.ThrowIfNotOnUIThread(nameof(OnButton2Click));
+            ThreadHelper.ThrowIfNotOnUIThread(nameof(OnDiscardButtonClick));
             HideButtons();
             _frame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_NoSave);
         }

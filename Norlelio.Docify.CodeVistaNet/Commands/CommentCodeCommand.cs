@@ -33,7 +33,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         private NLog.Logger _logger;
         private TextSelection textSelection;
         private readonly ILogging _loggingService;
-        private readonly ILogin _loginSevice;
+        private readonly ILogin _loginService;
         private readonly ICommentCodeUseCase _commentService;
         private bool isProcessing;
 
@@ -41,12 +41,12 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         /// Extensions must match exactly, including case and the leading dot, because
         /// GetFileExtension returns the dot.
         /// </summary>
-        private string[] arrSupportedLanguage = new[] { ".java", ".jsp", ".py", ".php", ".js", ".rb", ".cs", ".c", ".cpp", ".go", ".rs", ".kt", ".ts" };
+        private string[] supportedExtensions = new[] { ".java", ".jsp", ".py", ".php", ".js", ".rb", ".cs", ".c", ".cpp", ".go", ".rs", ".kt", ".ts" };
 
         public CommentCodeCommand()
         {
             _loggingService = ServiceLocator.Resolve<ILogging>();
-            _loginSevice = ServiceLocator.Resolve<ILogin>();
+            _loginService = ServiceLocator.Resolve<ILogin>();
             _commentService = ServiceLocator.Resolve<ICommentCodeUseCase>();
             _logger = NLog.LogManager.GetCurrentClassLogger();
         }
@@ -75,12 +75,12 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                     _dte = GetDte();
                 }
 
-                if (await _loginSevice.IsLogined(true))
+                if (await _loginService.IsLogined(true))
                 {
-                    var selectedCode = GetSelectedCode(out bool SeletedAllFile, out bool SupportedFile, out string ExtentionFile, out string FilePath);
+                    var selectedCode = GetSelectedCode(out bool SelectedAllFile, out bool SupportedFile, out string ExtensionFile, out string FilePath);
                     if (!SupportedFile)
                     {
-                        ShowMessageBox($"The file extention {ExtentionFile} is not supported!");
+                        ShowMessageBox($"The file extention {ExtensionFile} is not supported!");
                         return;
                     }
                     if (selectedCode.Trim().Length < 1)
@@ -98,7 +98,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                     }
                     // This also sets isProcessing and starts the progress loop.
                     ShowStatusBarMessage(_dte, NumLine);
-                    if (SeletedAllFile)
+                    if (SelectedAllFile)
                     {
                         var logData = new Dictionary<string, object>
                         {
@@ -136,9 +136,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                     isProcessing = false;
                     _dte.StatusBar.Clear();
                     // The editor view's own adornment, the one the view-creation listener made.
-                    ButtonAdornment adormentIcon = wpfTextView.Properties.GetOrCreateSingletonProperty(() => new ButtonAdornment(wpfTextView));
-                    adormentIcon.SetFrame(frame, _dte, textSelection);
-                    adormentIcon.ShowButtons();
+                    ButtonAdornment buttonAdornment = wpfTextView.Properties.GetOrCreateSingletonProperty(() => new ButtonAdornment(wpfTextView));
+                    buttonAdornment.SetFrame(frame, _dte, textSelection);
+                    buttonAdornment.ShowButtons();
                     ClearStatusBarFromAnotherThread(_dte);
                     _dte.StatusBar.Clear();
                 }
@@ -299,16 +299,16 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
         /// <summary>
         /// Get text of TextSelection object
         /// </summary>
-        /// <param name="SeletedAllFile">See if it is SeletedAllFile</param>
+        /// <param name="SelectedAllFile">See if it is SelectedAllFile</param>
         /// <param name="SupportedFile">check whether the file is supported</param>
-        /// <param name="ExtentionFile">extension of file</param>
+        /// <param name="ExtensionFile">extension of file</param>
         /// <param name="FilePath">path of file</param>
 
-        private string GetSelectedCode(out bool SeletedAllFile, out bool SupportedFile, out string ExtentionFile, out string FilePath)
+        private string GetSelectedCode(out bool SelectedAllFile, out bool SupportedFile, out string ExtensionFile, out string FilePath)
         {
-            SeletedAllFile = false;
+            SelectedAllFile = false;
             SupportedFile = true;
-            ExtentionFile = string.Empty;
+            ExtensionFile = string.Empty;
             FilePath = string.Empty;
             ThreadHelper.ThrowIfNotOnUIThread(nameof(GetSelectedCode));
             if (_dte is not null)
@@ -318,9 +318,9 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 {
                     return string.Empty;
                 }
-                ExtentionFile = GetFileExtension(activeDocument.FullName);
+                ExtensionFile = GetFileExtension(activeDocument.FullName);
                 FilePath = activeDocument.FullName;
-                if (!arrSupportedLanguage.Contains(ExtentionFile))
+                if (!supportedExtensions.Contains(ExtensionFile))
                 {
                     SupportedFile = false;
                     return string.Empty;
@@ -331,7 +331,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 {
                     if (textSelection.Text.Length > 0)
                     {
-                        SeletedAllFile = false;
+                        SelectedAllFile = false;
                         return textSelection.Text;
                     }
                     else
@@ -351,7 +351,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                                 textSelection.MoveToPoint(startPoint);
                                 textSelection.MoveToPoint(endPoint, true);
                             }
-                            SeletedAllFile = true;
+                            SelectedAllFile = true;
                             return textSelection.Text;
                         }
                     }
@@ -404,7 +404,7 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
             var leftFileName = CreateTempFile(oldStr);
             var rightFileName = CreateTempFile(newStr);
 
-            IVsWindowFrame frame = diffService.OpenComparisonWindow2(
+            return diffService.OpenComparisonWindow2(
                 leftFileName,
                 rightFileName,
                 "Preview changes",
@@ -414,8 +414,6 @@ namespace Norlelio.Docify.CodeVistaNet.Commands
                 null,
                 null,
                 (uint)(__VSDIFFSERVICEOPTIONS.VSDIFFOPT_DetectBinaryFiles | __VSDIFFSERVICEOPTIONS.VSDIFFOPT_LeftFileIsTemporary | __VSDIFFSERVICEOPTIONS.VSDIFFOPT_RightFileIsTemporary));
-
-            return frame;
         }
 
         /// <summary>

@@ -33,15 +33,15 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             _textView = textView;
             _adornmentLayer = textView.GetAdornmentLayer("InlineAdornment");
 
-            var t = new Thread(() =>
+            var registrationThread = new Thread(() =>
             {
                 if (!textView.Properties.ContainsProperty(typeof(InlineAdornmentManager)))
                 {
                     textView.Properties.AddProperty(typeof(InlineAdornmentManager), this);
                 }
             });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
+            registrationThread.SetApartmentState(ApartmentState.STA);
+            registrationThread.Start();
             _loggingService = ServiceLocator.Resolve<ILogging>();
         }
 
@@ -205,7 +205,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 // The substring length is the caret's column, which is never negative because the
                 // caret lies on this line.
                 var beforeText = line.GetText().Substring(0, caretPos.Position - line.Start.Position);
-                var msWs = Regex.Match(beforeText, @"^\s*").Value;
+                var leadingWhitespace = Regex.Match(beforeText, @"^\s*").Value;
                 var hintLines = _currentHint.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
                 var hint = string.Join(Environment.NewLine, hintLines);
                 using (ITextEdit edit = _textView.TextBuffer.CreateEdit())
@@ -243,7 +243,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
 
         private TextBlock CreateHintTextBlock(string hint)
         {
-            var hintTextBlock = new TextBlock
+            return new TextBlock
             {
                 Text = hint,
                 Foreground = new SolidColorBrush(Colors.Black),
@@ -252,8 +252,6 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 FontSize = 14,
                 FontFamily = new FontFamily("Consolas"),
             };
-
-            return hintTextBlock;
         }
     }
 }

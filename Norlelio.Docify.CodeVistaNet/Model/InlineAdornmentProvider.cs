@@ -76,11 +76,10 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     if (System.Windows.Clipboard.ContainsText())
                     {
                         var clipboardContent = System.Windows.Clipboard.GetText();
-                        var test = clipboardContent;
-                        var temp = await _loggingService.GetClipboard();
+                        var loggedClipboardText = await _loggingService.GetClipboard();
                         // Reports only when the current clipboard text equals what the logging
                         // service returns from GetClipboard.
-                        if (test == temp)
+                        if (clipboardContent == loggedClipboardText)
                         {
                             if (_dte is not null)
                                 await _loggingService.GitLogging(_dte.ActiveDocument.FullName, clipboardContent);

@@ -86,7 +86,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             if (sender is IWpfTextView && InlineChatState.PreviousTextView == sender)
             {
                 _adornmentLayer.RemoveAllAdornments();
-                InlineChatState.InsertedLineNumber = 0;  // Reset line number
+                InlineChatState.InsertedLineNumber = NotLine;  // Reset line number
                 InlineChatState.SelectedCode = string.Empty; // Reset selected code
                 InlineChatState.CurrentFilePath = null;  // Reset file path
                 isOpenInlineChat = false;
@@ -184,11 +184,11 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         // Create a new SnapshotPoint for the inserted line
                         var newSnapshotPoint = new SnapshotPoint(latestSnapshot, endInsert.Position + lineBreak.Length);
                         tag.Span.TranslateTo(latestSnapshot, SpanTrackingMode.EdgeExclusive);
-                        var textViewLine2 = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(newSnapshotPoint);
+                        var insertedTextViewLine = _textView.TextViewLines.GetTextViewLineContainingBufferPosition(newSnapshotPoint);
                         // The height was read before the edit. The adornment's bottom edge is
                         // aligned with the bottom of the new empty line.
-                        Canvas.SetTop(adornment, textViewLine2.Bottom - adornmentHeight);
-                        Canvas.SetLeft(adornment, textViewLine2.Left);
+                        Canvas.SetTop(adornment, insertedTextViewLine.Bottom - adornmentHeight);
+                        Canvas.SetLeft(adornment, insertedTextViewLine.Left);
 
                         // Scroll to the inserted line
                         ScrollToLine(InlineChatState.InsertedLineNumber);
@@ -316,7 +316,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     // state is reset and the chat is hidden without editing.
                     if (lineNumber < 0 || lineNumber >= snapshot.LineCount)
                     {
-                        InlineChatState.InsertedLineNumber = 0;  // Reset the line number
+                        InlineChatState.InsertedLineNumber = NotLine;  // Reset the line number
                         // Update the adornment
                         var tagger = targetTextView.Properties.GetOrCreateSingletonProperty(() =>
                             new InlineChatTagger(targetTextView));
@@ -342,15 +342,15 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         }
                     }
 
-                    InlineChatState.InsertedLineNumber = 0;  // Reset the line number
+                    InlineChatState.InsertedLineNumber = NotLine;  // Reset the line number
                     // The path is set to the current view's file rather than cleared.
                     InlineChatState.CurrentFilePath = currentFilePath;
                 }
                 // Update the adornment
-                var tagger2 = targetTextView.Properties.GetOrCreateSingletonProperty(() =>
+                var targetTagger = targetTextView.Properties.GetOrCreateSingletonProperty(() =>
                     new InlineChatTagger(targetTextView));
 
-                tagger2.HiddenInlineChat();
+                targetTagger.HiddenInlineChat();
             }
             catch (Exception ex)
             {
@@ -405,13 +405,13 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         }
                     }
 
-                    InlineChatState.InsertedLineNumber = 0;  // Reset the line number
+                    InlineChatState.InsertedLineNumber = NotLine;  // Reset the line number
                 }
                 // Update the adornment
-                var tagger2 = targetTextView.Properties.GetOrCreateSingletonProperty(() =>
+                var tagger = targetTextView.Properties.GetOrCreateSingletonProperty(() =>
                     new InlineChatTagger(_textView));
 
-                tagger2.HiddenInlineChat();
+                tagger.HiddenInlineChat();
             }
             catch (Exception ex)
             {

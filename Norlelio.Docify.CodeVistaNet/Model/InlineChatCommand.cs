@@ -20,14 +20,14 @@ using Norlelio.Docify.CodeVistaNet.Commands;
 namespace Norlelio.Docify.CodeVistaNet.Model
 {
     /// <summary>
-    /// Bound to command id 257 in the package's command set; the toolkit creates one instance, so
+    /// Bound to command id PackageIds.InlineChat in the package's command set; the toolkit creates one instance, so
     /// its fields are shared across invocations.
     /// </summary>
-    [Command(257)]
+    [Command(PackageIds.InlineChat)]
     internal sealed class InlineChatCommand : BaseCommand<InlineChatCommand>
     {
         private NLog.Logger _logger;
-        private readonly ILogin _loginSevice;
+        private readonly ILogin _loginService;
         private readonly ILogging _loggingService;
         private DTE _dte;
         private TextSelection textSelection;
@@ -48,11 +48,11 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         /// Compared against GetFileExtension output, which keeps the leading dot and the original
         /// case, so ".CS" does not match.
         /// </summary>
-        private string[] arrSupportedLanguage = { ".java", ".jsp", ".py", ".php", ".js", ".rb", ".cs", ".c", ".cpp", ".go", ".rs", ".kt", ".ts" };
+        private string[] supportedExtensions = { ".java", ".jsp", ".py", ".php", ".js", ".rb", ".cs", ".c", ".cpp", ".go", ".rs", ".kt", ".ts" };
 
         public InlineChatCommand()
         {
-            _loginSevice = ServiceLocator.Resolve<ILogin>();
+            _loginService = ServiceLocator.Resolve<ILogin>();
             _loggingService = ServiceLocator.Resolve<ILogging>();
             _logger = NLog.LogManager.GetCurrentClassLogger();
             _adornmentProvider = ServiceLocator.Resolve<InlineChatAdornmentProvider>();
@@ -80,10 +80,10 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 // Set only after the busy check; any early return below still clears it in the
                 // finally block.
                 isProcessing = isOwnProcess = true;
-                if (await _loginSevice.IsLogined(true))
+                if (await _loginService.IsLogined(true))
                 {
                     // Current Code Selected
-                    var selectedCode = GetSelectedCode(out var SelectedAllFile, out var SupportedFile, out var ExtentionFile,out var FilePath);
+                    var selectedCode = GetSelectedCode(out var SelectedAllFile, out var SupportedFile, out var ExtensionFile,out var FilePath);
 
                     _socketClient = MyToolWindowViewModel.Instance.GetSocketClient();
                     if (_socketClient == null)
@@ -108,7 +108,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     // extension rather than "empty".
                     if (!SupportedFile)
                     {
-                        this.ShowMessageBox($"The file extention {ExtentionFile} is not supported!");
+                        this.ShowMessageBox($"The file extention {ExtensionFile} is not supported!");
                         return;
                     }
                     if (selectedCode.Trim().Length < 1)
@@ -190,26 +190,26 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             // The 0 lets GetActiveView return the last active view even when a tool window has
             // focus, such as the one opened on first use.
             IVsEditorAdaptersFactoryService adapterService = ((IComponentModel)Package.GetGlobalService(typeof(SComponentModel))).GetService<IVsEditorAdaptersFactoryService>();
-            ((IVsTextManager)Package.GetGlobalService(typeof(SVsTextManager))).GetActiveView(0, (IVsTextBuffer)null, out IVsTextView view);
+            ((IVsTextManager)Package.GetGlobalService(typeof(SVsTextManager))).GetActiveView(0, null, out IVsTextView view);
             return adapterService.GetWpfTextView(view);
         }
         public void ShowMessageBox(string message)
         {
             ThreadHelper.ThrowIfNotOnUIThread("ShowMessageBox");
 
-            var uiShell = (DTE)Package.GetGlobalService(typeof(DTE));
+            var dte = (DTE)Package.GetGlobalService(typeof(DTE));
             // Without a main window there is no owner handle, so the message is dropped silently.
-            if (uiShell is null || uiShell.MainWindow is null)
+            if (dte is null || dte.MainWindow is null)
                 return;
 
-            System.Windows.Forms.MessageBox.Show(new WindowWrapper(uiShell.MainWindow.HWnd), message, "CodeVista - AI Coding Assistant", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+            System.Windows.Forms.MessageBox.Show(new WindowWrapper(dte.MainWindow.HWnd), message, "CodeVista - AI Coding Assistant", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
         }
 
-        private string GetSelectedCode(out bool SelectedAllFile, out bool SupportedFile, out string ExtentionFile, out string FilePath)
+        private string GetSelectedCode(out bool SelectedAllFile, out bool SupportedFile, out string ExtensionFile, out string FilePath)
         {
             SelectedAllFile = false;
             SupportedFile = true;
-            ExtentionFile = string.Empty;
+            ExtensionFile = string.Empty;
             FilePath = string.Empty;
             ThreadHelper.ThrowIfNotOnUIThread("GetSelectedCode");
             if (_dte != null)
@@ -217,11 +217,11 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 Document? document = _dte.ActiveDocument;
                 if (document == null)
                     return string.Empty;
-                ExtentionFile = GetFileExtension(document.FullName);
+                ExtensionFile = GetFileExtension(document.FullName);
                 FilePath = document.FullName;
                         
                 if (                            
-                    !arrSupportedLanguage.Contains(ExtentionFile))
+                    !supportedExtensions.Contains(ExtensionFile))
                 {
                     SupportedFile = false;
                     return string.Empty;

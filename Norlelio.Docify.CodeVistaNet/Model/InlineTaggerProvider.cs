@@ -132,8 +132,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                         0d, lineBaseline,
                         adornmentHeight, 0d,
                         PositionAffinity.Successor);
-                    TagSpan<IntraTextAdornmentTag> tagSpan = new TagSpan<IntraTextAdornmentTag>(_spans.FirstOrDefault(), tag);
-                    yield return tagSpan;
+                    yield return new TagSpan<IntraTextAdornmentTag>(_spans.FirstOrDefault(), tag);
                 }
 
 
@@ -194,7 +193,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 SnapshotPoint caretPos = _textView.Caret.Position.BufferPosition;
                 var line = _textView.TextSnapshot.GetLineFromPosition(caretPos.Position);
                 var beforeText = line.GetText().Substring(0, caretPos.Position - line.Start.Position);
-                var msWs = Regex.Match(beforeText, @"^\s*").Value;
+                var leadingWhitespace = Regex.Match(beforeText, @"^\s*").Value;
                 var hintLines = _currentHint.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
                 var hint = string.Join(Environment.NewLine, hintLines);
                 using (ITextEdit edit = _textView.TextBuffer.CreateEdit())
@@ -233,18 +232,18 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         /// </summary>
         private TextBlock CreateTextBlock(string lineText, out int hintLinesCount)
         {
-            var msWs = Regex.Match(lineText, @"^\s*").Value;
+            var leadingWhitespace = Regex.Match(lineText, @"^\s*").Value;
             var hintLines = _currentHint.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
             for (int i = 1; i < hintLines.Length; i++)
             {
-                if (!string.IsNullOrEmpty(hintLines[i]) && hintLines[i].Length > msWs.Length)
+                if (!string.IsNullOrEmpty(hintLines[i]) && hintLines[i].Length > leadingWhitespace.Length)
                 {
-                    hintLines[i] = hintLines[i].Substring(msWs.Length, hintLines[i].Length - msWs.Length);
+                    hintLines[i] = hintLines[i].Substring(leadingWhitespace.Length, hintLines[i].Length - leadingWhitespace.Length);
                 }
             }
             hintLinesCount = hintLines.Length;
             var hint = string.Join(Environment.NewLine, hintLines);
-            var hintTextBlock = new TextBlock
+            return new TextBlock
             {
                 Text = hint,
                 Foreground = new SolidColorBrush(Colors.Gray),
@@ -252,8 +251,6 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 FontSize = 14,
                 FontFamily = new FontFamily("Consolas"),
             };
-
-            return hintTextBlock;
         }
     }
 }

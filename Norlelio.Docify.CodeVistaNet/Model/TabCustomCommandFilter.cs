@@ -104,8 +104,8 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     _inlineAdornmentManager.InsertHint();
                     // Lines are counted by "\n". Both "a\nb" and "a\r\nb" count as 2, and a
                     // trailing newline adds one more.
-                    var pattern = Regex.Split(_inlineAdornmentManager._currentHint, "\n");
-                    var numLinesCode = pattern.Count();
+                    var hintLines = Regex.Split(_inlineAdornmentManager._currentHint, "\n");
+                    var numLinesCode = hintLines.Count();
                     var otherData = new Dictionary<string, object>()
                     {
                         {"num_loc", numLinesCode }

@@ -92,8 +92,8 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                     // log after clearing.
                     _tagger.ClearHints();
                     _tagger.InsertHint();
-                    var pattern = Regex.Split(_tagger._currentHint, "\n");
-                    var numLinesCode = pattern.Count();
+                    var hintLines = Regex.Split(_tagger._currentHint, "\n");
+                    var numLinesCode = hintLines.Count();
                     // The indexer, because otherData may be the cached dictionary of a
                     // suggestion accepted before, which already holds this key.
                     _tagger._otherData["autocomplete_num_loc_accepted"] = numLinesCode;

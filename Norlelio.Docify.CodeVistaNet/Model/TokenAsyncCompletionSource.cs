@@ -191,7 +191,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         {
             // triggerTrackingSpan is created but not used later.
             var triggerTrackingSpan = triggerLocation.Snapshot.CreateTrackingSpan(new SnapshotSpan(triggerLocation, 0), SpanTrackingMode.EdgeInclusive);
-            SnapshotSpan currentWordSnapshotSpan = GetSnapShotSpan(triggerLocation);
+            SnapshotSpan currentWordSnapshotSpan = GetCurrentWordSpan(triggerLocation);
 
             // The applicable span runs from the start of the current word to the caret.
             return new CompletionStartData(CompletionParticipation.ProvidesItems, currentWordSnapshotSpan);
@@ -220,9 +220,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             string nextLineText = nextLine?.GetText().Trim() ?? string.Empty;
 
             // Concatenate the current line, the non-empty line above, and the non-empty line below 
-            string key = prevLineText + "__" + currentLineText + "__" + nextLineText;
-
-            return key;
+            return prevLineText + "__" + currentLineText + "__" + nextLineText;
         }
 
         /// <summary>
@@ -268,7 +266,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model
         /// </summary>
         /// <param name="triggerLocation"></param>
         /// <returns></returns>
-        private SnapshotSpan GetSnapShotSpan(SnapshotPoint triggerLocation)
+        private SnapshotSpan GetCurrentWordSpan(SnapshotPoint triggerLocation)
         {
             ITextSnapshotLine currentLine = triggerLocation.GetContainingLine();
 
@@ -301,13 +299,12 @@ namespace Norlelio.Docify.CodeVistaNet.Model
                 CompleteSuffix = GetTextPrefixOrSuffix(isPrefix: false),
             };
 
-            CompletionRequestModel request = new CompletionRequestModel()
+            return new CompletionRequestModel()
             {
                 Path = GetFilePath(),
                 Multiline = true,
                 Document = completionDocumentModel
             };
-            return request;
         }
 
         private int GetTabSize()
@@ -370,13 +367,13 @@ namespace Norlelio.Docify.CodeVistaNet.Model
             ITextSnapshot textSnapshot = _textView.TextSnapshot;
             ITextSnapshotLine currentLine = textSnapshot.GetLineFromPosition(caretPoint);
             var lineNumberCurrent = currentLine.LineNumber;
-            bool isOpenningFile = lineNumberCurrent == 0;
+            bool isFirstLine = lineNumberCurrent == 0;
             bool isEmptyString = string.IsNullOrWhiteSpace(currentLine.GetText());
             bool isAfterString = System.Text.RegularExpressions.Regex.IsMatch(currentLine.GetText().Substring(caretPoint.Position - currentLine.Start.Position), @"\w");
             bool isBeforeEndOfScope = System.Text.RegularExpressions.Regex.IsMatch(currentLine.GetText().Substring(0, caretPoint.Position - currentLine.Start.Position), @"[);}\]]$");
             // With the default empty acceptedCode this only matches an empty document.
             bool isAfterCompletionCode = textSnapshot.GetText().Equals(acceptedCode);
-            if ((isOpenningFile && isEmptyString)
+            if ((isFirstLine && isEmptyString)
                     || isAfterString || isBeforeEndOfScope || isAfterCompletionCode || isAfterCompletionCode)
             {
                 return false;

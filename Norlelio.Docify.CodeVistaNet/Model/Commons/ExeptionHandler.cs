@@ -96,8 +96,7 @@ namespace Norlelio.Docify.CodeVistaNet.Model.Commons
                         XNamespace ns = "http://schemas.microsoft.com/developer/vsx-schema/2011";
                         // A missing Identity element or Version attribute leaves the cache null,
                         // so the next read tries again.
-                        string version = vsixManifest.Descendants(ns + "Identity").FirstOrDefault()?.Attribute("Version")?.Value;
-                        _versionAppInfo = version;
+                        _versionAppInfo = vsixManifest.Descendants(ns + "Identity").FirstOrDefault()?.Attribute("Version")?.Value;
                     }
                     else
                     {
@@ -119,9 +118,9 @@ namespace Norlelio.Docify.CodeVistaNet.Model.Commons
         {
             // Domain errors log their error code and message; other exceptions log the message and
             // stack trace.
-            if (ex is DomainException exceptionX)
+            if (ex is DomainException domainException)
             {
-                var errorMessage = new ErrorModel(ErrorType.Internal, exceptionX.ErrorCode, ex.Message);
+                var errorMessage = new ErrorModel(ErrorType.Internal, domainException.ErrorCode, ex.Message);
                 _loggingService.LogError(errorMessage);
                 _loggingService.SplunkLogError(errorMessage);
             }
